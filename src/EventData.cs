@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Melnovia;
-using DataHelpers;
 
 /// <summary>
 /// An event instance: its type, pod, and reward map keyed by string.

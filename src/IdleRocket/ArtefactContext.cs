@@ -111,7 +111,7 @@ namespace IdleRocket
 
 			Amount = amount;
 			Level = artefact.Level;
-			LevelString = ((int)Level).ToRomanFormat();
+			LevelString = ((double)Level).ToRomanFormat();
 			// Falls back to the raw title key when no translation exists; the roman level is
 			// appended, e.g. level 3 gives "Title III".
 			Title = (Lean.LeanLocalization.GetTranslationText(definition.Title) ?? definition.Title) + " " + LevelString;

@@ -168,7 +168,7 @@ namespace IdleRocket {
 				if (randomRewards == null || randomRewards.Length == 0)
 				{
 					Debug.LogWarning("RandomLoot Roll failed!");
-					akr.GetGameContext().OpenRollFailPopup();
+					shopContext.GetGameContext().OpenRollFailPopup();
 				}
 				else
 				{
@@ -241,7 +241,7 @@ namespace IdleRocket {
         		// The inventory list is rebuilt when this pod may have vanished from it: the
         		// tutorial pod, event pods, or the last one just used.
         		if (BoxType.Equals("LootTokenTutorial") || isEventBox || (MelnoviaMain.Instance.DataManager.GetItemAmount(TransactionID) == 0)) {
-					akr.FillInventoryBoxes();
+					shopContext.FillInventoryBoxes();
 				}
 				// Runs after every successful opening, since duplicates can raise character
 				// levels.
@@ -291,8 +291,8 @@ namespace IdleRocket {
 		/// argument; the two can differ.
 		/// </summary>
 		public void ShowConfirmation(string transactionID, String description, bool isBuy) {
-			akr.Confirmation = new ItemShopConfirmation(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionID), akr, new ItemShopItemContext(transactionID, ItemShopItemContext.ItemType.Pod, gameContext.Model, IsBuy, this), this, game, false, isBuy, description);
-			akr.ShowConfirmation();
+			shopContext.Confirmation = new ItemShopConfirmation(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionID), shopContext, new ItemShopItemContext(transactionID, ItemShopItemContext.ItemType.Pod, gameContext.Model, IsBuy, this), this, game, false, isBuy, description);
+			shopContext.ShowConfirmation();
 		}
 	}
 }

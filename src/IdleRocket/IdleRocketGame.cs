@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using P31;
 using Lean;
 
 namespace IdleRocket
@@ -544,9 +543,9 @@ namespace IdleRocket
 				
 				checkMissionAvailability ();
 
-				float effect1 = (float)BonusManager.GetMultiplier ((int)ArtefactEffectDefinition.EffectTargetType.Money);
-				float effect2 = (float)BonusManager.GetMultiplier ((int)ArtefactEffectDefinition.EffectTargetType.Science);
-				float effect3 = (float)BonusManager.GetMultiplier ((int)ArtefactEffectDefinition.EffectTargetType.ContractResources);
+				float effect1 = (float)BonusManager.GetMultiplier ((int)BonusEffect.GlobalMoney);
+				float effect2 = (float)BonusManager.GetMultiplier ((int)BonusEffect.GlobalScience);
+				float effect3 = (float)BonusManager.GetMultiplier ((int)BonusEffect.EventCurrency);
 
 				for (int i = 0; i < Structures.Count; i++)
 				{

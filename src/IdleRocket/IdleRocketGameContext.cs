@@ -1987,8 +1987,8 @@ namespace IdleRocket
 			{
 				EventButtonDisplayed = false;
 				//Totals incomes again
-				MoneyIncome = Model.TotalMoneyPerSecond * Model.BonusManager.GetMultiplier((int)BonusDefinition.BonusType.MoneyIncrease);
-				MoneyIncomeRaw = Model.TotalMoneyPerSecondRaw * Model.BonusManager.GetMultiplier((int)BonusDefinition.BonusType.MoneyIncrease);
+				MoneyIncome = Model.TotalMoneyPerSecond * Model.BonusManager.GetMultiplier((int)BonusEffect.GlobalMoney);
+				MoneyIncomeRaw = Model.TotalMoneyPerSecondRaw * Model.BonusManager.GetMultiplier((int)BonusEffect.GlobalMoney);
 				// Totals are forced to 0 when no active structure earns that resource, so a
 				// leftover bonus never shows income from nothing.
 				if (!anyMoneyRocketUnlocked)
@@ -1997,8 +1997,8 @@ namespace IdleRocket
 					MoneyIncome = 0;
 				}
 
-				ScienceIncome = Model.TotalSciencePerSecond * Model.BonusManager.GetMultiplier((int)BonusDefinition.BonusType.ScienceIncrease);
-				ScienceIncomeRaw = Model.TotalSciencePerSecondRaw * Model.BonusManager.GetMultiplier((int)BonusDefinition.BonusType.ScienceIncrease);
+				ScienceIncome = Model.TotalSciencePerSecond * Model.BonusManager.GetMultiplier((int)BonusEffect.GlobalScience);
+				ScienceIncomeRaw = Model.TotalSciencePerSecondRaw * Model.BonusManager.GetMultiplier((int)BonusEffect.GlobalScience);
 				if (!anyScienceRocketUnlocked)
 				{
 					ScienceIncomeRaw = 0;

@@ -41,10 +41,10 @@ namespace IdleRocket
             this.transaction = transaction;
             // The description always comes from the resource definition of the transaction, not
             // from the shop item.
-            this.Description = Melnovia.Definitions.GetResourceDefinition(transaction.TransactionId).Description;
+            this.Description = IdleRocket.Definitions.GetResourceDefinition(transaction.TransactionId).Description;
             if (item.Type.Equals(ItemShopItemContext.ItemType.TimeWarp))
             {
-                ResourceDefinition resourceDefinition = Melnovia.Definitions.GetResourceDefinition(transaction.TransactionId);
+                ResourceDefinition resourceDefinition = IdleRocket.Definitions.GetResourceDefinition(transaction.TransactionId);
                 // For time warps, the definition's title is a localization key whose text is used
                 // as a format string, with the item title as argument {0}.
                 this.Title = string.Format(LeanLocalization.GetTranslationText(resourceDefinition.Title, true), item.Title);

@@ -212,15 +212,15 @@ namespace IdleRocket
 				// cleared on every outcome, success or not.
 				MelnoviaMain.Instance.PlatformManager.Purchase(this.transactionId, (bool clientAccepted, bool serverAccepted, string message) =>
 					{
-						this.akr.GetGameContext().IsLoading = false;
+						this.shopContext.GetGameContext().IsLoading = false;
 						// Either client or server acceptance counts as a completed purchase.
 						if (clientAccepted || serverAccepted)
 						{
-							akr.GetGameContext().FillPurchaseConfirmation(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(this.transactionId), 0);
-							akr.GetGameContext().TogglePurchaseConfirmation();
+							shopContext.GetGameContext().FillPurchaseConfirmation(MelnoviaMain.Instance.DataManager.GetTransactionDefinition(this.transactionId), 0);
+							shopContext.GetGameContext().TogglePurchaseConfirmation();
 							// Consumes the promo so this bundle can't be bought again.
 							MelnoviaMain.Instance.DataManager.ConsumePromo(this.transactionId, false);
-							this.akr.RebuildInventory();
+							this.shopContext.RebuildInventory();
 
 							// Feedback is assigned several times in a row and then reset to null,
 							// so each assignment pushes one feedback event to its bindings and the
@@ -242,7 +242,7 @@ namespace IdleRocket
 				{
 					MelnoviaMain.Instance.DataManager.ExecuteTransaction(this.transactionId, true, true, 1);
 					MelnoviaMain.Instance.DataManager.ConsumePromo(this.transactionId, false);
-					this.akr.RebuildInventory();
+					this.shopContext.RebuildInventory();
 
 					for (int i = 0; i < this.Items.Count; ++i)
 					{
@@ -252,7 +252,7 @@ namespace IdleRocket
 				}
 				else
 				{
-					akr.GetGameContext().ToggleIapShop("Premium", (int)this.StardustPrice);
+					shopContext.GetGameContext().ToggleIapShop("Premium", (int)this.StardustPrice);
 				}
 			}
 		}

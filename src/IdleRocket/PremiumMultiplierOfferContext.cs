@@ -1,4 +1,3 @@
-using MelnoviaBlob;
 using Slash.Unity.DataBind.Core.Data;
 using UnityEngine;
 
@@ -74,7 +73,7 @@ namespace IdleRocket
 			{
 				// Opens the premium shop asking only for the shortfall between price and balance.
 				int amount = Melnovia.MelnoviaMain.Instance.DataManager.GetTransactionDefinition(this.transactionId).Cost.Amount - Melnovia.MelnoviaMain.Instance.DataManager.GetItemAmount("Premium", 0, 0);
-				akr.DisplayIapShop("Premium", amount);
+				shopContext.DisplayIapShop("Premium", amount);
 			}
 		}
 

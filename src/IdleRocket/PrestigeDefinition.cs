@@ -1,5 +1,4 @@
 using Melnovia;
-using StateListeners;
 
 namespace IdleRocket
 {

@@ -1,5 +1,4 @@
 using Melnovia;
-using GoogleAnalyticsV3;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -172,8 +171,8 @@ namespace IdleRocket
                     }
                     else
                     {
-                        // On the way back the slot runs two seconds past currentDuration before
-                        // resetting, and the final step is clamped to that end.
+                        // On the way back BackToStart() keeps currentDuration, so the slot runs two
+                        // seconds past it before resetting, and the final step is clamped to that end.
                         BackToStart();
 
                         if (Slot.Elapsed + elapsed > currentDuration + 2d)

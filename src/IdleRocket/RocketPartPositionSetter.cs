@@ -1,5 +1,6 @@
 #pragma warning disable 649
 using Melnovia;
+using Melnovia.UI;
 using Slash.Unity.DataBind.Core.Presentation;
 using Slash.Unity.DataBind.Core.Utils;
 using Slash.Unity.DataBind.Foundation.Setters;

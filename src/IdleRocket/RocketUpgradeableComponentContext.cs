@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Melnovia;
 using Slash.Unity.DataBind.Core.Data;
-using Combat;
-using Com.ForbiddenByte.OSA.Core;
 using UnityEngine;
 
 namespace IdleRocket

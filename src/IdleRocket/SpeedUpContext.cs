@@ -259,7 +259,7 @@ namespace IdleRocket
 		public void ApplyBoost(bool iapSpeedUp = false)
 		{
 			this.gameContext.CloseAllPopups(false);
-			(this.gameContext.SelectedStructureContext.Model as StructureModel).BuySpeedUpMultiplier(1 + this.Multiplier, this.times[(int)this.TimeStep]*60);
+			(this.gameContext.SelectedStructureContext.Model as StructureModel).BuySpeedUpMultiplier((float)(1 + this.Multiplier), this.times[(int)this.TimeStep]*60);
             Dictionary<string, object> eventProperties = new Dictionary<string, object>();
             eventProperties["factor"] = (Multiplier + 1).ToString() + 'x';
             eventProperties["duration"] = LocaHelper.AsTimeString(this.times[(int)this.TimeStep], false, true);

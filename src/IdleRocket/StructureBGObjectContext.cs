@@ -1,6 +1,5 @@
 using System;
 using Melnovia;
-using MelnoviaBlob;
 using Slash.Unity.DataBind.Core.Data;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ namespace IdleRocket {
     using System.Collections.Generic;
     using Slash.Unity.DataBind.Core.Data;
     using DG.Tweening;
-    using IdleRocketSave;
+    using static IdleRocket.IdleRocketSave;
     using UnityEngine;
 
     /// <summary>

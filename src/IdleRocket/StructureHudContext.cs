@@ -2,14 +2,9 @@ using System;
 using Slash.Unity.DataBind.Core.Data;
 using System.Collections.Generic;
 using Melnovia;
-using Transaction;
 using UnityEngine;
-using DataManager;
 using System.Linq;
 using IdleRocket;
-using Generator;
-using MarchingBytes;
-using Slash.Math;
 using Lean;
 
 namespace IdleRocket {

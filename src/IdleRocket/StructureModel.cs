@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melnovia.ChallengeUtils;
 using UnityEngine;
 
 namespace IdleRocket
@@ -1191,7 +1190,7 @@ namespace IdleRocket
 			return GetStructureDefinition().StartResource;
 		}
 
-		public void BackToStart(bool endEarly = true)
+		public void BackToStart(bool endEarly = false)
 		{
 			if (IsBusy)
 			{

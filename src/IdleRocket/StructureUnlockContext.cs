@@ -1,6 +1,5 @@
 using Melnovia;
 using Slash.Unity.DataBind.Core.Data;
-using DataManager;
 
 namespace IdleRocket
 {

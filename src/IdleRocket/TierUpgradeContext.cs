@@ -1,5 +1,4 @@
 using Melnovia;
-using DataManager;
 using Slash.Unity.DataBind.Core.Data;
 using UnityEngine;
 

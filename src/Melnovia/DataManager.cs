@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Melnovia.UnbiasedTimeManager;
+using UnbiasedTimeManager;
 using UnityEngine;
 
 namespace Melnovia
@@ -719,7 +719,7 @@ namespace Melnovia
             }
         }
 
-        public Transaction ExecuteTransaction(string transactionId, bool buy, bool consume, int amount = 1)
+        public Transaction ExecuteTransaction(string transactionId, bool buy = false, bool consume = true, int amount = 1)
         {
             double lastSave = (CurrentData.Savedata as SerializedSaveType).LastUpdateTime;
 

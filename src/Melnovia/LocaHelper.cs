@@ -127,7 +127,7 @@ namespace Melnovia
 		/// decimals unless within 0.1 of a whole percent. Larger values switch to the exponent form
 		/// once log10 reaches maxParts * 3; with the default 2 that is from 1,000,000 on.
 		/// </summary>
-		public static string AsExponentialString(double numberValue, bool isMoney, ExponentSystem exponentSystem, bool forcePercent = false, int maxParts=2, int digits=1, bool round = true, bool asMultiplier = false)
+		public static string AsExponentialString(double numberValue, bool isMoney = true, ExponentSystem exponentSystem = ExponentSystem.preferred, bool forcePercent = false, int maxParts=2, int digits=1, bool round = true, bool asMultiplier = false)
 		{
 			if (!asMultiplier)
 			{

@@ -1,5 +1,5 @@
 using System;
-using Unity.IO.Compression;
+using System.IO.Compression;
 using System.IO;
 using System.Text;
 using System.Security.Cryptography;

@@ -15,6 +15,7 @@ namespace Melnovia
 	{
 		public enum TextTypes
 		{
+			None = -1,
 			Custom,
 			/// <summary>
 			/// Custom is 0, which is the default for an unset field.

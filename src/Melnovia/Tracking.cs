@@ -80,7 +80,7 @@ namespace Melnovia
 			Instance.TrackingProviders.ForEach(saveCall(provider => provider.SetUserId(userId)));
 		}
 
-		public static void TrackException(string msg, Exception e)
+		public static void TrackException(string msg, Exception e = null)
 		{
 			Instance.TrackingProviders.ForEach(saveCall(provider => provider.TrackException(msg, e)));
 		}

@@ -1,0 +1,179 @@
+// The stand-in engine's driver (no Unity counterpart): runs frames for all live behaviours, as Unity's player loop does.
+namespace UnityEngine
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Reflection;
+
+    public static class EngineLoop
+    {
+        // Awoken behaviours in the order they woke.
+        internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+
+        internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+
+        internal static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
+
+        private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+
+        internal sealed class PendingInvoke
+        {
+            public MonoBehaviour owner;
+            public string methodName;
+            public MethodInfo method;
+            public float time;
+            public float repeatRate;
+        }
+
+        public static void RunFrame(float deltaTime)
+        {
+            Time.BeginFrame(deltaTime);
+            Input.BeginFrame();
+
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (b.live && !b.started && !b.destroyed)
+                {
+                    b.started = true;
+                    b.SendMessageInternal("Start");
+                }
+            }
+
+            // As Unity's maximum delta time (1/3 s), a long frame runs at most that much of fixed steps.
+            for (int steps = 0; Time.FixedStepDue; steps++)
+            {
+                if (steps * Time.fixedDeltaTime >= 1f / 3f)
+                {
+                    Time.SkipFixedSteps();
+                    break;
+                }
+                Time.BeginFixedStep();
+                Send("FixedUpdate");
+                Time.EndFixedStep();
+            }
+
+            Send("Update");
+            RunInvokes();
+            foreach (Coroutine c in coroutines.ToArray())
+            {
+                if (!c.done && c.owner && c.Ready)
+                {
+                    c.Step();
+                }
+            }
+            Send("LateUpdate");
+            ProcessDestroyQueue(false);
+        }
+
+        private static void Send(string message)
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (b.live && b.started && !b.destroyed && b.HasMessage(message))
+                {
+                    b.SendMessageInternal(message);
+                }
+            }
+        }
+
+        private static void RunInvokes()
+        {
+            foreach (PendingInvoke invoke in invokes.ToArray())
+            {
+                if (!invokes.Contains(invoke) || Time.time < invoke.time)
+                {
+                    continue;
+                }
+                if (invoke.repeatRate > 0f)
+                {
+                    invoke.time += invoke.repeatRate;
+                }
+                else
+                {
+                    invokes.Remove(invoke);
+                }
+                if (!invoke.owner)
+                {
+                    invokes.Remove(invoke);
+                    continue;
+                }
+                try
+                {
+                    invoke.method.Invoke(invoke.owner, BindingFlags.DoNotWrapExceptions, null, null, null);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e, invoke.owner);
+                }
+            }
+        }
+
+        internal static void QueueDestroy(Object obj, float time)
+        {
+            destroyQueue.Add(new KeyValuePair<Object, float>(obj, time));
+        }
+
+        private static void ProcessDestroyQueue(bool all)
+        {
+            while (true)
+            {
+                KeyValuePair<Object, float> entry = destroyQueue.FirstOrDefault(e => all || e.Value <= Time.time);
+                if (entry.Key is null)
+                {
+                    return;
+                }
+                destroyQueue.Remove(entry);
+                entry.Key.DestroyNow();
+            }
+        }
+
+        public static void SendApplicationPause(bool paused)
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (!b.destroyed && b.isActiveAndEnabled)
+                {
+                    b.SendMessageInternal("OnApplicationPause", paused);
+                }
+            }
+        }
+
+        public static void SendApplicationFocus(bool focus)
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (!b.destroyed && b.isActiveAndEnabled)
+                {
+                    b.SendMessageInternal("OnApplicationFocus", focus);
+                }
+            }
+        }
+
+        public static void PressKey(KeyCode key)
+        {
+            Input.Press(key);
+        }
+
+        public static void Reset()
+        {
+            ProcessDestroyQueue(true);
+            foreach (GameObject go in GameObject.all.ToArray())
+            {
+                if (!go.destroyed && go.transform.parent == null)
+                {
+                    go.DestroyNow();
+                }
+            }
+            GameObject.all.Clear();
+            behaviours.Clear();
+            coroutines.Clear();
+            invokes.Clear();
+            destroyQueue.Clear();
+            Time.Reset();
+            Input.Reset();
+            PlayerPrefs.DropCache();
+            Application.QuitRequested = false;
+        }
+    }
+}
