@@ -1059,7 +1059,7 @@ namespace IdleRocket
 			double price = 0;
 			// The number of levels bought is clamped to what is left in the tier. If none are
 			// left, or the tier is 0, the next tier's unlock cost is returned instead.
-			if (amount + component.Level > cd.Tiers [component.Tier].MaxLevel)
+			if (amount > cd.Tiers [component.Tier].MaxLevel - component.Level)
 			{
 				amount = cd.Tiers [component.Tier].MaxLevel - component.Level;
 			}

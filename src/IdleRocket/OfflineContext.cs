@@ -93,7 +93,7 @@ namespace IdleRocket
 				if (this.elapsedTime != this.model.CurrentOfflineProgress.ElapsedSeconds)
 				{
 					this.elapsedTime = this.model.CurrentOfflineProgress.ElapsedSeconds;
-					this.ElapsedTime = LocaHelper.AsTimeString(this.elapsedTime);
+					this.ElapsedTime = LocaHelper.AsTimeString(this.elapsedTime, true);
 				}
 				this.Money = this.model.CurrentOfflineProgress.EarnedMoney;
 				this.Science = this.model.CurrentOfflineProgress.EarnedScience;

@@ -361,9 +361,8 @@ namespace IdleRocket
             }
 
             var componentDefinition = Definitions.GetComponentDefinition(this.EquippedComponent.ComponentId);
-            // A check of Count > Tier still lets Tiers[Tier + 1] go out of range when Tier is the
-            // last index.
-            if (componentDefinition.Tiers.Count > Tier)
+            // The last tier has no next tier to unlock.
+            if (componentDefinition.Tiers.Count > Tier + 1)
             {
                 return componentDefinition.Tiers[Tier + 1].UnlockDuration > 10 && adsAvailable;
             }
@@ -456,7 +455,7 @@ namespace IdleRocket
                     if (iapAvailable && IapPrice < 9999) IapPanelDisplayed = true;
                     else IapPanelDisplayed = false;
 
-                    // A LevelsToUpgrade of 0 comes from the Max buy mode path in GetUpgradeCost.
+                    // A LevelsToUpgrade of 0 comes from the Info buy mode in GetUpgradeCost.
                     // It blocks a normal upgrade even when the player can afford it.
                     if (LevelsToUpgrade <= 0) CanUpgrade = false;
 
@@ -814,7 +813,7 @@ namespace IdleRocket
             var upgradeData = game.CalcUpgradePrice(this.EquippedComponent, ((int)this.BuyMode), structureModel);
             UpgradeCost = upgradeData.Amount;
             UpgradeCostType = upgradeData.Type;
-            LevelsToUpgrade = (int)this.BuyMode;
+            LevelsToUpgrade = Math.Min((int)this.BuyMode, Math.Max(1, ComponentDefinition.Tiers[EquippedComponent.Tier].MaxLevel - EquippedComponent.Level));
 
             // The existing ResourceContext is updated in place so that bound views keep their
             // reference.

@@ -203,6 +203,7 @@ namespace IdleRocket {
             if (oldBuyMode != BuyModeContext.CurrentBuyMode) {
                 foreach (RocketUpgradeableComponentContext component in UpgradeableComponents) {
                     component.BuyMode = BuyModeContext.CurrentBuyMode;
+                    component.UpdateEffectsAfterUpgrade();
                 }
                 oldBuyMode = BuyModeContext.CurrentBuyMode;
             }

@@ -707,10 +707,10 @@ namespace Melnovia
         private void rollbackAsyncTransaction(string transactionId)
         {
             TransactionDefinition transactionDefinition = GetTransactionDefinition(transactionId);
-            // Only the newest unresolved entry, the one with no Info, is undone. One item is given
+            // Only the newest unresolved consume, the one with no Info, is undone. One item is given
             // back as if consumed once, and the entry is removed from the log.
             Transaction lastTransaction = CurrentData.LoggedTransactions.LastOrDefault(e => e.TransactionId.Equals(transactionId)
-                                                                                            && string.IsNullOrEmpty(e.Info));
+                                                                                            && string.IsNullOrEmpty(e.Info) && (e.Flags & 2) != 0);
             if (lastTransaction != null)
             {
                 changeItemAmount(transactionId, 1, lastTransaction.Timestamp);
