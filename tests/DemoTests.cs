@@ -12,7 +12,11 @@ namespace Game.Tests
 		{
 			var s = new Session("demo", dataDir);
 			// the dependency check answers on another thread: tick until the game runs
-			for (int i = 0; i < 50 && s.Get("Main.LoadingState") != "RUNNING"; i++) s.Run("tick 0.2");
+			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
+			{
+				System.Threading.Thread.Sleep(10);
+				s.Run("tick 0.1");
+			}
 			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
 			return s;
 		}
