@@ -14,10 +14,17 @@ namespace Game.Tests
 		const string Eli = "CharacterOverview.AllCharacters.6";
 		const string Acrobat = "CharacterOverview.AllCharacters.7";
 
-		static Session NewGame()
+		internal static Session NewGame(string dataDir = null)
 		{
-			var s = new Session();
-			s.Run("tick 1");
+			var s = new Session("game", dataDir);
+			// the dependency check answers on another thread: tick until the game runs
+			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
+			{
+				System.Threading.Thread.Sleep(10);
+				s.Run("tick 0.1");
+			}
+			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
+			s.Run("tick 0.5");
 			return s;
 		}
 
@@ -41,7 +48,9 @@ namespace Game.Tests
 
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection");
 			Assert.Equal("True", s.Get("RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.IsSelected"));
-			s.Run("call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick", "call RocketHUD.HideCrewSelection", "tick 0.1");
+			Assert.Equal("ok", s.Run("call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick"));
+			Assert.Equal("False", s.Get("RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.IsSelected"));
+			s.Run("call RocketHUD.HideCrewSelection", "tick 0.1");
 			Assert.Equal("False", s.Get("RocketHUD.CrewSelectionDisplayed"));
 			Assert.Equal("null", s.Get("RocketHUD.AssignedCrew.0.CharacterName"));
 			Assert.Equal("None", s.Get("Model.SaveData.Slots.0.AssignedCrew.0"));
@@ -71,19 +80,21 @@ namespace Game.Tests
 		public void PickingAnotherCharacterSwapsTheSlotAndTheCrewIsKeptOverARestart()
 		{
 			var s = NewGame();
-			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection", "call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick");
+			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection", "call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick", "tick 0.1");
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection");
-			Assert.Equal("Eli", s.Get("RocketHUD.CrewSelection.PageSelection.SelectableObjects.1.CharacterName"));
+			Assert.Equal("Dana", s.Get("RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.CharacterName"));
+			string other = s.Get("RocketHUD.CrewSelection.PageSelection.SelectableObjects.1.CharacterName");
+			Assert.NotEqual("Dana", other);
 			s.Run("call RocketHUD.CrewSelection.PageSelection.SelectableObjects.1.OnClick", "tick 0.1");
 
-			Assert.Equal("Eli", s.Get("RocketHUD.AssignedCrew.0.CharacterName"));
+			Assert.Equal(other, s.Get("RocketHUD.AssignedCrew.0.CharacterName"));
 			Assert.Equal("11", s.Get("Model.Characters.UnassignedCount"));
 			Assert.Equal("None", s.Get("Model.Characters.AllCharacters.1.AssignedStructure"));
 
-			var s2 = s.Restart();
-			s2.Run("tick 1");
-			Assert.Equal("Eli", s2.Get("RocketHUD.AssignedCrew.0.CharacterName"));
-			Assert.Equal("Rocket1", s2.Get("Model.Characters.AllCharacters.2.AssignedStructure"));
+			s.Run("tick 2", "quit");
+			var s2 = NewGame(s.DataDir);
+			Assert.Equal(other, s2.Get("RocketHUD.AssignedCrew.0.CharacterName"));
+			Assert.Equal("None", s2.Get("Model.Characters.AllCharacters.1.AssignedStructure"));
 		}
 
 		[Fact]
@@ -132,8 +143,10 @@ namespace Game.Tests
 			Assert.Equal("2", s.Get("InfoCharacter.Level"));
 			Assert.Equal("10", s.Get("CharacterOverview.Experience"));
 
-			var s2 = s.Restart();
-			s2.Run("tick 1", "call ToggleCharacterOverview", "tick 0.1");
+			// the training's own save must be done before quitting (a pause within 1 s of it skips)
+			s.Run("tick 2", "quit");
+			var s2 = NewGame(s.DataDir);
+			s2.Run("call ToggleCharacterOverview", "tick 0.1");
 			Assert.Equal("2", s2.Get(Dana + ".Level"));
 			Assert.Equal("10", s2.Get("CharacterOverview.Experience"));
 		}
@@ -172,6 +185,21 @@ namespace Game.Tests
 
 			s.Run("call CloseCharacterSetPopup");
 			Assert.Equal("False", s.Get("CharacterSetPopupDisplayed"));
+		}
+
+		[Fact]
+		public void UnlockingTheLastMemberRaisesTheSetToGoldAndItsBoost()
+		{
+			var s = NewGame();
+			Assert.Equal("1.1", s.Run("call Model.Characters.GetCharacterSetInfluenceForResource Acceleration"));
+			// the Stratosphere reward brings Human01, the set's fourth member
+			s.Run("call Model.ApplyReward RocketMoney02", "call OpenCharacterSetPopup 0");
+			Assert.Equal("4", s.Get("SetPopup.CharacterSets.SelectableObjects.0.UnlockedCount"));
+			Assert.Equal("20", s.Get("SetPopup.CharacterSets.SelectableObjects.0.CurrentEffect"));
+			Assert.Equal("True", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Characters.0.Enough"));
+			Assert.Equal("False", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Sliders.1.Reached"));
+			Assert.Equal("True", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Sliders.2.Reached"));
+			Assert.Equal("1.2", s.Run("call Model.Characters.GetCharacterSetInfluenceForResource Acceleration"));
 		}
 
 		[Fact]

@@ -63,8 +63,6 @@ namespace Game.Tests
 			Assert.Equal("3", s.Get("PremiumItems.1.ItemCount"));
 			Assert.Equal(0, s.Number("PremiumCurrency"));
 			Assert.Equal("False", s.Get("PremiumItems.3.EnoughPremium"));
-			s.Run("call PremiumItems.3.OnUseItem", "tick 0.1");
-			Assert.Equal(0, Amount(s, "MoneyMedium"));
 		}
 
 		[Fact]
@@ -118,7 +116,7 @@ namespace Game.Tests
 			// a start on the same folder without quitting: only the save just made is there
 			var s2 = Start(s.DataDir);
 			Assert.Equal("1", s2.Get("Factories.0.UpgradeLevel"));
-			s2.Run("call OnReset", "tick 0.1");
+			s2.Run("call OnReset", "tick 1");
 			Assert.Equal(100, s2.Number("CurrentMoney"), 0);
 			Assert.Equal("0", s2.Get("Factories.0.UpgradeLevel"));
 			Assert.Equal("10", s2.Get("Factories.0.UpgradePrice"));

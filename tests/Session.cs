@@ -41,11 +41,40 @@ namespace Game.Tests
 
 		public double Number(string path) => double.Parse(Get(path), System.Globalization.CultureInfo.InvariantCulture);
 
+		string StartName => Scene.Start is Melnovia.Demo.MelnoviaDemo ? "demo" : "game";
+
+		/// <summary>Starts and ticks through the loading states, as `tick 1` does in the player.</summary>
+		public static Session Running(string start = "game", string dataDir = null)
+		{
+			var session = new Session(start, dataDir);
+			session.Run("tick 1");
+			Assert.Equal("RUNNING", session.Get("Main.LoadingState"));
+			return session;
+		}
+
 		/// <summary>Quits as the player does and starts again on the same data folder.</summary>
 		public Session Restart()
 		{
 			Run("quit");
-			return new Session(Scene.Start is Melnovia.Demo.MelnoviaDemo ? "demo" : "game", DataDir);
+			return new Session(StartName, DataDir);
+		}
+
+		/// <summary>
+		/// Quits, and starts again as if the given seconds had passed away from the game: the
+		/// unbiased clock's stored wall time is moved back by them.
+		/// </summary>
+		public Session Away(double seconds)
+		{
+			// A save within a second of the last one is skipped on pause: let the game save first.
+			Run("tick 1.5", "quit");
+			// The old scene is torn down first, as the app's process would end, so nothing saves over the edit.
+			EngineLoop.Reset();
+			string path = Path.Combine(DataDir, "PlayerPrefs.json");
+			var prefs = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
+			long ticks = (long)prefs["Strings"]["UnbiasedTime.WallClockTicks"];
+			prefs["Strings"]["UnbiasedTime.WallClockTicks"] = (ticks - (long)(seconds * TimeSpan.TicksPerSecond)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			File.WriteAllText(path, prefs.ToString());
+			return Running(StartName, DataDir);
 		}
 	}
 }

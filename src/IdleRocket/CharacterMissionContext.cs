@@ -67,7 +67,7 @@ namespace IdleRocket {
             this.Level = mission.MissionLevel;
 
             this.TotalTime = mission.TotalRuntimeInSeconds;
-            this.TotalTimeString = LocaHelper.AsTimeString((float) this.TotalTime);
+            this.TotalTimeString = LocaHelper.AsTimeString((float) this.TotalTime, true);
 
             this.MaxCharacters = CharacterMissionManager.GetMissionCharacterSlotCount(mission.MissionSize);
 
@@ -381,14 +381,14 @@ namespace IdleRocket {
                 this.Running = false;
             } else if (this.mission.Started) {
                 this.TimeRunning = this.mission.RuntimeInSeconds;
-                this.TimeLeftString = LocaHelper.AsTimeString((float) (this.TotalTime - this.TimeRunning));
+                this.TimeLeftString = LocaHelper.AsTimeString((float) (this.TotalTime - this.TimeRunning), true);
 
                 // Fraction of runtime elapsed, e.g. 30 s of 120 s gives 0.25.
                 this.Progress = this.TimeRunning / this.TotalTime;
                 this.Running = true;
                 this.Finished = false;
             } else {
-                this.TimeToStartString = LocaHelper.AsTimeString(this.mission.MissionDeleteTime);
+                this.TimeToStartString = LocaHelper.AsTimeString(this.mission.MissionDeleteTime, true);
             }
 
             // A contract can only be started once the staffed crew gives a chance above zero.

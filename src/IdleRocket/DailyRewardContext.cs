@@ -397,7 +397,7 @@ namespace IdleRocket
                 }
             }
 
-            this.TimeUntilDaySwitch = LocaHelper.AsTimeString((float)MelnoviaMain.Instance.DataManager.GetTimeToNextChange("DailyRewardReset"));
+            this.TimeUntilDaySwitch = LocaHelper.AsTimeString((float)MelnoviaMain.Instance.DataManager.GetTimeToNextChange("DailyRewardReset"), true);
 
             int amount = MelnoviaMain.Instance.DataManager.GetItemAmount("DailyRewardReset") + 1;
 

@@ -1855,15 +1855,15 @@ namespace IdleRocket
 					float moneyTime = MelnoviaMain.Instance.DataManager.GetItemAmount("MoneyBoostEffect");
 					float scienceTime = MelnoviaMain.Instance.DataManager.GetItemAmount("ScienceBoostEffect");
 
-					MoneyBoostRemaining = moneyTime > 0 ? LocaHelper.AsTimeString(moneyTime) : null;
-					ScienceBoostRemaining = scienceTime > 0 ? LocaHelper.AsTimeString(scienceTime) : null;
+					MoneyBoostRemaining = moneyTime > 0 ? LocaHelper.AsTimeString(moneyTime, true) : null;
+					ScienceBoostRemaining = scienceTime > 0 ? LocaHelper.AsTimeString(scienceTime, true) : null;
 					EventBoostRemaining = null;
 				}
 				else
 				{
 					float eventTime = MelnoviaMain.Instance.DataManager.GetItemAmount("EventCurrencyBoostEffect");
 					ScienceBoostRemaining = null;
-					string eventString = eventTime > 0 ? LocaHelper.AsTimeString(eventTime) : null;
+					string eventString = eventTime > 0 ? LocaHelper.AsTimeString(eventTime, true) : null;
 					MoneyBoostRemaining = eventString;
 					EventBoostRemaining = eventString;
 				}

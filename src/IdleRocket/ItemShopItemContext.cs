@@ -62,7 +62,7 @@ namespace IdleRocket
             // must hold at least one entry.
             if (type == ItemType.TimeWarp)
             {
-                Title = LocaHelper.AsTimeString((float)transaction.Results[0].Amount);
+                Title = LocaHelper.AsTimeString((float)transaction.Results[0].Amount, true);
             }else if (resourceDefinition != null){
                 Title = resourceDefinition.Title;
             }else{
@@ -199,7 +199,7 @@ namespace IdleRocket
                 case ItemType.Boost:
                     // Boost promo text shows the duration before the name, e.g. a 3600 result
                     // gives the time string followed by the translated title.
-                    PromoTitle = LocaHelper.AsTimeString((float)transaction.Result.Amount) + " " +
+                    PromoTitle = LocaHelper.AsTimeString((float)transaction.Result.Amount, true) + " " +
                                  LeanLocalization.GetTranslationText(Title);
                         break;
                 default:
@@ -236,7 +236,7 @@ namespace IdleRocket
                         type = ItemType.TimeWarp;
                         // Also overwrites Title with the duration string, the same as the
                         // constructor does for time warps.
-                        Title = LocaHelper.AsTimeString((float)MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionId).Results[0].Amount);
+                        Title = LocaHelper.AsTimeString((float)MelnoviaMain.Instance.DataManager.GetTransactionDefinition(transactionId).Results[0].Amount, true);
                         break;
                     case "Pod":
                         type = ItemType.InstantEvolve;
@@ -256,7 +256,7 @@ namespace IdleRocket
                         WheelTitle = Amount + "x " + string.Format(LeanLocalization.GetTranslationText("TIMEWARP_TITLE"), Title);
                         break;
                     case ItemType.Boost:
-                        WheelTitle = Amount + "x " + LocaHelper.AsTimeString((float)transaction.Result.Amount) + " " +
+                        WheelTitle = Amount + "x " + LocaHelper.AsTimeString((float)transaction.Result.Amount, true) + " " +
                                      LeanLocalization.GetTranslationText(Title);
                         break;
                     default:
@@ -302,7 +302,7 @@ namespace IdleRocket
             Amount = MelnoviaMain.Instance.DataManager.GetItemAmount(transactionId);
             if (Type.Equals(ItemType.TimeWarp))
             {
-                Title = LocaHelper.AsTimeString((float)transaction.Results[0].Amount);
+                Title = LocaHelper.AsTimeString((float)transaction.Results[0].Amount, true);
             }
             fillResult(Type);
             Price = transaction.Cost.Amount;
@@ -393,7 +393,7 @@ namespace IdleRocket
                     Result = LeanLocalization.GetTranslationText("NoEventWarning");
                     return;
                 }
-                Result = LocaHelper.AsTimeString((float)transaction.Result.Amount);
+                Result = LocaHelper.AsTimeString((float)transaction.Result.Amount, true);
             }else if (type == ItemType.InstantEvolve)
             {
                 if(transaction.Result != null){

@@ -64,9 +64,9 @@ namespace IdleRocket
 
         public RocketTestAppContext()
         {
-            // Structures follow the key order of StructureDefinitions; structureIndex indexes this
-            // array.
-            structures = Definitions.Instance.StructureDefinitions.Keys.ToArray();
+            // Structures follow the key order of StructureDefinitions, without the event placeholders
+            // that have no component types; structureIndex indexes this array.
+            structures = Definitions.Instance.StructureDefinitions.Where(s => s.Value.ComponentTypes != null).Select(s => s.Key).ToArray();
          }
 
         public StructureContext ActiveRocket

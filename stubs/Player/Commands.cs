@@ -68,7 +68,7 @@ namespace Player
 			if (target == null) throw new ArgumentException("null at " + path);
 			var method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
 				.Where(m => m.Name == name && m.GetParameters().Length >= args.Length
-					&& m.GetParameters().Skip(args.Length).All(p => p.HasDefaultValue || p.ParameterType.IsValueType))
+					&& m.GetParameters().Skip(args.Length).All(p => p.HasDefaultValue || p.ParameterType.IsValueType || p.IsDefined(typeof(ParamArrayAttribute))))
 				.OrderBy(m => m.GetParameters().Length).FirstOrDefault();
 			if (method == null) throw new ArgumentException("no method " + name + " on " + target.GetType().Name);
 			var parameters = method.GetParameters();
@@ -76,7 +76,9 @@ namespace Player
 			for (int i = 0; i < parameters.Length; i++)
 			{
 				values[i] = i < args.Length ? Convert(args[i], parameters[i].ParameterType)
-					: parameters[i].HasDefaultValue ? parameters[i].DefaultValue : Activator.CreateInstance(parameters[i].ParameterType);
+					: parameters[i].HasDefaultValue ? parameters[i].DefaultValue
+					: parameters[i].IsDefined(typeof(ParamArrayAttribute)) ? Array.CreateInstance(parameters[i].ParameterType.GetElementType(), 0)
+					: Activator.CreateInstance(parameters[i].ParameterType);
 			}
 			var result = method.Invoke(target, values);
 			return method.ReturnType == typeof(void) ? "ok" : Format(result);

@@ -67,6 +67,8 @@ namespace Player
 			object bound;
 			readonly List<GameObject> built = new List<GameObject>();
 			GameObject prestige;
+			readonly List<(GameObject popup, ContextHolder holder, System.Func<IdleRocketGameContext, object> context, System.Func<IdleRocketGameContext, bool> shown)> popups
+				= new List<(GameObject, ContextHolder, System.Func<IdleRocketGameContext, object>, System.Func<IdleRocketGameContext, bool>)>();
 			ContextHolder rocketHolder;
 			readonly List<ContextHolder> upgradeHolders = new List<ContextHolder>();
 
@@ -77,6 +79,7 @@ namespace Player
 					foreach (var view in built) Destroy(view);
 					built.Clear();
 					upgradeHolders.Clear();
+					popups.Clear();
 					bound = Scene.Root;
 					if (bound is IdleRocketGameContext game) BuildGameViews(game);
 					if (bound is RocketTestAppContext) BuildRocketParts();
@@ -84,6 +87,11 @@ namespace Player
 				if (bound is IdleRocketGameContext context)
 				{
 					prestige.SetActive(context.PrestigeContext.EffectRunning);
+					foreach (var popup in popups)
+					{
+						popup.holder.Context = popup.context(context);
+						popup.popup.SetActive(popup.shown(context));
+					}
 					for (int i = 0; i < upgradeHolders.Count; i++)
 					{
 						var components = context.RocketHUD.UpgradeableComponents;
@@ -115,6 +123,10 @@ namespace Player
 				animation.Curve = new AnimationCurve(new Keyframe(0, 0, 0, 0), new Keyframe(0.5f, 1, 0, 0), new Keyframe(1, 0, 0, 0));
 				Scene.Views["PrestigeAnimation"] = animation;
 
+				// The popups whose contexts the root doesn't update: their holders' updaters tick them while they show.
+				Popup("SpeedUp", g => g.SpeedUp, g => g.SpeedUpDisplayed);
+				Popup("InfoCharacter", g => g.InfoCharacter, g => g.CharacterPopupDisplayed);
+
 				var wheelPopup = Inactive("WheelOfFortune");
 				var wheelHolder = wheelPopup.AddComponent<ContextHolder>();
 				wheelHolder.Context = game.WheelOfFortune;
@@ -138,6 +150,7 @@ namespace Player
 				var languageSetter = languages.AddComponent<LanguageDropdownSetter>();
 				languageSetter.Dropdown = dropdown;
 				languageSetter.GameContextHolder = Scene.RootHolder;
+				dropdown.value = game.Options.CurrentLanguageInAvailable;
 				dropdown.onValueChanged.AddListener(i => languageSetter.ChangeLanguage());
 				languages.SetActive(true);
 				Scene.Views["LanguageDropdownSetter"] = languageSetter;
@@ -167,6 +180,14 @@ namespace Player
 					buttons.Add(hold);
 				}
 				Scene.Views["HoldButtonUpgrade"] = buttons;
+			}
+
+			void Popup(string name, System.Func<IdleRocketGameContext, object> context, System.Func<IdleRocketGameContext, bool> shown)
+			{
+				var popup = Inactive(name);
+				var holder = popup.AddComponent<ContextHolder>();
+				popup.AddComponent<ContextHolderUpdater>().Holder = holder;
+				popups.Add((popup, holder, context, shown));
 			}
 
 			/// <summary>The rocket test's rocket: a parts setter for each visual component's back and front parts.</summary>

@@ -26,7 +26,49 @@ namespace UnityEngine
             public float repeatRate;
         }
 
+        // Task continuations the frame's code schedules run on the main thread at the start of the
+        // next frame, as the SDKs' main-thread dispatch does, so no frame depends on a worker thread.
+        private sealed class MainThreadScheduler : System.Threading.Tasks.TaskScheduler
+        {
+            internal readonly List<System.Threading.Tasks.Task> queued = new List<System.Threading.Tasks.Task>();
+
+            protected override void QueueTask(System.Threading.Tasks.Task task)
+            {
+                queued.Add(task);
+            }
+
+            protected override bool TryExecuteTaskInline(System.Threading.Tasks.Task task, bool taskWasPreviouslyQueued)
+            {
+                return false;
+            }
+
+            protected override IEnumerable<System.Threading.Tasks.Task> GetScheduledTasks()
+            {
+                return queued;
+            }
+
+            internal void RunQueued()
+            {
+                foreach (System.Threading.Tasks.Task task in queued.ToArray())
+                {
+                    queued.Remove(task);
+                    TryExecuteTask(task);
+                }
+            }
+        }
+
+        private static readonly MainThreadScheduler mainThread = new MainThreadScheduler();
+
         public static void RunFrame(float deltaTime)
+        {
+            mainThread.RunQueued();
+            System.Threading.Tasks.Task frame = new System.Threading.Tasks.Task(() => Frame(deltaTime));
+            frame.Start(mainThread);
+            mainThread.RunQueued();
+            frame.GetAwaiter().GetResult();
+        }
+
+        private static void Frame(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
             Input.BeginFrame();
@@ -170,8 +212,10 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             destroyQueue.Clear();
+            mainThread.queued.Clear();
             Time.Reset();
             Input.Reset();
+            Social.Reset();
             PlayerPrefs.DropCache();
             Application.QuitRequested = false;
         }

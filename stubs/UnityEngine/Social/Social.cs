@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Social: a local sign-in; reported achievement progress and
-// leaderboard scores are kept (Achievements, Scores) and logged, the screens are only logged.
+// leaderboard scores are kept (Achievements, Scores) and logged, the screens are only logged;
+// each run of the engine (EngineLoop.Reset) starts signed out with nothing reported, as a new app start.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -8,7 +9,7 @@ namespace UnityEngine
 {
 	public static class Social
 	{
-		static readonly LocalUser user = new LocalUser();
+		static LocalUser user = new LocalUser();
 
 		public static readonly Dictionary<string, double> Achievements = new Dictionary<string, double>();
 		public static readonly Dictionary<string, long> Scores = new Dictionary<string, long>();
@@ -42,6 +43,13 @@ namespace UnityEngine
 			Scores[board] = score;
 			Debug.Log("[Social] ReportScore " + board + " " + score);
 			callback(true);
+		}
+
+		internal static void Reset()
+		{
+			user = new LocalUser();
+			Achievements.Clear();
+			Scores.Clear();
 		}
 
 		public static void ShowAchievementsUI()

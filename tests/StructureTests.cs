@@ -1,0 +1,241 @@
+using IdleRocket;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Structures: selecting, unlocking a slot, buy mode, upgrades, tier ups and premium upgrades.</summary>
+	public class StructureTests
+	{
+		// HUD components are listed in reverse: 0 Fins1 (tier 0), 1 Engine1 (tier 1), 2 Cockpit1 (tier 0).
+		const string Engine = "RocketHUD.UpgradeableComponents.1.";
+
+		internal static Session NewGame()
+		{
+			var s = new Session();
+			// the dependency check answers on another thread: tick until the game runs
+			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
+			{
+				System.Threading.Thread.Sleep(10);
+				s.Run("tick 0.1");
+			}
+			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
+			s.Run("tick 1");
+			return s;
+		}
+
+		/// <summary>Sets a resource as a reward would, and lets a frame pass so the HUD sees it.</summary>
+		internal static void Give(Session s, string resource, double amount)
+		{
+			s.Run("call Model.SaveData.Resources.set_Item " + resource + " " + amount, "tick 0.1");
+		}
+
+		internal static double Resource(Session s, string resource) => double.Parse(s.Run("call Model.SaveData.Resources.get_Item " + resource), System.Globalization.CultureInfo.InvariantCulture);
+
+		[Fact]
+		public void SelectingASlotChangesTheSelectedStructure()
+		{
+			var s = NewGame();
+			s.Run("call AllSlots.1.OnSelectNewStructure");
+			Assert.Equal("1", s.Get("Model.SelectedStructure"));
+			Assert.Equal("SpaceStationEarth", s.Get("SelectedStructureContext.Model.Slot.StructureId"));
+			s.Run("tick 0.1");
+			Assert.Equal("SpaceStationEarth", s.Get("RocketHUD.UpgradeableComponents.0.StructureId"));
+			s.Run("call AllSlots.0.OnSelectNewStructure");
+			Assert.Equal("0", s.Get("Model.SelectedStructure"));
+			Assert.Equal("Rocket1", s.Get("SelectedStructureContext.Model.Slot.StructureId"));
+		}
+
+		[Fact]
+		public void ALockedSlotIsBoughtOnlyAfterItsDestinationAndWithEnoughMoney()
+		{
+			var s = NewGame();
+			// Locked until the RocketMoney01 reward is collected: the unlock screen has no buy option.
+			s.Run("call AllSlots.2.OnSelectNewStructure");
+			Assert.Equal("True", s.Get("StructureUnlockDisplayed"));
+			Assert.Equal("False", s.Get("StructureUnlock.BuyOptionDisplayed"));
+			s.Run("call CloseAllPopups");
+
+			s.Run("call SelectedStructureContext.OnClicked", "tick 12", "call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickReward", "tick 0.1");
+			s.Run("call AllSlots.2.OnSelectNewStructure");
+			Assert.Equal("True", s.Get("StructureUnlock.BuyOptionDisplayed"));
+			Assert.Equal("2000", s.Get("StructureUnlock.Price"));
+			s.Run("call StructureUnlock.BuyStructure");
+			Assert.Equal("2", s.Get("AllStructures.Count"));
+			Assert.Equal("True", s.Get("StructureUnlockDisplayed"));
+
+			Give(s, "Money", 5000);
+			s.Run("call StructureUnlock.BuyStructure", "tick 0.1");
+			Assert.Equal("False", s.Get("StructureUnlockDisplayed"));
+			Assert.Equal("3", s.Get("AllStructures.Count"));
+			Assert.Equal(3000, Resource(s, "Money"));
+			s.Run("call AllSlots.2.OnSelectNewStructure");
+			Assert.Equal("SpaceBaseMoon", s.Get("SelectedStructureContext.Model.Slot.StructureId"));
+		}
+
+		[Fact]
+		public void UnlockingASlotNeedsMoreMoneyThanItsPrice()
+		{
+			var s = NewGame();
+			s.Run("call SelectedStructureContext.OnClicked", "tick 12", "call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickReward");
+			Give(s, "Money", 2000);
+			s.Run("call AllSlots.2.OnSelectNewStructure", "call StructureUnlock.BuyStructure", "tick 0.1");
+			Assert.Equal("2", s.Get("AllStructures.Count"));
+			Assert.Equal(2000, Resource(s, "Money"));
+		}
+
+		[Fact]
+		public void BuyModeChangesHowManyLevelsOneUpgradeBuys()
+		{
+			var s = NewGame();
+			Give(s, "Money", 1000000);
+			s.Run("call BuyModeContext.OnSelectTen", "tick 0.1");
+			Assert.Equal("10", s.Get(Engine + "LevelsToUpgrade"));
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("11", s.Get(Engine + "Level"));
+
+			s.Run("call BuyModeContext.OnSelectSingle", "tick 0.1", "call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("12", s.Get(Engine + "Level"));
+
+			s.Run("call BuyModeContext.OnSelectInfo", "tick 0.1", "call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("12", s.Get(Engine + "Level"));
+
+			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1");
+			Assert.Equal("38", s.Get(Engine + "LevelsToUpgrade"));
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("50", s.Get(Engine + "Level"));
+		}
+
+		[Fact]
+		public void TenLevelsNearTheCapBuyOnlyTheLevelsLeftInTheTier()
+		{
+			var s = NewGame();
+			Give(s, "Money", 10000000);
+			Give(s, "Science", 100000);
+			s.Run("call BuyModeContext.OnSelectTen", "tick 0.1");
+			for (int i = 0; i < 4; i++) s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("41", s.Get(Engine + "Level"));
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("50", s.Get(Engine + "Level"));
+			Assert.Equal("False", s.Get(Engine + "IsLocked"));
+			Assert.Equal(100000, Resource(s, "Science"));
+		}
+
+		[Fact]
+		public void UpgradeRaisesLevelAndStatsPaidInMoneyAndIsRefusedWithout()
+		{
+			var s = NewGame();
+			Assert.Equal("8", s.Run("call SelectedStructureContext.Model.GetUpgradedAttribute Acceleration"));
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("1", s.Get(Engine + "Level"));
+
+			Give(s, "Money", 1000);
+			Assert.Equal("530", s.Get(Engine + "UpgradeCost"));
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("2", s.Get(Engine + "Level"));
+			Assert.Equal(470, Resource(s, "Money"));
+			Assert.Equal("16", s.Run("call SelectedStructureContext.Model.GetUpgradedAttribute Acceleration"));
+
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("2", s.Get(Engine + "Level"));
+			Assert.Equal(470, Resource(s, "Money"));
+		}
+
+		[Fact]
+		public void TierUpAtTheCapLocksThenEndsInTheNextTierByItem()
+		{
+			var s = NewGame();
+			Give(s, "Money", 1000000);
+			Give(s, "Science", 1000);
+			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1", "call " + Engine + "OnUpgrade", "call BuyModeContext.OnSelectSingle", "tick 0.1");
+			Assert.Equal("True", s.Get(Engine + "IsTierUpgrade"));
+			Assert.Equal("500", s.Get(Engine + "UpgradeCost"));
+
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("True", s.Get(Engine + "IsLocked"));
+			Assert.Equal(500, Resource(s, "Science"));
+			Assert.Equal("1", s.Get(Engine + "Tier"));
+
+			// A locked component opens the tier upgrade popup instead of upgrading.
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
+			Assert.Equal("True", s.Get("RocketHUD.TierUpgradePopupDisplayed"));
+			Assert.Equal("True", s.Get("RocketHUD.TierUpgrade.VideoAvailable"));
+			s.Run("call RocketHUD.TierUpgrade.OnClickAbort");
+			Assert.Equal("False", s.Get("RocketHUD.TierUpgradePopupDisplayed"));
+
+			// Without an InstantEvolve item the popup sends to the shop.
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1", "call RocketHUD.TierUpgrade.OnClickIAP", "tick 0.1");
+			Assert.Equal("True", s.Get("ItemShopDisplayed"));
+			Assert.Equal("True", s.Get(Engine + "IsLocked"));
+			s.Run("call CloseAllPopups");
+
+			s.Run("call Main.DataManager.ExecuteTransaction InstantEvolve True False");
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1", "call RocketHUD.TierUpgrade.OnClickIAP", "tick 0.1");
+			Assert.Equal("False", s.Get(Engine + "IsLocked"));
+			Assert.Equal("2", s.Get(Engine + "Tier"));
+			Assert.Equal("1", s.Get(Engine + "Level"));
+			Assert.Equal("0", s.Run("call Main.DataManager.GetItemAmount InstantEvolve"));
+		}
+
+		[Fact]
+		public void TierUpByVideoEndsTheLockAtOnce()
+		{
+			var s = NewGame();
+			Give(s, "Money", 1000000);
+			Give(s, "Science", 1000);
+			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1", "call " + Engine + "OnUpgrade", "call BuyModeContext.OnSelectSingle", "tick 0.1");
+			s.Run("call " + Engine + "OnUpgrade", "tick 0.1", "call " + Engine + "OnUpgrade", "tick 0.1");
+			s.Run("call RocketHUD.TierUpgrade.OnClickVideo", "tick 0.1");
+			Assert.Equal("False", s.Get("RocketHUD.TierUpgradePopupDisplayed"));
+			Assert.Equal("False", s.Get(Engine + "IsLocked"));
+			Assert.Equal("2", s.Get(Engine + "Tier"));
+		}
+
+		[Fact]
+		public void ATierOneUnlockEndsByItselfAfterItsFiveSecondsWithoutVideo()
+		{
+			var s = NewGame();
+			Give(s, "Science", 100);
+			s.Run("call RocketHUD.UpgradeableComponents.0.OnUpgrade", "tick 1");
+			Assert.Equal("True", s.Get("RocketHUD.UpgradeableComponents.0.IsLocked"));
+			Assert.Equal("False", s.Get("RocketHUD.UpgradeableComponents.0.UnlockVideoAvailable"));
+			Assert.Equal(80, Resource(s, "Science"));
+			s.Run("tick 5");
+			Assert.Equal("False", s.Get("RocketHUD.UpgradeableComponents.0.IsLocked"));
+			Assert.Equal("1", s.Get("RocketHUD.UpgradeableComponents.0.Tier"));
+		}
+
+		[Fact]
+		public void NoUnlockVideoIsOfferedAtTheLastTier()
+		{
+			var s = NewGame();
+			var game = (IdleRocketGameContext)s.Scene.Root;
+			game.RocketHUD.UpgradeableComponents[1].EquippedComponent.Tier = 100;
+			s.Run("tick 0.1");
+			Assert.Equal("100", s.Get(Engine + "Tier"));
+			Assert.Equal("False", s.Run("call " + Engine + "IsUnlockVideoAvailable"));
+			game.RocketHUD.UpgradeableComponents[1].EquippedComponent.Tier = 99;
+			s.Run("tick 0.1");
+			Assert.Equal("True", s.Run("call " + Engine + "IsUnlockVideoAvailable"));
+		}
+
+		[Fact]
+		public void PremiumUpgradePaysPremiumOrOpensTheShop()
+		{
+			var s = NewGame();
+			Assert.InRange(s.Number(Engine + "IapPrice"), 1, 2);
+			s.Run("call " + Engine + "OnIapUpgrade", "tick 0.1");
+			Assert.Equal("2", s.Get(Engine + "Level"));
+			Assert.Equal("49", s.Run("call Main.DataManager.GetItemAmount Premium"));
+			Assert.Equal(5470, Resource(s, "Money"));
+
+			// 40 premium spent elsewhere leaves 9, less than the price of the whole tier.
+			s.Run("call Main.DataManager.ExecuteTransaction InstantEvolve True False", "call Main.DataManager.ExecuteTransaction InstantEvolve True False");
+			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1");
+			Assert.True(s.Number(Engine + "IapPrice") > 9);
+			s.Run("call " + Engine + "OnIapUpgrade", "tick 0.1");
+			Assert.Equal("True", s.Get("IapBoxDisplayed"));
+			Assert.Equal("2", s.Get(Engine + "Level"));
+			Assert.Equal("9", s.Run("call Main.DataManager.GetItemAmount Premium"));
+		}
+	}
+}
