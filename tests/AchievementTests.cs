@@ -12,40 +12,21 @@ namespace Game.Tests
 		const string MaxMoney = "AchievementOverview.ResourceAchievements.0.";
 		const string RocketTier = "AchievementOverview.ComponentTierAchievements.0.";
 
-		internal static Session NewGame()
-		{
-			var s = new Session();
-			// the dependency check answers on another thread: tick until the game runs
-			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s.Run("tick 0.1");
-			}
-			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
-			s.Run("tick 0.5");
-			return s;
-		}
-
-		static void GiveMoney(Session s, double amount)
-		{
-			s.Run("call Model.SaveData.Resources.set_Item Money " + amount, "tick 0.1");
-		}
-
 		[Fact]
 		public void AMoneyThresholdRaisesTheAchievementAndItsBonusAndIsReportedToSignIn()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Options.AuthProviders.0.OnSignIn");
 			Assert.Equal("0", s.Get(MaxMoney + "AchievementLevel"));
 
-			GiveMoney(s, 5000);
+			s.Give("Money", 5000);
 			Assert.Equal("1", s.Get(MaxMoney + "AchievementLevel"));
 			Assert.Equal("- I", s.Get(MaxMoney + "AchievementLevelText"));
 			Assert.Equal("UI-AchievementMaxMoney1", s.Get(MaxMoney + "Icon"));
 			Assert.Equal(1.05, s.Number("MoneyIncomeAchievementsMultiplier"), 6);
 			Assert.Equal(100, Social.Achievements["ach_money_1"]);
 
-			GiveMoney(s, 200000);
+			s.Give("Money", 200000);
 			Assert.Equal("2", s.Get(MaxMoney + "AchievementLevel"));
 			Assert.Equal(1.1, s.Number("MoneyIncomeAchievementsMultiplier"), 6);
 			Assert.True(Social.Achievements.ContainsKey("ach_money_2"));
@@ -59,8 +40,8 @@ namespace Game.Tests
 		[Fact]
 		public void ProgressMadeSignedOutIsKeptAndReportedOnSignIn()
 		{
-			var s = NewGame();
-			GiveMoney(s, 5000);
+			var s = Session.Running();
+			s.Give("Money", 5000);
 			Assert.Equal("1", s.Get(MaxMoney + "AchievementLevel"));
 			Assert.Empty(Social.Achievements);
 
@@ -73,7 +54,7 @@ namespace Game.Tests
 		[Fact]
 		public void OpeningThePlatformScreensSignsInFirst()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call AchievementOverview.AuthProviderAchievements.0.OpenSocialLeaderboards", "tick 0.1");
 			Assert.Equal("True", s.Get("AchievementOverview.AuthProviderAchievements.0.SignedIn"));
 			Assert.Equal("True", s.Get("Options.SignedIn"));
@@ -84,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheTierAchievementFollowsTheLowestComponentTier()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Model.SaveData.Resources.set_Item Money 10000000", "call Model.SaveData.Resources.set_Item Science 10000000", "tick 0.1");
 			// HUD row 0 is the fins, row 2 the cockpit, both at tier 0; the engine is at tier 1.
 			s.Run("call RocketHUD.UpgradeableComponents.0.OnUpgrade", "tick 6");

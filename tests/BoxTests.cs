@@ -1,5 +1,4 @@
 using Xunit;
-using static Game.Tests.ShopTests;
 
 namespace Game.Tests
 {
@@ -11,10 +10,10 @@ namespace Game.Tests
 		[Fact]
 		public void OpeningAPodRollsItsRewardsShowsThemAndIsRefusedWithoutAPod()
 		{
-			var s = NewGame();
-			int xp = Item(s, "XP");
+			var s = Session.Running();
+			int xp = s.Item("XP");
 			s.Run("call ItemShop.AllPodsBuy.0.OpenContainer");
-			Assert.Equal(0, Item(s, "LootToken1"));
+			Assert.Equal(0, s.Item("LootToken1"));
 			Assert.Equal("True", s.Get("CharacterUnlocked"));
 			Assert.Equal("2", s.Get("Unlocks.Unlocks.Count"));
 			// first a crew member (10 of one, by rarity tag), then XP or premium
@@ -24,49 +23,49 @@ namespace Game.Tests
 			Assert.Contains(s.Get("Unlocks.Unlocks.0.Rarity"), new[] { "Common", "Uncommon", "Rare" });
 			string second = s.Get("Unlocks.Unlocks.1.Icon");
 			Assert.Contains(second, new[] { "UI-ResourceExperience", "UI-ResourceStardust" });
-			if (second == "UI-ResourceExperience") Assert.Equal(xp + int.Parse(s.Get("Unlocks.Unlocks.1.Amount")), Item(s, "XP"));
-			else Assert.Equal(55, Item(s, "Premium"));
+			if (second == "UI-ResourceExperience") Assert.Equal(xp + int.Parse(s.Get("Unlocks.Unlocks.1.Amount")), s.Item("XP"));
+			else Assert.Equal(55, s.Item("Premium"));
 
 			s.Run("call Unlocks.OnClick");
 			Assert.Equal("False", s.Get("CharacterUnlocked"));
 
 			// no pod left: nothing is rolled and nothing shows
-			int xpNow = Item(s, "XP");
+			int xpNow = s.Item("XP");
 			s.Run("call ItemShop.AllPodsBuy.0.OpenContainer");
 			Assert.Equal("False", s.Get("CharacterUnlocked"));
-			Assert.Equal(xpNow, Item(s, "XP"));
-			Assert.Equal(0, Item(s, "LootToken1"));
+			Assert.Equal(xpNow, s.Item("XP"));
+			Assert.Equal(0, s.Item("LootToken1"));
 		}
 
 		[Fact]
 		public void BuyingPodsPaysPremiumAndTwelveAreRefusedWithTooLittle()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleItemShop", "call ItemShop.AllPodsBuy.0.Buy1");
 			Assert.Equal("True", s.Get("ItemShop.ConfirmationDisplayed"));
 			Assert.Equal("30", s.Get("ItemShop.Confirmation.Price"));
 			s.Run("call ItemShop.Confirmation.OnClickBuy", "tick 0.1");
 			Assert.Equal("False", s.Get("ItemShop.ConfirmationDisplayed"));
-			Assert.Equal(20, Item(s, "Premium"));
-			Assert.Equal(2, Item(s, "LootToken1"));
+			Assert.Equal(20, s.Item("Premium"));
+			Assert.Equal(2, s.Item("LootToken1"));
 			Assert.Equal("2", s.Get("ItemShop.AllPodsBuy.0.Amount"));
 
 			s.Run("call ItemShop.AllPodsBuy.0.Buy12");
 			Assert.Equal("False", s.Get("ItemShop.ConfirmationDisplayed"));
 			Assert.Equal("True", s.Get("IapBoxDisplayed"));
 			Assert.Equal("300", s.Get("IapBox.NeededAmount"));
-			Assert.Equal(2, Item(s, "LootToken1"));
+			Assert.Equal(2, s.Item("LootToken1"));
 		}
 
 		[Fact]
 		public void AnInventoryPodOpensFromItsConfirmationAndTheDialogStaysWithoutOne()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleInventory", "tick 0.1");
 			Assert.Equal("LootToken1", s.Get("ItemShop.AllPodsOpen.0.BoxType"));
 			Assert.Equal("1", s.Get("ItemShop.AllPodsOpen.0.Amount"));
 			s.Run("call ItemShop.AllPodsOpen.0.OpenConfirmation", "call ItemShop.Confirmation.OnClickUse");
-			Assert.Equal(0, Item(s, "LootToken1"));
+			Assert.Equal(0, s.Item("LootToken1"));
 			Assert.Equal("2", s.Get("Unlocks.Unlocks.Count"));
 			Assert.Equal("False", s.Get("ItemShop.ConfirmationDisplayed"));
 			s.Run("call Unlocks.OnClick");
@@ -79,7 +78,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheTutorialPodTakesTheFirstInventorySlotAndUnlocksItsNewCrewMember()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Main.DataManager.ExecuteTransaction MissionTutorial", "call ToggleInventory", "tick 0.1");
 			Assert.Equal("LootTokenTutorial", s.Get("ItemShop.AllPodsOpen.0.BoxType"));
 			// its count includes the LootToken1 held
@@ -89,9 +88,9 @@ namespace Game.Tests
 			Assert.Equal("1", s.Get("Unlocks.Unlocks.Count"));
 			Assert.Equal("Character-Human01", s.Get("Unlocks.Unlocks.0.Icon"));
 			Assert.Equal("True", s.Get("Unlocks.Unlocks.0.NewUnlock"));
-			Assert.Equal(9, Item(s, "Human01"));
-			Assert.Equal(0, Item(s, "LootTokenTutorial"));
-			Assert.Equal(1, Item(s, "LootToken1"));
+			Assert.Equal(9, s.Item("Human01"));
+			Assert.Equal(0, s.Item("LootTokenTutorial"));
+			Assert.Equal(1, s.Item("LootToken1"));
 			// the slot turns back to the regular pod
 			Assert.Equal("LootToken1", s.Get("ItemShop.AllPodsOpen.0.BoxType"));
 		}

@@ -14,20 +14,6 @@ namespace Game.Tests
 		const string Eli = "CharacterOverview.AllCharacters.6";
 		const string Acrobat = "CharacterOverview.AllCharacters.7";
 
-		internal static Session NewGame(string dataDir = null)
-		{
-			var s = new Session("game", dataDir);
-			// the dependency check answers on another thread: tick until the game runs
-			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s.Run("tick 0.1");
-			}
-			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
-			s.Run("tick 0.5");
-			return s;
-		}
-
 		static void OpenInfo(Session s, string character)
 		{
 			s.Run("call ToggleCharacterOverview", "tick 0.1", "call " + character + ".OnClickIcon");
@@ -36,7 +22,7 @@ namespace Game.Tests
 		[Fact]
 		public void AssigningCrewLaunchesTheRocketAndUnassigningEmptiesTheSlot()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection");
 			Assert.Equal("True", s.Get("RocketHUD.CrewSelectionDisplayed"));
 
@@ -60,7 +46,7 @@ namespace Game.Tests
 		[Fact]
 		public void WithoutCrewTheRocketStaysOnTheGround()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("tick 10");
 			Assert.Equal(0, s.Number("Money"));
 		}
@@ -68,7 +54,7 @@ namespace Game.Tests
 		[Fact]
 		public void ALockedCrewSlotShowsItsUnlockLevelInsteadOfTheSelection()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("False", s.Get("RocketHUD.AssignedCrew.1.Unlocked"));
 			s.Run("call RocketHUD.AssignedCrew.1.OnCrewSelection");
 			Assert.Equal("False", s.Get("RocketHUD.CrewSelectionDisplayed"));
@@ -79,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void PickingAnotherCharacterSwapsTheSlotAndTheCrewIsKeptOverARestart()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection", "call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick", "tick 0.1");
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection");
 			Assert.Equal("Dana", s.Get("RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.CharacterName"));
@@ -91,8 +77,8 @@ namespace Game.Tests
 			Assert.Equal("11", s.Get("Model.Characters.UnassignedCount"));
 			Assert.Equal("None", s.Get("Model.Characters.AllCharacters.1.AssignedStructure"));
 
-			s.Run("tick 2", "quit");
-			var s2 = NewGame(s.DataDir);
+			s.Run("tick 2");
+			var s2 = s.Restart();
 			Assert.Equal(other, s2.Get("RocketHUD.AssignedCrew.0.CharacterName"));
 			Assert.Equal("None", s2.Get("Model.Characters.AllCharacters.1.AssignedStructure"));
 		}
@@ -100,7 +86,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheCharacterOverviewShowsOneTabAtATime()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleCharacterOverview", "tick 0.1");
 			Assert.Equal("True", s.Get("ShowCharacterOverview"));
 			Assert.Equal("True", s.Get("CharacterOverview.ShowCrew"));
@@ -123,7 +109,7 @@ namespace Game.Tests
 		[Fact]
 		public void MissionsStayLockedWithoutTheMoonBase()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleCharacterOverview", "call CharacterOverview.ToggleMissionOverview");
 			Assert.Equal("False", s.Get("CharacterOverview.MissionOverviewDisplayed"));
 			Assert.Equal("True", s.Get("CharacterOverview.ShowCrew"));
@@ -133,7 +119,7 @@ namespace Game.Tests
 		[Fact]
 		public void TrainingSpendsTheCharactersXpAndRaisesItsLevelForGood()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			OpenInfo(s, Dana);
 			Assert.Equal("True", s.Get("CharacterPopupDisplayed"));
 			Assert.Equal("Dana", s.Get("InfoCharacter.CharacterName"));
@@ -144,8 +130,8 @@ namespace Game.Tests
 			Assert.Equal("10", s.Get("CharacterOverview.Experience"));
 
 			// the training's own save must be done before quitting (a pause within 1 s of it skips)
-			s.Run("tick 2", "quit");
-			var s2 = NewGame(s.DataDir);
+			s.Run("tick 2");
+			var s2 = s.Restart();
 			s2.Run("call ToggleCharacterOverview", "tick 0.1");
 			Assert.Equal("2", s2.Get(Dana + ".Level"));
 			Assert.Equal("10", s2.Get("CharacterOverview.Experience"));
@@ -154,7 +140,7 @@ namespace Game.Tests
 		[Fact]
 		public void TrainingIsRefusedWhenTheXpDoesNotCoverTheNextLevel()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			OpenInfo(s, Dana);
 			s.Run("call InfoCharacter.OnLevelUp", "call ToggleCharacterInfo", "call " + Eli + ".OnClickIcon");
 			Assert.Equal("False", s.Get("InfoCharacter.CanUpgrade"));
@@ -167,7 +153,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheSetPopupShowsTheChosenSetWithItsTier()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call OpenCharacterSetPopup 0");
 			Assert.Equal("True", s.Get("CharacterSetPopupDisplayed"));
 			Assert.Equal("1", s.Get("SetPopup.CharacterSets.SelectableObjects.Count"));
@@ -190,7 +176,7 @@ namespace Game.Tests
 		[Fact]
 		public void UnlockingTheLastMemberRaisesTheSetToGoldAndItsBoost()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("1.1", s.Run("call Model.Characters.GetCharacterSetInfluenceForResource Acceleration"));
 			// the Stratosphere reward brings Human01, the set's fourth member
 			s.Run("call Model.ApplyReward RocketMoney02", "call OpenCharacterSetPopup 0");
@@ -205,7 +191,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASetIndexPastTheEndShowsTheLastSetAndTheCollectionShowsThemAll()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call OpenCharacterSetPopup 9");
 			Assert.Equal("SetMoonCrew", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Id"));
 
@@ -216,7 +202,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnArtefactIsEquippedFromTheSelectionAndTwoMergeIntoTheNextLevel()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			// Artefacts come from mission bonuses; the model gives three as a mission would.
 			s.Run("call Model.Artefacts.AddArtefact Artefact1 3");
 			OpenInfo(s, Dana);
@@ -249,7 +235,7 @@ namespace Game.Tests
 		[Fact]
 		public void MergingIsRefusedWithFewerThanTwoCopies()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Model.Artefacts.AddArtefact Artefact1 1");
 			OpenInfo(s, Dana);
 			s.Run("call InfoCharacter.OnClickReplaceArtefact", "call ArtefactSelection.PageSelection.SelectableObjects.0.OnClickIcon");
@@ -264,7 +250,7 @@ namespace Game.Tests
 		[Fact]
 		public void OnlyArtefactsBoostingTheCharactersSkillsAreOffered()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Model.Artefacts.AddArtefact Artefact1 1", "call Model.Artefacts.AddArtefact Artefact2 1");
 			OpenInfo(s, Acrobat);
 			Assert.Equal("False", s.Get("InfoCharacter.ArtefactButtonActive"));
@@ -277,7 +263,7 @@ namespace Game.Tests
 		[Fact]
 		public void ASkillAndAnItemOpenAndCloseTheirTooltips()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			OpenInfo(s, Dana);
 			s.Run("call InfoCharacter.Skills.0.OnClick");
 			Assert.Equal("True", s.Get("SkillToolTipDisplayed"));

@@ -8,27 +8,12 @@ namespace Game.Tests
 	/// </summary>
 	public class DemoTests
 	{
-		static Session Start(string dataDir = null)
-		{
-			var s = new Session("demo", dataDir);
-			// the dependency check answers on another thread: tick until the game runs
-			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s.Run("tick 0.1");
-			}
-			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
-			return s;
-		}
-
-		static int Amount(Session s, string item) => int.Parse(s.Run("call Main.DataManager.GetItemAmount " + item));
-
 		// === the jobs, as the player plays them
 
 		[Fact]
 		public void FactoryUpgradesCostMoneyRaiseIncomeAndAreBlockedWithoutMoney()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			double money = s.Number("CurrentMoney");
 			s.Run("call Factories.0.OnUpgrade", "call Factories.0.OnUpgrade", "tick 0.1");
 			Assert.Equal(money - 10 - 11, s.Number("CurrentMoney"), 0);
@@ -46,7 +31,7 @@ namespace Game.Tests
 		[Fact]
 		public void PremiumItemsAreBoughtAndUsedAndRefusedWithoutPremium()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call PremiumItems.0.OnBuyItem", "call PremiumItems.2.OnBuyItemX3", "tick 0.1");
 			Assert.Equal(50 - 5 - 3 * 3, s.Number("PremiumCurrency"));
 			Assert.Equal("1", s.Get("PremiumItems.0.ItemCount"));
@@ -68,7 +53,7 @@ namespace Game.Tests
 		[Fact]
 		public void ProgressLevelGrantsEachRewardLevelOnceThenNothing()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			Assert.Equal("1", s.Get("NextLevelUnlock"));
 			s.Run("call OnProgressLevel", "tick 0.1");
 			Assert.Equal("2", s.Get("NextLevelUnlock"));
@@ -83,23 +68,23 @@ namespace Game.Tests
 		[Fact]
 		public void VideoBoostRunsTheBoostAndCountsTheVideoWhileFreeBoostsLast()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			Assert.Equal("2", s.Get("FreeBoosts"));
 			s.Run("call OnVideoBoost", "tick 0.1");
 			Assert.Equal("1", s.Get("FreeBoosts"));
 			Assert.Equal("30min", s.Get("BoostRemaining"));
-			Assert.Equal(1, Amount(s, "AdsViewed"));
+			Assert.Equal(1, s.Item("AdsViewed"));
 			s.Run("call OnVideoBoost", "tick 0.1", "call OnVideoBoost", "tick 0.1");
 			// no free boost left: no video, nothing paid
 			Assert.Equal("0", s.Get("FreeBoosts"));
-			Assert.Equal(2, Amount(s, "AdsViewed"));
+			Assert.Equal(2, s.Item("AdsViewed"));
 			Assert.StartsWith("Next in ", s.Get("NextFreeBoost"));
 		}
 
 		[Fact]
 		public void TimeWarpPaysAnHourOfIncomeAtOnce()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call Factories.0.OnUpgrade", "call Factories.1.OnUpgrade", "tick 0.1");
 			double money = s.Number("CurrentMoney");
 			s.Run("call OnTimeWarp", "tick 0.1");
@@ -109,26 +94,25 @@ namespace Game.Tests
 		[Fact]
 		public void SaveIsLoadedByTheNextStartAndResetStartsOver()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call Factories.0.OnUpgrade", "call OnSavePopup", "call OnSave", "tick 0.1");
 			Assert.Equal("True", s.Get("ShowSavePopup"));
 			Assert.Equal("False", s.Get("SaveInProgress"));
 			// a start on the same folder without quitting: only the save just made is there
-			var s2 = Start(s.DataDir);
+			var s2 = Session.Running("demo", s.DataDir);
 			Assert.Equal("1", s2.Get("Factories.0.UpgradeLevel"));
 			s2.Run("call OnReset", "tick 1");
 			Assert.Equal(100, s2.Number("CurrentMoney"), 0);
 			Assert.Equal("0", s2.Get("Factories.0.UpgradeLevel"));
 			Assert.Equal("10", s2.Get("Factories.0.UpgradePrice"));
-			s2.Run("quit");
-			var s3 = Start(s2.DataDir);
+			var s3 = s2.Restart();
 			Assert.Equal("0", s3.Get("Factories.0.UpgradeLevel"));
 		}
 
 		[Fact]
 		public void PrivacyPolicyAndSavePopupOpenWithTheBlockerAndCloseTogether()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			Assert.StartsWith("Privacy Policy", s.Get("PrivacyPolicy"));
 			s.Run("call OnPrivacyPolicy");
 			Assert.Equal("True", s.Get("ShowPrivacyPolicy"));
@@ -142,7 +126,7 @@ namespace Game.Tests
 		[Fact]
 		public void PremiumPurchasesAreRefusedUnpaidAndGrantNothing()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			Assert.Equal("$1.99", s.Get("Tier1Price"));
 			Assert.Equal("$9.99", s.Get("Tier2Price"));
 			s.Run("call OnIAPTier1", "call OnIAPTier2", "tick 0.1");
@@ -154,7 +138,7 @@ namespace Game.Tests
 		[Fact]
 		public void APaidPurchaseGrantsItsPremium()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			Billing.Store.AcceptPurchases = true;
 			try
 			{
@@ -170,7 +154,7 @@ namespace Game.Tests
 		[Fact]
 		public void RandomLootRollsOnUseIsRefusedWithoutItAndNotInThrees()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call PremiumItems.4.OnUseRandomItem false", "tick 0.1");
 			Assert.Equal(50, s.Number("PremiumCurrency"));
 
@@ -193,11 +177,10 @@ namespace Game.Tests
 		[Fact]
 		public void BoughtRandomLootIsNotDoubledByTheNextStart()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call PremiumItems.4.OnBuyItem", "tick 0.1");
 			Assert.Equal("1", s.Get("PremiumItems.4.ItemCount"));
-			s.Run("quit");
-			var s2 = Start(s.DataDir);
+			var s2 = s.Restart();
 			Assert.Equal("1", s2.Get("PremiumItems.4.ItemCount"));
 			Assert.Equal(40, s2.Number("PremiumCurrency"));
 		}
@@ -205,7 +188,7 @@ namespace Game.Tests
 		[Fact]
 		public void UsingThreeWithFewerOwnedBuysAllThreeWithPremium()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call PremiumItems.0.OnBuyItem", "call PremiumItems.0.OnBuyItem", "tick 0.1");
 			s.Run("call PremiumItems.0.OnUseItemX3", "tick 0.1");
 			Assert.Equal("2", s.Get("PremiumItems.0.ItemCount"));
@@ -216,12 +199,12 @@ namespace Game.Tests
 		[Fact]
 		public void MoneyConversionPaysTheCycleIncomeTimesItsAmountOnce()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call Factories.0.OnUpgrade", "tick 1.5");
 			double money = s.Number("CurrentMoney");
 			s.Run("call PremiumItems.2.OnUseItem", "tick 0.1");
 			Assert.InRange(s.Number("CurrentMoney") - money, 60, 61);
-			Assert.Equal(0, Amount(s, "MoneyConversionEffect"));
+			Assert.Equal(0, s.Item("MoneyConversionEffect"));
 			money = s.Number("CurrentMoney");
 			s.Run("tick 0.5");
 			Assert.InRange(s.Number("CurrentMoney") - money, 0, 1);
@@ -230,7 +213,7 @@ namespace Game.Tests
 		[Fact]
 		public void FreeBoostsComeBackOneAnHour()
 		{
-			var s = Start();
+			var s = Session.Running("demo");
 			s.Run("call OnVideoBoost", "tick 0.1");
 			Assert.Equal("1", s.Get("FreeBoosts"));
 			s.Run("tick 3600");

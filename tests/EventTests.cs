@@ -13,9 +13,9 @@ namespace Game.Tests
 		/// <summary>A new game that has bought its third slot.</summary>
 		static Session ThreeSlots()
 		{
-			var s = RewardTests.NewGame();
+			var s = Session.Running();
 			s.Run("call SelectedStructureContext.OnClicked", "tick 12", "call " + Destination + "OnClickReward");
-			s.Run("call Model.SaveData.Resources.set_Item Money 5000", "tick 0.1");
+			s.Give("Money", 5000);
 			s.Run("call AllSlots.2.OnSelectNewStructure", "call StructureUnlock.BuyStructure", "tick 1");
 			Assert.Equal("3", s.Get("Model.SaveData.Slots.Count"));
 			return s;
@@ -25,7 +25,7 @@ namespace Game.Tests
 		public void TheRunningEventIsJoinedPlayedAndClaimed()
 		{
 			var s = ThreeSlots();
-			s = RewardTests.Away(s, 3600);
+			s = s.Away(3600);
 			Assert.Equal("True", s.Get("Model.EventRunning"));
 			Assert.Equal("Event1", s.Get("Model.SaveData.CurrentEvent"));
 
@@ -49,11 +49,11 @@ namespace Game.Tests
 			Assert.Equal("True", s.Get("EventInformation.CanCollect"));
 
 			// Only the reached reward pays (Event1Reward3: 10 premium; Event1Reward2 would add a loot token).
-			int premium = RewardTests.Item(s, "Premium");
-			int loot = RewardTests.Item(s, "LootToken1");
+			int premium = s.Item("Premium");
+			int loot = s.Item("LootToken1");
 			s.Run("call EventInformation.ClaimReward");
-			Assert.Equal(premium + 10, RewardTests.Item(s, "Premium"));
-			Assert.Equal(loot, RewardTests.Item(s, "LootToken1"));
+			Assert.Equal(premium + 10, s.Item("Premium"));
+			Assert.Equal(loot, s.Item("LootToken1"));
 			Assert.Equal("3", s.Get("Model.Structures.Count"));
 			Assert.Equal("False", s.Get("EventInformationDisplayed"));
 			Assert.Equal("Rocket1", s.Get("SelectedStructureContext.Model.Slot.StructureId"));
@@ -62,7 +62,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheEventIsAnnouncedFirstAndCannotBeJoinedBeforeItRuns()
 		{
-			var s = RewardTests.NewGame();
+			var s = Session.Running();
 			s.Run("tick 1");
 			// Two slots: events are not processed yet.
 			Assert.Equal("null", s.Get("Model.SaveData.AnnouncedEvent"));

@@ -1,5 +1,3 @@
-using System.IO;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -14,7 +12,7 @@ namespace Game.Tests
 
 		static Session GameWithMoonBase()
 		{
-			var s = CharacterTests.NewGame();
+			var s = Session.Running();
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection", "call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick",
 				"tick 40", "call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickReward", "tick 1",
 				"call AllSlots.2.BuyStructure", "tick 0.1");
@@ -24,16 +22,10 @@ namespace Game.Tests
 			return s;
 		}
 
-		/// <summary>Quits, moves the stored clock back by the given hours and starts again.</summary>
+		/// <summary>Stays away for the given hours and collects the offline report.</summary>
 		static Session ComeBackAfter(Session s, double hours)
 		{
-			s.Run("tick 2", "quit");
-			string prefs = Path.Combine(s.DataDir, "PlayerPrefs.json");
-			var json = JObject.Parse(File.ReadAllText(prefs));
-			long ticks = long.Parse((string)json["Strings"]["UnbiasedTime.WallClockTicks"]);
-			json["Strings"]["UnbiasedTime.WallClockTicks"] = (ticks - (long)(hours * 36000000000)).ToString();
-			File.WriteAllText(prefs, json.ToString());
-			var s2 = CharacterTests.NewGame(s.DataDir);
+			var s2 = s.Away(hours * 3600);
 			s2.Run("call OfflineContext.OnSimple", "tick 0.1");
 			return s2;
 		}

@@ -9,15 +9,10 @@ namespace Game.Tests
 	/// </summary>
 	public class NavigationTests
 	{
-		static Session NewGame()
-		{
-			return AchievementTests.NewGame();
-		}
-
 		[Fact]
 		public void OverviewsAndTheTownViewReplaceEachOther()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleTownView");
 			Assert.Equal("True", s.Get("TownViewDisplayed"));
 			// with the town view open the overview button only closes it
@@ -48,7 +43,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheConfirmPopupReportsConfirmOrAbortToItsCaller()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call PrestigeContext.Prestige");
 			Assert.Equal("True", s.Get("GenericConfirmPopupDisplayed"));
 			Assert.Equal("True", s.Get("BlockForPopup"));
@@ -65,7 +60,7 @@ namespace Game.Tests
 		[Fact]
 		public void CloseAllPopupsClosesEveryOpenPopup()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call OpenHardReset", "call Options.OnPrivacyPolicy", "call Rating.OnOpenRatingPopup", "call PrestigeContext.Prestige");
 			s.Run("call CloseAllPopups");
 			Assert.Equal("False", s.Get("HardResetDisplayed"));
@@ -79,7 +74,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheBackKeyClosesTheTopPopupThenTheOverviewAndTwiceQuits()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call OpenOptions", "call OpenHardReset", "call Options.OnPrivacyPolicy");
 			s.Run("key Escape");
 			Assert.Equal("False", s.Get("Options.ShowPrivacyPolicy"));
@@ -106,19 +101,14 @@ namespace Game.Tests
 
 			s.Run("call Model.SaveData.Resources.set_Item Money 777", "key Escape", "tick 1", "key Escape");
 			Assert.True(Application.QuitRequested);
-			var s2 = new Session("game", s.DataDir);
-			for (int i = 0; i < 300 && s2.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s2.Run("tick 0.1");
-			}
+			var s2 = Session.Running("game", s.DataDir);
 			Assert.Equal(777, s2.Number("Money"));
 		}
 
 		[Fact]
 		public void TheTutorialAdvancesWithTheRocketsProgress()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("FTUE_StartRocket", s.Get("TutorialContext.CurrentStep"));
 			s.Run("call SelectedStructureContext.OnClicked", "tick 2");
 			Assert.Equal("FTUE_UpgradeAcceleration", s.Get("TutorialContext.CurrentStep"));
@@ -128,7 +118,8 @@ namespace Game.Tests
 			Assert.Equal("1", s.Get("Model.SaveData.Slots.0.Components.1.Level"));
 			Assert.Equal("FTUE_UpgradeAcceleration", s.Get("TutorialContext.CurrentStep"));
 
-			s.Run("call Model.SaveData.Resources.set_Item Money 1000", "tick 0.1", "call RocketHUD.UpgradeableComponents.1.OnUpgrade", "tick 0.1");
+			s.Give("Money", 1000);
+			s.Run("call RocketHUD.UpgradeableComponents.1.OnUpgrade", "tick 0.1");
 			Assert.Equal("FTUE_ReachStratosphere", s.Get("TutorialContext.CurrentStep"));
 			Assert.Equal("3", s.Get("TutorialContext.CurrentStepNumber"));
 
@@ -145,7 +136,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheTutorialAdvicePopupOpensAndCloses()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call TutorialContext.OnTutorialAdvice");
 			Assert.Equal("True", s.Get("TutorialContext.ShowPostTutorialStep"));
 			Assert.Equal("True", s.Get("BlockForPopup"));

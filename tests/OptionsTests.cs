@@ -11,29 +11,6 @@ namespace Game.Tests
 	/// </summary>
 	public class OptionsTests
 	{
-		static Session NewGame()
-		{
-			return Running(new Session());
-		}
-
-		/// <summary>Ticks until the condition holds: the dependency check and the save answer on other threads.</summary>
-		static void TickUntil(Session s, string path, string value)
-		{
-			for (int i = 0; i < 300 && s.Get(path) != value; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s.Run("tick 0.1");
-			}
-			Assert.Equal(value, s.Get(path));
-		}
-
-		static Session Running(Session s)
-		{
-			TickUntil(s, "Main.LoadingState", "RUNNING");
-			s.Run("tick 0.5");
-			return s;
-		}
-
 		/// <summary>Debug log lines written while the commands run.</summary>
 		static List<string> Logged(Session s, params string[] lines)
 		{
@@ -55,7 +32,7 @@ namespace Game.Tests
 		[Fact]
 		public void SoundAndMusicTogglesFlipTheSavedFlags()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call OpenOptions");
 			Assert.Equal("True", s.Get("ShowOptions"));
 			Assert.Equal("True", s.Get("Options.SoundEnabled"));
@@ -64,7 +41,7 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get("Model.SaveData.MusicEnabled"));
 
 			s.Run("tick 2"); // a save within the last second holds back the one on quit
-			var s2 = Running(s.Restart());
+			var s2 = s.Restart();
 			Assert.Equal("False", s2.Get("Options.SoundEnabled"));
 			Assert.Equal("False", s2.Get("Options.MusicEnabled"));
 			s2.Run("call Options.ToggleSound");
@@ -76,7 +53,7 @@ namespace Game.Tests
 		{
 			try
 			{
-				var s = NewGame();
+				var s = Session.Running();
 				Assert.Equal("English", s.Get("Options.CurrentLanguage"));
 				Assert.StartsWith("Privacy Policy:", s.Get("Options.PrivacyPolicy"));
 
@@ -88,7 +65,7 @@ namespace Game.Tests
 				Assert.StartsWith("Datenschutzerklärung:", s.Get("Options.PrivacyPolicy"));
 
 				s.Run("tick 2"); // a save within the last second holds back the one on quit
-			var s2 = Running(s.Restart());
+			var s2 = s.Restart();
 				Assert.Equal("German", s2.Get("Options.CurrentLanguage"));
 				Assert.Equal("German", Lean.LeanLocalization.Instance.CurrentLanguage);
 			}
@@ -102,7 +79,7 @@ namespace Game.Tests
 		[Fact]
 		public void PrivacyAndSupportOpenThePolicyTheWebAndTheSupportMail()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Options.OnPrivacyPolicy");
 			Assert.Equal("True", s.Get("Options.ShowPrivacyPolicy"));
 			Assert.Equal("True", s.Get("BlockForPopup"));
@@ -124,10 +101,11 @@ namespace Game.Tests
 		[Fact]
 		public void CloudSaveSavesOnTheDeviceAndShowsTheResult()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Model.SaveData.Resources.set_Item Money 1234", "call Options.CloudSave");
 			Assert.Equal("True", s.Get("IsLoading"));
-			TickUntil(s, "CloudSaveResultDisplayed", "True");
+			s.Run("tick 0.1");
+			Assert.Equal("True", s.Get("CloudSaveResultDisplayed"));
 			Assert.Equal("True", s.Get("CloudSaveResult.LocalSaveDone"));
 			Assert.Equal("False", s.Get("CloudSaveResult.CloudSaveDone"));
 			Assert.Equal("False", s.Get("IsLoading"));
@@ -141,7 +119,7 @@ namespace Game.Tests
 		[Fact]
 		public void SignInAndOutGoThroughThePlatformToTheSignInStandIn()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			const string google = "Options.AuthProviders.0.";
 			Assert.Equal("GooglePlay", s.Get(google + "AuthMethod"));
 			s.Run("call " + google + "OnSignOut", "tick 0.1");
@@ -162,7 +140,7 @@ namespace Game.Tests
 		[Fact]
 		public void HardResetStartsANewGame()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call Model.SaveData.Resources.set_Item Money 5000", "call SelectedStructureContext.OnClicked", "tick 2");
 			Assert.Equal("FTUE_UpgradeAcceleration", s.Get("TutorialContext.CurrentStep"));
 			s.Run("call OpenHardReset");
@@ -170,21 +148,21 @@ namespace Game.Tests
 
 			s.Run("call HardReset");
 			Assert.Equal("WAIT_FOR_LOAD", s.Get("Main.LoadingState"));
-			Running(s);
+			s.TickToRunning();
 			Assert.Equal("0", s.Get("Money"));
 			Assert.Equal("0", s.Get("Model.SaveData.MaxMoney"));
 			Assert.Equal("FTUE_StartRocket", s.Get("TutorialContext.CurrentStep"));
 			Assert.Equal("False", s.Get("HardResetDisplayed"));
 
 			s.Run("tick 2"); // a save within the last second holds back the one on quit
-			var s2 = Running(s.Restart());
+			var s2 = s.Restart();
 			Assert.Equal("0", s2.Get("Model.SaveData.MaxMoney"));
 		}
 
 		[Fact]
 		public void RatingWithFewStarsAsksForFeedbackAndRewardsIt()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("False", s.Get("Rating.RatingAvailable"));
 			Reach(s, "RocketMoney03", "RocketMoney04");
 			Assert.Equal("True", s.Get("Rating.RatingAvailable"));
@@ -200,13 +178,13 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get("Rating.ShowRatingPopup"));
 			Assert.Equal("True", s.Get("GenericPopupDisplayed"));
 			Assert.Equal("False", s.Get("Rating.RatingAvailable"));
-			Assert.Equal("0", s.Run("call Main.DataManager.GetItemAmount RatingReward"));
+			Assert.Equal(0, s.Item("RatingReward"));
 		}
 
 		[Fact]
 		public void FiveStarsOpenTheStoreAndRewardAfterASecond()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Reach(s, "RocketMoney03", "RocketMoney04");
 			s.Run("call Rating.OnOpenRatingPopup", "call Rating.OnStars 5", "call Rating.OnConfirmStars");
 			Assert.Equal("True", s.Get("Rating.ShowStoreRating"));
@@ -224,11 +202,11 @@ namespace Game.Tests
 		[Fact]
 		public void DecliningCountsAndTheThirdDeclineEndsTheRating()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Reach(s, "RocketMoney03", "RocketMoney04");
 			s.Run("call Rating.OnOpenRatingPopup", "call Rating.OnDecline", "call Rating.OnOpenRatingPopup", "call Rating.OnDecline");
 			Assert.Equal("False", s.Get("Rating.ShowRatingPopup"));
-			Assert.Equal("2", s.Run("call Main.DataManager.GetItemAmount RatingDeclined"));
+			Assert.Equal(2, s.Item("RatingDeclined"));
 			Assert.Equal("True", s.Get("Rating.ShowNeverOption"));
 			s.Run("tick 0.1");
 			Assert.Equal("True", s.Get("Rating.RatingAvailable"));
@@ -242,7 +220,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheCrossPromoShowsOnceAfterItsUnlockAndIsUsedUpByTheLink()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("False", s.Get("CrossPromo.CrossPromoAvailable"));
 			Reach(s, "RocketMoney03");
 			Assert.Equal("True", s.Get("CrossPromo.CrossPromoAvailable"));
@@ -258,14 +236,14 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get("CrossPromo.CrossPromoAvailable"));
 
 			s.Run("tick 2"); // a save within the last second holds back the one on quit
-			var s2 = Running(s.Restart());
+			var s2 = s.Restart();
 			Assert.Equal("False", s2.Get("CrossPromo.CrossPromoAvailable"));
 		}
 
 		[Fact]
 		public void CancellingTheCrossPromoAlsoUsesItUp()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Reach(s, "RocketMoney03");
 			s.Run("call CrossPromo.OnOpenPopup", "call CrossPromo.OnCancelPromo", "tick 0.1");
 			Assert.Equal("False", s.Get("CrossPromo.ShowCrossPromoPopup"));

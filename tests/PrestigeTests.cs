@@ -10,7 +10,7 @@ namespace Game.Tests
 		/// <summary>A new game with the first goal collected and the engine upgraded once.</summary>
 		static Session PlayedGame()
 		{
-			var s = RewardTests.NewGame();
+			var s = Session.Running();
 			s.Run("call SelectedStructureContext.OnClicked", "tick 12", "call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickReward", "tick 0.1");
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get(Engine + "Level"));
@@ -57,7 +57,7 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get("GenericConfirmPopupDisplayed"));
 			Assert.Equal("False", s.Get("PrestigeContext.EffectRunning"));
 			Assert.Equal("2", s.Get(Engine + "Level"));
-			Assert.Equal(1, RewardTests.Item(s, "Prestige"));
+			Assert.Equal(1, s.Item("Prestige"));
 		}
 
 		[Fact]
@@ -65,12 +65,12 @@ namespace Game.Tests
 		{
 			var s = PlayedGame();
 			s.Run("call TogglePrestigeDisplayed", "call PrestigeContext.Prestige", "call GenericConfirmPopup.OnConfirm", "tick 3");
-			Assert.Equal(0, RewardTests.Item(s, "Prestige"));
+			Assert.Equal(0, s.Item("Prestige"));
 			Assert.Equal("False", s.Get("PrestigeContext.CanPrestige"));
 			Assert.StartsWith("59min", s.Get("PrestigeContext.TimeToNextPrestige"));
 
-			s = RewardTests.Away(s, 3600);
-			Assert.Equal(1, RewardTests.Item(s, "Prestige"));
+			s = s.Away(3600);
+			Assert.Equal(1, s.Item("Prestige"));
 			Assert.Equal("True", s.Get("PrestigeContext.CanPrestige"));
 			Assert.Equal("1.01", s.Get("PrestigeContext.CurrentMultiplier"));
 		}

@@ -1,8 +1,4 @@
-using System;
-using System.Globalization;
 using System.IO;
-using System.Text.Json.Nodes;
-using System.Threading;
 using IdleRocket;
 using Melnovia;
 using Xunit;
@@ -11,25 +7,12 @@ namespace Game.Tests
 {
 	public class SaveLoadTests
 	{
-		// Ticks until the start is RUNNING. The loading waits for the Firebase dependency check,
-		// whose continuation runs on the thread pool, so the frames it takes vary with the machine.
-		static Session Running(Session s)
-		{
-			for (int i = 0; i < 200 && s.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				s.Run("tick 0.1");
-				Thread.Sleep(5);
-			}
-			s.Run("tick 0.5");
-			return s;
-		}
-
 		// A new game's rocket, launched once: its Stratosphere reward is collected (600 money, 30
 		// science, the next destination unlocked), the new destination chosen and one component
 		// upgraded (530 money), so money, science, a level and a destination differ from a new game.
 		static Session PlayedGame()
 		{
-			var s = Running(new Session());
+			var s = Session.Running();
 			s.Run("call RocketHUD.OnLaunchRocket", "tick 15",
 				"call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickReward", "tick 0.1",
 				"call RocketHUD.Map.DestinationSelection.DestinationContexts.1.OnClickSelect",
@@ -40,23 +23,10 @@ namespace Game.Tests
 		// A new game with a crew member on the rocket, so it flies on its own.
 		static Session CrewedGame()
 		{
-			var s = Running(new Session());
+			var s = Session.Running();
 			s.Run("call RocketHUD.AssignedCrew.0.OnCrewSelection",
 				"call RocketHUD.CrewSelection.PageSelection.SelectableObjects.0.OnClick", "tick 3");
 			return s;
-		}
-
-		// Quits, moves the wall clock the unbiased clock stored back by the given seconds (as if the
-		// player had been away that long) and starts again.
-		static Session RestartAfter(Session s, double secondsAway)
-		{
-			s.Run("quit");
-			string path = Path.Combine(s.DataDir, "PlayerPrefs.json");
-			var prefs = JsonNode.Parse(File.ReadAllText(path));
-			long ticks = long.Parse((string)prefs["Strings"]["UnbiasedTime.WallClockTicks"], CultureInfo.InvariantCulture);
-			prefs["Strings"]["UnbiasedTime.WallClockTicks"] = (ticks - (long)(secondsAway * TimeSpan.TicksPerSecond)).ToString(CultureInfo.InvariantCulture);
-			File.WriteAllText(path, prefs.ToJsonString());
-			return Running(new Session("game", s.DataDir));
 		}
 
 		static void Tamper(string file) => File.AppendAllText(file, "x");
@@ -71,7 +41,7 @@ namespace Game.Tests
 			s.Run("call RocketHUD.UpgradeableComponents.2.OnUpgrade");
 			Assert.Equal("1", s.Get("RocketHUD.UpgradeableComponents.2.Level"));
 
-			var loaded = Running(s.Restart());
+			var loaded = s.Restart();
 			Assert.True(File.Exists(Path.Combine(s.DataDir, "save.dat")));
 			Assert.True(File.Exists(Path.Combine(s.DataDir, "save.dat.hash")));
 			Assert.Equal(s.Get("MoneyContext.Amount"), loaded.Get("MoneyContext.Amount"));
@@ -86,7 +56,7 @@ namespace Game.Tests
 		[Fact]
 		public void SavesEveryMinuteWhileRunningAndOnPause()
 		{
-			var s = Running(new Session());
+			var s = Session.Running();
 			string save = Path.Combine(s.DataDir, "save.dat");
 			s.Run("tick 30");
 			Assert.False(File.Exists(save));
@@ -104,7 +74,7 @@ namespace Game.Tests
 			string money = first.Get("MoneyContext.Amount");
 			// The second start picks the other new destination before it quits: the save holds
 			// that, the backup the first start's save.
-			var second = Running(first.Restart());
+			var second = first.Restart();
 			second.Run("call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickSelect", "tick 0.1");
 			Assert.Equal("RocketMoney02", second.Get("RocketHUD.Map.Destination"));
 			string save = Path.Combine(first.DataDir, "save.dat");
@@ -112,7 +82,7 @@ namespace Game.Tests
 			// The data is left readable: only its hash no longer matches.
 			Tamper(save + ".hash");
 
-			var fromBackup = Running(new Session("game", first.DataDir));
+			var fromBackup = Session.Running("game", first.DataDir);
 			Assert.Equal(money, fromBackup.Get("MoneyContext.Amount"));
 			Assert.Equal("2", fromBackup.Get("RocketHUD.UpgradeableComponents.1.Level"));
 			Assert.Equal("RocketScience01", fromBackup.Get("RocketHUD.Map.Destination"));
@@ -121,7 +91,7 @@ namespace Game.Tests
 			fromBackup.Run("quit");
 			Tamper(save + ".hash");
 			Tamper(save + ".bak.hash");
-			var fresh = Running(new Session("game", first.DataDir));
+			var fresh = Session.Running("game", first.DataDir);
 			Assert.Equal("0", fresh.Get("MoneyContext.Amount"));
 			Assert.Equal("1", fresh.Get("RocketHUD.UpgradeableComponents.1.Level"));
 			Assert.Equal("RocketMoney01", fresh.Get("RocketHUD.Map.Destination"));
@@ -130,7 +100,7 @@ namespace Game.Tests
 		[Fact]
 		public void TimeAwayWithACrewOpensTheOfflineReportAndOnSimplePaysOnce()
 		{
-			var s = RestartAfter(CrewedGame(), 600);
+			var s = CrewedGame().Away(600);
 			Assert.Equal("True", s.Get("ShowOfflineProgress"));
 			Assert.StartsWith("10min", s.Get("OfflineContext.ElapsedTime"));
 			double earned = s.Number("OfflineContext.Money");
@@ -162,7 +132,7 @@ namespace Game.Tests
 		[Fact]
 		public void OnDoubleWatchesTheVideoAndPaysTwice()
 		{
-			var s = RestartAfter(CrewedGame(), 600);
+			var s = CrewedGame().Away(600);
 			double before = s.Number("Model.SaveData.Resources.0.Value");
 			double earned = s.Number("Model.CurrentOfflineProgress.EarnedMoney");
 			s.Run("call OfflineContext.OnDouble", "tick 0.1");
@@ -178,13 +148,13 @@ namespace Game.Tests
 		{
 			// 100 s away is under the 150 s limit: the time is paid at once, without a report.
 			var crewed = CrewedGame();
-			var back = RestartAfter(crewed, 100);
+			var back = crewed.Away(100);
 			Assert.Equal("False", back.Get("ShowOfflineProgress"));
 			Assert.Equal("True", back.Get("Main.IsReadyForSave"));
 
 			// Without crew nothing flies while away, so an hour earns nothing and opens nothing.
-			var idle = Running(new Session());
-			var later = RestartAfter(idle, 3600);
+			var idle = Session.Running();
+			var later = idle.Away(3600);
 			Assert.Equal("False", later.Get("ShowOfflineProgress"));
 			Assert.Equal("null", later.Get("Model.CurrentOfflineProgress"));
 		}
@@ -195,7 +165,7 @@ namespace Game.Tests
 			var s = new Session();
 			// Before the game is running the request is dropped.
 			s.Run("call Main.ShowInfoPopup VIDEO_FAILED");
-			Running(s);
+			s.TickToRunning();
 			Assert.Equal("False", s.Get("InfoPopup.ShowInfoPopup"));
 			try
 			{

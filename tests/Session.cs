@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Player;
 using UnityEngine;
@@ -39,24 +40,35 @@ namespace Game.Tests
 
 		public string Get(string path) => Run("get " + path);
 
-		public double Number(string path) => double.Parse(Get(path), System.Globalization.CultureInfo.InvariantCulture);
+		public double Number(string path) => double.Parse(Get(path), CultureInfo.InvariantCulture);
 
 		string StartName => Scene.Start is Melnovia.Demo.MelnoviaDemo ? "demo" : "game";
 
+		/// <summary>An item's amount, as the game's data manager counts it.</summary>
+		public int Item(string id) => int.Parse(Run("call Main.DataManager.GetItemAmount " + id), CultureInfo.InvariantCulture);
+
+		/// <summary>A resource's amount in the save data.</summary>
+		public double Resource(string name) => double.Parse(Run("call Model.SaveData.Resources.get_Item " + name), CultureInfo.InvariantCulture);
+
+		/// <summary>Sets a resource as a reward would, and lets a frame pass so the HUD sees it.</summary>
+		public void Give(string resource, double amount) => Run("call Model.SaveData.Resources.set_Item " + resource + " " + amount.ToString(CultureInfo.InvariantCulture), "tick 0.1");
+
 		/// <summary>Starts and ticks through the loading states, as `tick 1` does in the player.</summary>
-		public static Session Running(string start = "game", string dataDir = null)
+		public static Session Running(string start = "game", string dataDir = null) => new Session(start, dataDir).TickToRunning();
+
+		/// <summary>Ticks a second through the loading states (after a start or a hard reset) and asserts the game runs.</summary>
+		public Session TickToRunning()
 		{
-			var session = new Session(start, dataDir);
-			session.Run("tick 1");
-			Assert.Equal("RUNNING", session.Get("Main.LoadingState"));
-			return session;
+			Run("tick 1");
+			Assert.Equal("RUNNING", Get("Main.LoadingState"));
+			return this;
 		}
 
-		/// <summary>Quits as the player does and starts again on the same data folder.</summary>
+		/// <summary>Quits as the player does and starts again on the same data folder, running.</summary>
 		public Session Restart()
 		{
 			Run("quit");
-			return new Session(StartName, DataDir);
+			return Running(StartName, DataDir);
 		}
 
 		/// <summary>
@@ -72,7 +84,7 @@ namespace Game.Tests
 			string path = Path.Combine(DataDir, "PlayerPrefs.json");
 			var prefs = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
 			long ticks = (long)prefs["Strings"]["UnbiasedTime.WallClockTicks"];
-			prefs["Strings"]["UnbiasedTime.WallClockTicks"] = (ticks - (long)(seconds * TimeSpan.TicksPerSecond)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			prefs["Strings"]["UnbiasedTime.WallClockTicks"] = (ticks - (long)(seconds * TimeSpan.TicksPerSecond)).ToString(CultureInfo.InvariantCulture);
 			File.WriteAllText(path, prefs.ToString());
 			return Running(StartName, DataDir);
 		}

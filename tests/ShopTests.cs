@@ -1,7 +1,3 @@
-using System;
-using System.Globalization;
-using System.IO;
-using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Game.Tests
@@ -12,34 +8,6 @@ namespace Game.Tests
 	/// </summary>
 	public class ShopTests
 	{
-		internal static Session NewGame(string dataDir = null)
-		{
-			var s = new Session("game", dataDir);
-			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s.Run("tick 0.1");
-			}
-			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
-			s.Run("tick 0.5");
-			return s;
-		}
-
-		/// <summary>Quits, stays away for the given time (the stored wall clock moves back), and starts again.</summary>
-		internal static Session Away(Session s, double seconds)
-		{
-			// a pause within a second of the last save doesn't save again
-			s.Run("tick 1.5", "quit");
-			string path = Path.Combine(s.DataDir, "PlayerPrefs.json");
-			var prefs = JsonNode.Parse(File.ReadAllText(path));
-			long ticks = long.Parse((string)prefs["Strings"]["UnbiasedTime.WallClockTicks"], CultureInfo.InvariantCulture);
-			prefs["Strings"]["UnbiasedTime.WallClockTicks"] = (ticks - (long)(seconds * TimeSpan.TicksPerSecond)).ToString(CultureInfo.InvariantCulture);
-			File.WriteAllText(path, prefs.ToJsonString());
-			return NewGame(s.DataDir);
-		}
-
-		internal static int Item(Session s, string item) => int.Parse(s.Run("call Main.DataManager.GetItemAmount " + item), CultureInfo.InvariantCulture);
-
 		/// <summary>Promos unlock with the tutorial's PromoUnlockTransaction (a far destination); the tests skip the flights.</summary>
 		static void UnlockPromos(Session s) => s.Run("call TutorialContext.set_PromosUnlocked True", "tick 0.1");
 
@@ -48,7 +16,7 @@ namespace Game.Tests
 		[Fact]
 		public void ShopItemsAreConfirmedThenBoughtOrBoughtAndUsedWithPremium()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleItemShop");
 			Assert.Equal("True", s.Get("ItemShop.ShopDisplayed"));
 
@@ -60,25 +28,25 @@ namespace Game.Tests
 			Assert.Equal("1h Time Warp", s.Get("ItemShop.Confirmation.Title"));
 			s.Run("call ItemShop.Confirmation.OnClickBuyAndUse", "tick 0.1");
 			Assert.Equal("False", s.Get("ItemShop.ConfirmationDisplayed"));
-			Assert.Equal(35, Item(s, "Premium"));
+			Assert.Equal(35, s.Item("Premium"));
 			Assert.InRange(s.Number("Money") - money, rate * 3600 * 0.99, rate * 3600 * 1.01 + 1);
-			Assert.Equal(0, Item(s, "TimeWarp1h"));
+			Assert.Equal(0, s.Item("TimeWarp1h"));
 
 			// a boost is bought into the inventory
 			s.Run("call ItemShop.BoostsPage.Items.0.OnClick", "call ItemShop.Confirmation.OnClickBuy");
-			Assert.Equal(25, Item(s, "Premium"));
-			Assert.Equal(1, Item(s, "MoneyBoost01"));
+			Assert.Equal(25, s.Item("Premium"));
+			Assert.Equal(1, s.Item("MoneyBoost01"));
 			Assert.Equal("MoneyBoost01", s.Get("ItemShop.BoostsInventory.Items.0.TransactionId"));
 
 			// a resource pack is looked at and the confirmation closed
 			s.Run("call ItemShop.ResourcePackPage.Items.0.OnClick", "call ItemShop.Confirmation.HideConfirmation");
 			Assert.Equal("False", s.Get("ItemShop.ConfirmationDisplayed"));
-			Assert.Equal(25, Item(s, "Premium"));
+			Assert.Equal(25, s.Item("Premium"));
 
 			// too little premium for the five instant evolves: the premium shop opens instead
 			s.Run("call ItemShop.InstantEvolvePage.Items.1.OnClick", "call ItemShop.Confirmation.OnClickBuy");
-			Assert.Equal(25, Item(s, "Premium"));
-			Assert.Equal(0, Item(s, "InstantEvolve"));
+			Assert.Equal(25, s.Item("Premium"));
+			Assert.Equal(0, s.Item("InstantEvolve"));
 			Assert.Equal("True", s.Get("IapBoxDisplayed"));
 			Assert.Equal("80", s.Get("IapBox.NeededAmount"));
 		}
@@ -86,27 +54,29 @@ namespace Game.Tests
 		[Fact]
 		public void ABoostDoublesIncomeWhileItRunsAndStopsWhenItsTimeIsUp()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call SelectedStructureContext.OnClicked", "tick 1");
 			double income = s.Number("MoneyIncome");
 			Assert.True(income > 0);
 
 			s.Run("call ToggleItemShop", "call ItemShop.BoostsPage.Items.0.OnClick", "call ItemShop.Confirmation.OnClickBuyAndUse",
 				"call ToggleItemShop", "tick 0.1");
-			Assert.Equal(1800, Item(s, "MoneyBoostEffect"));
+			Assert.Equal(1800, s.Item("MoneyBoostEffect"));
 			Assert.Equal("2", s.Get("MoneyIncomeBoostMultiplier"));
 			Assert.Equal(income * 2, s.Number("MoneyIncome"), 6);
-			Assert.Equal("30min", s.Get("MoneyBoostRemaining"));
+			// The time string is refreshed every half second: the 1800 s read in seconds.
+			s.Run("tick 0.5");
+			Assert.Matches(@"^(30min|29min\d+s)$", s.Get("MoneyBoostRemaining"));
 
-			s = Away(s, 1801);
-			Assert.Equal(0, Item(s, "MoneyBoostEffect"));
+			s = s.Away(1801);
+			Assert.Equal(0, s.Item("MoneyBoostEffect"));
 			Assert.Equal("1", s.Get("MoneyIncomeBoostMultiplier"));
 		}
 
 		[Fact]
 		public void TimeWarpAndBoostTitlesReadTheirDurationsInSeconds()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("1h", s.Get("ItemShop.TimeWarpPage.Items.0.Title"));
 			Assert.Equal("4h", s.Get("ItemShop.TimeWarpPage.Items.1.Title"));
 			Assert.Equal("30min", s.Get("ItemShop.BoostsPage.Items.0.Result"));
@@ -115,11 +85,11 @@ namespace Game.Tests
 		[Fact]
 		public void UsingNothingOwnedDoesNothingAndKeepsTheConfirmationOpen()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleItemShop", "call ItemShop.BoostsPage.Items.0.OnClick", "call ItemShop.Confirmation.OnClickUse");
 			Assert.Equal("True", s.Get("ItemShop.ConfirmationDisplayed"));
-			Assert.Equal(0, Item(s, "MoneyBoostEffect"));
-			Assert.Equal(50, Item(s, "Premium"));
+			Assert.Equal(0, s.Item("MoneyBoostEffect"));
+			Assert.Equal(50, s.Item("Premium"));
 		}
 
 		// ---- Inventory ----
@@ -127,10 +97,10 @@ namespace Game.Tests
 		[Fact]
 		public void OwnedItemsAreListedInTheInventoryAndUsedFromIt()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleItemShop", "call ItemShop.BoostsPage.Items.0.OnClick", "call ItemShop.Confirmation.OnClickBuy");
 			for (int i = 0; i < 2; i++) s.Run("call ItemShop.ResourcePackPage.Items.0.OnClick", "call ItemShop.Confirmation.OnClickBuy");
-			Assert.Equal(30, Item(s, "Premium"));
+			Assert.Equal(30, s.Item("Premium"));
 
 			// the inventory button closes the open shop; pressed again it opens the inventory
 			s.Run("call ToggleInventory");
@@ -145,8 +115,8 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get("ItemShop.Confirmation.BuyConfirmation"));
 			s.Run("call ItemShop.Confirmation.OnClickUse", "tick 0.1");
 			Assert.Equal("False", s.Get("ItemShop.ConfirmationDisplayed"));
-			Assert.Equal(0, Item(s, "MoneyBoost01"));
-			Assert.Equal(1800, Item(s, "MoneyBoostEffect"));
+			Assert.Equal(0, s.Item("MoneyBoost01"));
+			Assert.Equal(1800, s.Item("MoneyBoostEffect"));
 			Assert.Equal("0", s.Get("ItemShop.BoostsInventory.Items.Count"));
 
 			// each money pack pays 600 s of the best money rate (at least 100 a second)
@@ -157,7 +127,7 @@ namespace Game.Tests
 			s.Run("call ItemShop.ResourcePackInventory.Items.0.OnClick", "call ItemShop.Confirmation.OnClickUse", "tick 0.1");
 			Assert.Equal(money + 120000, s.Number("Money"), 6);
 			Assert.Equal("0", s.Get("ItemShop.ResourcePackInventory.Items.Count"));
-			Assert.Equal(30, Item(s, "Premium"));
+			Assert.Equal(30, s.Item("Premium"));
 		}
 
 		// ---- Offers ----
@@ -165,7 +135,7 @@ namespace Game.Tests
 		[Fact]
 		public void OffersRunOnceUnlockedTheBundleOfferGoesToBillingTheStardustOfferPaysPremium()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("null", s.Get("ItemShop.IapSpecialOffer"));
 			UnlockPromos(s);
 			Assert.Equal("True", s.Get("SpecialOfferAvailable"));
@@ -176,21 +146,21 @@ namespace Game.Tests
 
 			// billing answers unpaid: nothing is granted and the offer stays
 			s.Run("call ItemShop.IapSpecialOffer.Buy", "tick 0.1");
-			Assert.Equal(50, Item(s, "Premium"));
-			Assert.Equal(0, Item(s, "RLM"));
+			Assert.Equal(50, s.Item("Premium"));
+			Assert.Equal(0, s.Item("RLM"));
 			Assert.Equal("False", s.Get("PurchaseConfirmationDisplayed"));
 			Assert.Equal("True", s.Get("ItemShop.IapOfferAvailable"));
 
 			// after the bundle offer's half hour the starter bundle runs for premium
-			s = Away(s, 1800);
+			s = s.Away(1800);
 			UnlockPromos(s);
 			Assert.Equal("StarterBundle", s.Get("ItemShop.StardustSpecialOffer.TransactionId"));
 			Assert.Equal("40", s.Get("ItemShop.StardustSpecialOffer.StardustPrice"));
 			s.Run("call ItemShop.StardustSpecialOffer.Buy");
-			Assert.Equal(50 - 40 + 10, Item(s, "Premium"));
-			Assert.Equal(2, Item(s, "InstantEvolve"));
-			Assert.Equal(1, Item(s, "MoneyBoost01"));
-			Assert.Equal(1, Item(s, "TimeWarp1h"));
+			Assert.Equal(50 - 40 + 10, s.Item("Premium"));
+			Assert.Equal(2, s.Item("InstantEvolve"));
+			Assert.Equal(1, s.Item("MoneyBoost01"));
+			Assert.Equal(1, s.Item("TimeWarp1h"));
 			s.Run("call ToggleItemShop", "tick 0.1");
 			Assert.Equal("False", s.Get("ItemShop.StardustOfferAvailable"));
 		}
@@ -198,15 +168,15 @@ namespace Game.Tests
 		[Fact]
 		public void TheStardustOfferWithTooLittlePremiumOpensThePremiumShopForItsPrice()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			UnlockPromos(s);
-			s = Away(s, 1800);
+			s = s.Away(1800);
 			UnlockPromos(s);
 			s.Run("call ItemShop.AllPodsBuy.0.Buy1", "call ItemShop.Confirmation.OnClickBuy");
-			Assert.Equal(20, Item(s, "Premium"));
+			Assert.Equal(20, s.Item("Premium"));
 			s.Run("call ItemShop.StardustSpecialOffer.Buy");
-			Assert.Equal(20, Item(s, "Premium"));
-			Assert.Equal(0, Item(s, "TimeWarp1h"));
+			Assert.Equal(20, s.Item("Premium"));
+			Assert.Equal(0, s.Item("TimeWarp1h"));
 			Assert.Equal("True", s.Get("IapBoxDisplayed"));
 			Assert.Equal("40", s.Get("IapBox.NeededAmount"));
 			Assert.Equal("True", s.Get("ItemShop.StardustOfferAvailable"));
@@ -215,7 +185,7 @@ namespace Game.Tests
 		[Fact]
 		public void APaidBundleOfferIsGrantedConfirmedAndConsumed()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			UnlockPromos(s);
 			Billing.Store.AcceptPurchases = true;
 			try
@@ -226,9 +196,9 @@ namespace Game.Tests
 			{
 				Billing.Store.AcceptPurchases = false;
 			}
-			Assert.Equal(550, Item(s, "Premium"));
-			Assert.Equal(3, Item(s, "InstantEvolve"));
-			Assert.Equal(999, Item(s, "RLM"));
+			Assert.Equal(550, s.Item("Premium"));
+			Assert.Equal(3, s.Item("InstantEvolve"));
+			Assert.Equal(999, s.Item("RLM"));
 			Assert.Equal("True", s.Get("PurchaseConfirmationDisplayed"));
 			Assert.Equal("0", s.Run("call Main.DataManager.GetRemainingPromoTime PromoBundleRLM"));
 			s.Run("call PurchaseConfirmation.ToggleDisplay");
@@ -243,9 +213,9 @@ namespace Game.Tests
 		[Fact]
 		public void TheIncomePromoOffersMultiplierStepsForPremium()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			UnlockPromos(s);
-			s = Away(s, 7200);
+			s = s.Away(7200);
 			UnlockPromos(s);
 			Assert.Equal("IncomePromo", s.Get("ItemShop.CurrentPromo"));
 			Assert.Equal("True", s.Get("ItemShop.MultiplierAvailable"));
@@ -254,14 +224,14 @@ namespace Game.Tests
 			Assert.Equal("20", s.Get("ItemShop.MultiplierOffer.Price"));
 
 			s.Run("call ItemShop.MultiplierOffer.Buy", "tick 0.1");
-			Assert.Equal(30, Item(s, "Premium"));
-			Assert.Equal(2, Item(s, "PremiumMultiplier"));
+			Assert.Equal(30, s.Item("Premium"));
+			Assert.Equal(2, s.Item("PremiumMultiplier"));
 			Assert.Equal("3", s.Get("ItemShop.MultiplierOffer.ToMultiplier"));
 			Assert.Equal("40", s.Get("ItemShop.MultiplierOffer.Price"));
 
 			// 30 of 40: the premium shop opens asking for the 10 missing
 			s.Run("call ItemShop.MultiplierOffer.Buy");
-			Assert.Equal(30, Item(s, "Premium"));
+			Assert.Equal(30, s.Item("Premium"));
 			Assert.Equal("True", s.Get("IapBoxDisplayed"));
 			Assert.Equal("10", s.Get("IapBox.NeededAmount"));
 		}
@@ -271,7 +241,7 @@ namespace Game.Tests
 		[Fact]
 		public void PremiumPacksAskBillingWhichRefusesAndItemPacksPayPremium()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleIapShop");
 			Assert.Equal("True", s.Get("IapBoxDisplayed"));
 			Assert.Equal("6", s.Get("IapBox.Iaps.Count"));
@@ -280,21 +250,21 @@ namespace Game.Tests
 			// the stand-in billing answers unpaid: nothing is granted, no confirmation shows
 			s.Run("call IapBox.Iaps.0.OnClick", "call IapBox.Iaps.2.OnClick", "tick 0.1");
 			Assert.Equal("False", s.Get("IsLoading"));
-			Assert.Equal(50, Item(s, "Premium"));
-			Assert.Equal(0, Item(s, "RLM"));
+			Assert.Equal(50, s.Item("Premium"));
+			Assert.Equal(0, s.Item("RLM"));
 			Assert.Equal("False", s.Get("PurchaseConfirmationDisplayed"));
 
 			// the pod packs are paid in premium
 			s.Run("call ToggleIapShop", "call ToggleIapShop LootToken1", "call IapBox.Iaps.0.OnClick");
-			Assert.Equal(20, Item(s, "Premium"));
-			Assert.Equal(2, Item(s, "LootToken1"));
+			Assert.Equal(20, s.Item("Premium"));
+			Assert.Equal(2, s.Item("LootToken1"));
 			Assert.Equal("True", s.Get("PurchaseConfirmationDisplayed"));
 			s.Run("call PurchaseConfirmation.ToggleDisplay");
 			Assert.Equal("False", s.Get("PurchaseConfirmationDisplayed"));
 
 			// twelve pods cost 300: the box turns to the premium packs, and back
 			s.Run("call IapBox.Iaps.1.OnClick");
-			Assert.Equal(2, Item(s, "LootToken1"));
+			Assert.Equal(2, s.Item("LootToken1"));
 			Assert.Equal("PremiumIapShopTitle", s.Get("IapBox.Title"));
 			Assert.Equal("300", s.Get("IapBox.NeededAmount"));
 			Assert.Equal("True", s.Get("IapBox.BackAvailable"));
@@ -303,13 +273,13 @@ namespace Game.Tests
 			Assert.Equal("2", s.Get("IapBox.Iaps.Count"));
 
 			s.Run("call Options.RestorePurchases", "tick 0.1");
-			Assert.Equal(20, Item(s, "Premium"));
+			Assert.Equal(20, s.Item("Premium"));
 		}
 
 		[Fact]
 		public void APaidPremiumPackIsGrantedAndConfirmed()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call ToggleIapShop");
 			Billing.Store.AcceptPurchases = true;
 			try
@@ -320,8 +290,8 @@ namespace Game.Tests
 			{
 				Billing.Store.AcceptPurchases = false;
 			}
-			Assert.Equal(350, Item(s, "Premium"));
-			Assert.Equal(499, Item(s, "RLM"));
+			Assert.Equal(350, s.Item("Premium"));
+			Assert.Equal(499, s.Item("RLM"));
 			Assert.Equal("False", s.Get("IsLoading"));
 			Assert.Equal("True", s.Get("PurchaseConfirmationDisplayed"));
 			Assert.EndsWith(">300", s.Get("PurchaseConfirmation.Purchase"));

@@ -9,32 +9,10 @@ namespace Game.Tests
 		// HUD components are listed in reverse: 0 Fins1 (tier 0), 1 Engine1 (tier 1), 2 Cockpit1 (tier 0).
 		const string Engine = "RocketHUD.UpgradeableComponents.1.";
 
-		internal static Session NewGame()
-		{
-			var s = new Session();
-			// the dependency check answers on another thread: tick until the game runs
-			for (int i = 0; i < 300 && s.Get("Main.LoadingState") != "RUNNING"; i++)
-			{
-				System.Threading.Thread.Sleep(10);
-				s.Run("tick 0.1");
-			}
-			Assert.Equal("RUNNING", s.Get("Main.LoadingState"));
-			s.Run("tick 1");
-			return s;
-		}
-
-		/// <summary>Sets a resource as a reward would, and lets a frame pass so the HUD sees it.</summary>
-		internal static void Give(Session s, string resource, double amount)
-		{
-			s.Run("call Model.SaveData.Resources.set_Item " + resource + " " + amount, "tick 0.1");
-		}
-
-		internal static double Resource(Session s, string resource) => double.Parse(s.Run("call Model.SaveData.Resources.get_Item " + resource), System.Globalization.CultureInfo.InvariantCulture);
-
 		[Fact]
 		public void SelectingASlotChangesTheSelectedStructure()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call AllSlots.1.OnSelectNewStructure");
 			Assert.Equal("1", s.Get("Model.SelectedStructure"));
 			Assert.Equal("SpaceStationEarth", s.Get("SelectedStructureContext.Model.Slot.StructureId"));
@@ -48,7 +26,7 @@ namespace Game.Tests
 		[Fact]
 		public void ALockedSlotIsBoughtOnlyAfterItsDestinationAndWithEnoughMoney()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			// Locked until the RocketMoney01 reward is collected: the unlock screen has no buy option.
 			s.Run("call AllSlots.2.OnSelectNewStructure");
 			Assert.Equal("True", s.Get("StructureUnlockDisplayed"));
@@ -63,11 +41,11 @@ namespace Game.Tests
 			Assert.Equal("2", s.Get("AllStructures.Count"));
 			Assert.Equal("True", s.Get("StructureUnlockDisplayed"));
 
-			Give(s, "Money", 5000);
+			s.Give("Money", 5000);
 			s.Run("call StructureUnlock.BuyStructure", "tick 0.1");
 			Assert.Equal("False", s.Get("StructureUnlockDisplayed"));
 			Assert.Equal("3", s.Get("AllStructures.Count"));
-			Assert.Equal(3000, Resource(s, "Money"));
+			Assert.Equal(3000, s.Resource("Money"));
 			s.Run("call AllSlots.2.OnSelectNewStructure");
 			Assert.Equal("SpaceBaseMoon", s.Get("SelectedStructureContext.Model.Slot.StructureId"));
 		}
@@ -75,19 +53,19 @@ namespace Game.Tests
 		[Fact]
 		public void UnlockingASlotNeedsMoreMoneyThanItsPrice()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			s.Run("call SelectedStructureContext.OnClicked", "tick 12", "call RocketHUD.Map.DestinationSelection.DestinationContexts.0.OnClickReward");
-			Give(s, "Money", 2000);
+			s.Give("Money", 2000);
 			s.Run("call AllSlots.2.OnSelectNewStructure", "call StructureUnlock.BuyStructure", "tick 0.1");
 			Assert.Equal("2", s.Get("AllStructures.Count"));
-			Assert.Equal(2000, Resource(s, "Money"));
+			Assert.Equal(2000, s.Resource("Money"));
 		}
 
 		[Fact]
 		public void BuyModeChangesHowManyLevelsOneUpgradeBuys()
 		{
-			var s = NewGame();
-			Give(s, "Money", 1000000);
+			var s = Session.Running();
+			s.Give("Money", 1000000);
 			s.Run("call BuyModeContext.OnSelectTen", "tick 0.1");
 			Assert.Equal("10", s.Get(Engine + "LevelsToUpgrade"));
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
@@ -108,51 +86,51 @@ namespace Game.Tests
 		[Fact]
 		public void TenLevelsNearTheCapBuyOnlyTheLevelsLeftInTheTier()
 		{
-			var s = NewGame();
-			Give(s, "Money", 10000000);
-			Give(s, "Science", 100000);
+			var s = Session.Running();
+			s.Give("Money", 10000000);
+			s.Give("Science", 100000);
 			s.Run("call BuyModeContext.OnSelectTen", "tick 0.1");
 			for (int i = 0; i < 4; i++) s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("41", s.Get(Engine + "Level"));
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("50", s.Get(Engine + "Level"));
 			Assert.Equal("False", s.Get(Engine + "IsLocked"));
-			Assert.Equal(100000, Resource(s, "Science"));
+			Assert.Equal(100000, s.Resource("Science"));
 		}
 
 		[Fact]
 		public void UpgradeRaisesLevelAndStatsPaidInMoneyAndIsRefusedWithout()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.Equal("8", s.Run("call SelectedStructureContext.Model.GetUpgradedAttribute Acceleration"));
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("1", s.Get(Engine + "Level"));
 
-			Give(s, "Money", 1000);
+			s.Give("Money", 1000);
 			Assert.Equal("530", s.Get(Engine + "UpgradeCost"));
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get(Engine + "Level"));
-			Assert.Equal(470, Resource(s, "Money"));
+			Assert.Equal(470, s.Resource("Money"));
 			Assert.Equal("16", s.Run("call SelectedStructureContext.Model.GetUpgradedAttribute Acceleration"));
 
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get(Engine + "Level"));
-			Assert.Equal(470, Resource(s, "Money"));
+			Assert.Equal(470, s.Resource("Money"));
 		}
 
 		[Fact]
 		public void TierUpAtTheCapLocksThenEndsInTheNextTierByItem()
 		{
-			var s = NewGame();
-			Give(s, "Money", 1000000);
-			Give(s, "Science", 1000);
+			var s = Session.Running();
+			s.Give("Money", 1000000);
+			s.Give("Science", 1000);
 			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1", "call " + Engine + "OnUpgrade", "call BuyModeContext.OnSelectSingle", "tick 0.1");
 			Assert.Equal("True", s.Get(Engine + "IsTierUpgrade"));
 			Assert.Equal("500", s.Get(Engine + "UpgradeCost"));
 
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("True", s.Get(Engine + "IsLocked"));
-			Assert.Equal(500, Resource(s, "Science"));
+			Assert.Equal(500, s.Resource("Science"));
 			Assert.Equal("1", s.Get(Engine + "Tier"));
 
 			// A locked component opens the tier upgrade popup instead of upgrading.
@@ -173,15 +151,15 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get(Engine + "IsLocked"));
 			Assert.Equal("2", s.Get(Engine + "Tier"));
 			Assert.Equal("1", s.Get(Engine + "Level"));
-			Assert.Equal("0", s.Run("call Main.DataManager.GetItemAmount InstantEvolve"));
+			Assert.Equal(0, s.Item("InstantEvolve"));
 		}
 
 		[Fact]
 		public void TierUpByVideoEndsTheLockAtOnce()
 		{
-			var s = NewGame();
-			Give(s, "Money", 1000000);
-			Give(s, "Science", 1000);
+			var s = Session.Running();
+			s.Give("Money", 1000000);
+			s.Give("Science", 1000);
 			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1", "call " + Engine + "OnUpgrade", "call BuyModeContext.OnSelectSingle", "tick 0.1");
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1", "call " + Engine + "OnUpgrade", "tick 0.1");
 			s.Run("call RocketHUD.TierUpgrade.OnClickVideo", "tick 0.1");
@@ -193,12 +171,12 @@ namespace Game.Tests
 		[Fact]
 		public void ATierOneUnlockEndsByItselfAfterItsFiveSecondsWithoutVideo()
 		{
-			var s = NewGame();
-			Give(s, "Science", 100);
+			var s = Session.Running();
+			s.Give("Science", 100);
 			s.Run("call RocketHUD.UpgradeableComponents.0.OnUpgrade", "tick 1");
 			Assert.Equal("True", s.Get("RocketHUD.UpgradeableComponents.0.IsLocked"));
 			Assert.Equal("False", s.Get("RocketHUD.UpgradeableComponents.0.UnlockVideoAvailable"));
-			Assert.Equal(80, Resource(s, "Science"));
+			Assert.Equal(80, s.Resource("Science"));
 			s.Run("tick 5");
 			Assert.Equal("False", s.Get("RocketHUD.UpgradeableComponents.0.IsLocked"));
 			Assert.Equal("1", s.Get("RocketHUD.UpgradeableComponents.0.Tier"));
@@ -207,7 +185,7 @@ namespace Game.Tests
 		[Fact]
 		public void NoUnlockVideoIsOfferedAtTheLastTier()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			var game = (IdleRocketGameContext)s.Scene.Root;
 			game.RocketHUD.UpgradeableComponents[1].EquippedComponent.Tier = 100;
 			s.Run("tick 0.1");
@@ -221,12 +199,12 @@ namespace Game.Tests
 		[Fact]
 		public void PremiumUpgradePaysPremiumOrOpensTheShop()
 		{
-			var s = NewGame();
+			var s = Session.Running();
 			Assert.InRange(s.Number(Engine + "IapPrice"), 1, 2);
 			s.Run("call " + Engine + "OnIapUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get(Engine + "Level"));
-			Assert.Equal("49", s.Run("call Main.DataManager.GetItemAmount Premium"));
-			Assert.Equal(5470, Resource(s, "Money"));
+			Assert.Equal(49, s.Item("Premium"));
+			Assert.Equal(5470, s.Resource("Money"));
 
 			// 40 premium spent elsewhere leaves 9, less than the price of the whole tier.
 			s.Run("call Main.DataManager.ExecuteTransaction InstantEvolve True False", "call Main.DataManager.ExecuteTransaction InstantEvolve True False");
@@ -235,7 +213,7 @@ namespace Game.Tests
 			s.Run("call " + Engine + "OnIapUpgrade", "tick 0.1");
 			Assert.Equal("True", s.Get("IapBoxDisplayed"));
 			Assert.Equal("2", s.Get(Engine + "Level"));
-			Assert.Equal("9", s.Run("call Main.DataManager.GetItemAmount Premium"));
+			Assert.Equal(9, s.Item("Premium"));
 		}
 	}
 }
