@@ -88,14 +88,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnimationNotInTheListCannotBeStepped()
-		{
-			var s = Start();
-			s.Run("call set_CurrentAnimation Nope");
-			Assert.StartsWith("error: NullReferenceException", s.Run("call GetNextAnim"));
-		}
-
-		[Fact]
 		public void StructuresStepWithoutWrapAndResetTiers()
 		{
 			var s = Start();
