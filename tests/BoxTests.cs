@@ -23,8 +23,9 @@ namespace Game.Tests
 			Assert.Contains(s.Get("Unlocks.Unlocks.0.Rarity"), new[] { "Common", "Uncommon", "Rare" });
 			string second = s.Get("Unlocks.Unlocks.1.Icon");
 			Assert.Contains(second, new[] { "UI-ResourceExperience", "UI-ResourceStardust" });
-			if (second == "UI-ResourceExperience") Assert.Equal(xp + int.Parse(s.Get("Unlocks.Unlocks.1.Amount")), s.Item("XP"));
-			else Assert.Equal(55, s.Item("Premium"));
+			int amount = int.Parse(s.Get("Unlocks.Unlocks.1.Amount"));
+			if (second == "UI-ResourceExperience") Assert.Equal(xp + amount, s.Item("XP"));
+			else Assert.Equal(50 + amount, s.Item("Premium"));
 
 			s.Run("call Unlocks.OnClick");
 			Assert.Equal("False", s.Get("CharacterUnlocked"));

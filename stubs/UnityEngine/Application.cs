@@ -1,27 +1,8 @@
-// Stand-in for Unity's UnityEngine.Application: the data folder from GAME_DATA_DIR, version, platform, log callback; OpenURL and Quit are logged.
+// Stand-in for Unity's UnityEngine.Application: the data folder from GAME_DATA_DIR, the log callback; OpenURL and Quit are logged.
 namespace UnityEngine
 {
     using System;
     using System.IO;
-
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
 
     public enum SystemLanguage
     {
@@ -95,29 +76,14 @@ namespace UnityEngine
             get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
         }
 
-        public static string version
-        {
-            get { return "1.0.0"; }
-        }
-
         public static string identifier
         {
             get { return "com.example.idlerocket"; }
         }
 
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.Android; }
-        }
-
         public static SystemLanguage systemLanguage
         {
             get { return SystemLanguage.English; }
-        }
-
-        public static NetworkReachability internetReachability
-        {
-            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
 
         public static bool isEditor

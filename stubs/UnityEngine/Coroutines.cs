@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutine types (Coroutine, YieldInstruction, WaitForSeconds, WaitWhile, WaitUntil,
+// Stand-in for Unity's coroutine types (Coroutine, YieldInstruction, WaitForSeconds, WaitWhile,
 // CustomYieldInstruction, AsyncOperation): the engine loop resumes them frame by frame.
 namespace UnityEngine
 {
@@ -137,21 +137,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float waitUntil;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitUntil = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return Time.realtimeSinceStartup < waitUntil; }
-        }
-    }
-
     public sealed class WaitWhile : CustomYieldInstruction
     {
         private readonly Func<bool> predicate;
@@ -164,21 +149,6 @@ namespace UnityEngine
         public override bool keepWaiting
         {
             get { return predicate(); }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !predicate(); }
         }
     }
 

@@ -13,18 +13,7 @@ namespace UnityEngine
 
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        internal static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
-
         private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
-
-        internal sealed class PendingInvoke
-        {
-            public MonoBehaviour owner;
-            public string methodName;
-            public MethodInfo method;
-            public float time;
-            public float repeatRate;
-        }
 
         // Task continuations the frame's code schedules run on the main thread at the start of the
         // next frame, as the SDKs' main-thread dispatch does, so no frame depends on a worker thread.
@@ -96,7 +85,6 @@ namespace UnityEngine
             }
 
             Send("Update");
-            RunInvokes();
             foreach (Coroutine c in coroutines.ToArray())
             {
                 if (!c.done && c.owner && c.Ready)
@@ -115,38 +103,6 @@ namespace UnityEngine
                 if (b.live && b.started && !b.destroyed && b.HasMessage(message))
                 {
                     b.SendMessageInternal(message);
-                }
-            }
-        }
-
-        private static void RunInvokes()
-        {
-            foreach (PendingInvoke invoke in invokes.ToArray())
-            {
-                if (!invokes.Contains(invoke) || Time.time < invoke.time)
-                {
-                    continue;
-                }
-                if (invoke.repeatRate > 0f)
-                {
-                    invoke.time += invoke.repeatRate;
-                }
-                else
-                {
-                    invokes.Remove(invoke);
-                }
-                if (!invoke.owner)
-                {
-                    invokes.Remove(invoke);
-                    continue;
-                }
-                try
-                {
-                    invoke.method.Invoke(invoke.owner, BindingFlags.DoNotWrapExceptions, null, null, null);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e, invoke.owner);
                 }
             }
         }
@@ -210,7 +166,6 @@ namespace UnityEngine
             GameObject.all.Clear();
             behaviours.Clear();
             coroutines.Clear();
-            invokes.Clear();
             destroyQueue.Clear();
             mainThread.queued.Clear();
             Time.Reset();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.MonoBehaviour: message methods in Unity's order, coroutines and Invoke.
+// Stand-in for Unity's UnityEngine.MonoBehaviour: message methods in Unity's order and coroutines.
 namespace UnityEngine
 {
     using System;
@@ -135,7 +135,6 @@ namespace UnityEngine
             }
             destroySent = true;
             StopAllCoroutines();
-            CancelInvoke();
             if (awoken)
             {
                 SendMessageInternal("OnDestroy");
@@ -160,25 +159,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this)
-            {
-                routine.Stop();
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in EngineLoop.coroutines.ToArray())
-            {
-                if (c.owner == this && c.routine == routine)
-                {
-                    c.Stop();
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in EngineLoop.coroutines.ToArray())
@@ -190,40 +170,5 @@ namespace UnityEngine
             }
         }
 
-        public void Invoke(string methodName, float time)
-        {
-            InvokeRepeating(methodName, time, 0f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            MethodInfo method = FindMessage(GetType(), methodName);
-            if (method == null || method.GetParameters().Length != 0)
-            {
-                Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called.");
-                return;
-            }
-            EngineLoop.invokes.Add(new EngineLoop.PendingInvoke { owner = this, methodName = methodName, method = method, time = Time.time + time, repeatRate = repeatRate });
-        }
-
-        public void CancelInvoke()
-        {
-            EngineLoop.invokes.RemoveAll(i => ReferenceEquals(i.owner, this));
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            EngineLoop.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.methodName == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return EngineLoop.invokes.Exists(i => ReferenceEquals(i.owner, this));
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.invokes.Exists(i => ReferenceEquals(i.owner, this) && i.methodName == methodName);
-        }
     }
 }

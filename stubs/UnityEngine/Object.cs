@@ -144,15 +144,6 @@ namespace UnityEngine
             EngineLoop.QueueDestroy(obj, Time.time + t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj))
-            {
-                return;
-            }
-            obj.DestroyNow();
-        }
-
         internal virtual void DestroyNow()
         {
             destroyed = true;
@@ -162,37 +153,5 @@ namespace UnityEngine
         {
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return FindObjectsOfType<T>().FirstOrDefault();
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return FindAll(typeof(T)).Cast<T>().ToArray();
-        }
-
-        private static IEnumerable<Object> FindAll(Type type)
-        {
-            foreach (GameObject go in GameObject.all.ToArray())
-            {
-                if (go.destroyed || !go.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (type.IsInstanceOfType(go))
-                {
-                    yield return go;
-                    continue;
-                }
-                foreach (Component c in go.components.ToArray())
-                {
-                    if (type.IsInstanceOfType(c) && !c.destroyed)
-                    {
-                        yield return c;
-                    }
-                }
-            }
-        }
     }
 }

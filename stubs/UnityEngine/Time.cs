@@ -24,11 +24,6 @@ namespace UnityEngine
             get { return inFixedStep ? fixedDeltaTime : frameDelta * timeScale; }
         }
 
-        public static float unscaledTime
-        {
-            get { return (float)unscaledSum; }
-        }
-
         public static float unscaledDeltaTime
         {
             get { return frameDelta; }
