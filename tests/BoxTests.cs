@@ -20,12 +20,21 @@ namespace Game.Tests
 			Assert.StartsWith("Character-Human", s.Get("Unlocks.Unlocks.0.Icon"));
 			Assert.Equal("10", s.Get("Unlocks.Unlocks.0.Amount"));
 			Assert.NotEqual("null", s.Get("Unlocks.Unlocks.0.Name"));
-			Assert.Contains(s.Get("Unlocks.Unlocks.0.Rarity"), new[] { "Common", "Uncommon", "Rare" });
+			string rarity = s.Get("Unlocks.Unlocks.0.Rarity");
+			Assert.Contains(rarity, new[] { "Common", "Uncommon", "Rare" });
+			// A new game owns every Common member; the Uncommon (Human02, Human16) and Rare (Human03)
+			// ones are new. A new one is the 13th crew member: the crew amount achievement's first
+			// level pays its CrewAmountReward1, 10 premium, once.
+			bool newMember = s.Get("Unlocks.Unlocks.0.NewUnlock") == "True";
+			Assert.Equal(rarity != "Common", newMember);
+			int crewReward = newMember ? 10 : 0;
+			Assert.Equal(newMember ? 0 : 1, s.Item("CrewAmountReward1"));
 			string second = s.Get("Unlocks.Unlocks.1.Icon");
 			Assert.Contains(second, new[] { "UI-ResourceExperience", "UI-ResourceStardust" });
 			int amount = int.Parse(s.Get("Unlocks.Unlocks.1.Amount"));
-			if (second == "UI-ResourceExperience") Assert.Equal(xp + amount, s.Item("XP"));
-			else Assert.Equal(50 + amount, s.Item("Premium"));
+			bool xpReward = second == "UI-ResourceExperience";
+			Assert.Equal(xp + (xpReward ? amount : 0), s.Item("XP"));
+			Assert.Equal(50 + (xpReward ? 0 : amount) + crewReward, s.Item("Premium"));
 
 			s.Run("call Unlocks.OnClick");
 			Assert.Equal("False", s.Get("CharacterUnlocked"));
