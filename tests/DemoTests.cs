@@ -66,14 +66,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void VideoBoostRunsTheBoostAndCountsTheVideoWhileFreeBoostsLast()
+		public void VideoBoostDoublesIncomeAndCountsTheVideoWhileFreeBoostsLast()
 		{
 			var s = Session.Running("demo");
+			s.Run("call Factories.0.OnUpgrade", "call Factories.1.OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get("FreeBoosts"));
 			s.Run("call OnVideoBoost", "tick 0.1");
 			Assert.Equal("1", s.Get("FreeBoosts"));
 			Assert.Equal("30min", s.Get("BoostRemaining"));
 			Assert.Equal(1, s.Item("AdsViewed"));
+			// 5 per cycle without the boost, twice that (BoostFactor) while it runs
+			double money = s.Number("CurrentMoney");
+			s.Run("call OnTimeWarp", "tick 0.1");
+			Assert.InRange(s.Number("CurrentMoney") - money, 3600 * 10, 3600 * 10 + 10);
 			s.Run("call OnVideoBoost", "tick 0.1", "call OnVideoBoost", "tick 0.1");
 			// no free boost left: no video, nothing paid
 			Assert.Equal("0", s.Get("FreeBoosts"));
