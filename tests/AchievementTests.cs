@@ -66,7 +66,8 @@ namespace Game.Tests
 		public void TheTierAchievementFollowsTheLowestComponentTier()
 		{
 			var s = Session.Running();
-			s.Run("call Model.SaveData.Resources.set_Item Money 10000000", "call Model.SaveData.Resources.set_Item Science 10000000", "tick 0.1");
+			s.Model.SaveData.Resources["Money"] = 10000000;
+			s.Give("Science", 10000000);
 			// HUD row 0 is the fins, row 2 the cockpit, both at tier 0; the engine is at tier 1.
 			s.Run("call RocketHUD.UpgradeableComponents.0.OnUpgrade", "tick 6");
 			Assert.Equal("1", s.Get("Model.SaveData.Slots.0.Components.2.Tier"));

@@ -89,7 +89,8 @@ namespace Game.Tests
 		public void TheTutorialPodTakesTheFirstInventorySlotAndUnlocksItsNewCrewMember()
 		{
 			var s = Session.Running();
-			s.Run("call Main.DataManager.ExecuteTransaction MissionTutorial", "call ToggleInventory", "tick 0.1");
+			s.Main.DataManager.ExecuteTransaction("MissionTutorial");
+			s.Run("call ToggleInventory", "tick 0.1");
 			Assert.Equal("LootTokenTutorial", s.Get("ItemShop.AllPodsOpen.0.BoxType"));
 			// its count includes the LootToken1 held
 			Assert.Equal("2", s.Get("ItemShop.AllPodsOpen.0.Amount"));

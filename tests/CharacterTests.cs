@@ -177,15 +177,16 @@ namespace Game.Tests
 		public void UnlockingTheLastMemberRaisesTheSetToGoldAndItsBoost()
 		{
 			var s = Session.Running();
-			Assert.Equal("1.1", s.Run("call Model.Characters.GetCharacterSetInfluenceForResource Acceleration"));
+			Assert.Equal(1.1, s.Model.Characters.GetCharacterSetInfluenceForResource("Acceleration"), 6);
 			// the Stratosphere reward brings Human01, the set's fourth member
-			s.Run("call Model.ApplyReward RocketMoney02", "call OpenCharacterSetPopup 0");
+			s.Model.ApplyReward("RocketMoney02");
+			s.Run("call OpenCharacterSetPopup 0");
 			Assert.Equal("4", s.Get("SetPopup.CharacterSets.SelectableObjects.0.UnlockedCount"));
 			Assert.Equal("20", s.Get("SetPopup.CharacterSets.SelectableObjects.0.CurrentEffect"));
 			Assert.Equal("True", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Characters.0.Enough"));
 			Assert.Equal("False", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Sliders.1.Reached"));
 			Assert.Equal("True", s.Get("SetPopup.CharacterSets.SelectableObjects.0.Sliders.2.Reached"));
-			Assert.Equal("1.2", s.Run("call Model.Characters.GetCharacterSetInfluenceForResource Acceleration"));
+			Assert.Equal(1.2, s.Model.Characters.GetCharacterSetInfluenceForResource("Acceleration"), 6);
 		}
 
 		[Fact]
@@ -204,7 +205,7 @@ namespace Game.Tests
 		{
 			var s = Session.Running();
 			// Artefacts come from mission bonuses; the model gives three as a mission would.
-			s.Run("call Model.Artefacts.AddArtefact Artefact1 3");
+			s.Model.Artefacts.AddArtefact("Artefact1", 3);
 			OpenInfo(s, Dana);
 			Assert.Equal("True", s.Get("InfoCharacter.ArtefactButtonActive"));
 
@@ -236,7 +237,7 @@ namespace Game.Tests
 		public void MergingIsRefusedWithFewerThanTwoCopies()
 		{
 			var s = Session.Running();
-			s.Run("call Model.Artefacts.AddArtefact Artefact1 1");
+			s.Model.Artefacts.AddArtefact("Artefact1", 1);
 			OpenInfo(s, Dana);
 			s.Run("call InfoCharacter.OnClickReplaceArtefact", "call ArtefactSelection.PageSelection.SelectableObjects.0.OnClickIcon");
 			Assert.Equal("False", s.Get("InfoArtefact.CanUpgrade"));
@@ -251,7 +252,8 @@ namespace Game.Tests
 		public void OnlyArtefactsBoostingTheCharactersSkillsAreOffered()
 		{
 			var s = Session.Running();
-			s.Run("call Model.Artefacts.AddArtefact Artefact1 1", "call Model.Artefacts.AddArtefact Artefact2 1");
+			s.Model.Artefacts.AddArtefact("Artefact1", 1);
+			s.Model.Artefacts.AddArtefact("Artefact2", 1);
 			OpenInfo(s, Acrobat);
 			Assert.Equal("False", s.Get("InfoCharacter.ArtefactButtonActive"));
 

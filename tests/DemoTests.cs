@@ -66,34 +66,39 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void VideoBoostDoublesIncomeAndCountsTheVideoWhileFreeBoostsLast()
+		public void VideoBoostUsesAFreeBoostWhoseTimeCountsDownAndFreeBoostsComeBackOneAnHour()
 		{
 			var s = Session.Running("demo");
-			s.Run("call Factories.0.OnUpgrade", "call Factories.1.OnUpgrade", "tick 0.1");
+			s.Run("call Factories.0.OnUpgrade", "call Factories.0.OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get("FreeBoosts"));
 			s.Run("call OnVideoBoost", "tick 0.1");
 			Assert.Equal("1", s.Get("FreeBoosts"));
 			Assert.Equal("30min", s.Get("BoostRemaining"));
 			Assert.Equal(1, s.Item("AdsViewed"));
-			// 5 per cycle without the boost, twice that (BoostFactor) while it runs
+			// the boost's time counts down; income stays 2 per cycle, as the factory levels give
 			double money = s.Number("CurrentMoney");
-			s.Run("call OnTimeWarp", "tick 0.1");
-			Assert.InRange(s.Number("CurrentMoney") - money, 3600 * 10, 3600 * 10 + 10);
+			s.Run("tick 60");
+			Assert.Equal("29min", s.Get("BoostRemaining"));
+			Assert.InRange(s.Number("CurrentMoney") - money, 2 * 59, 2 * 61);
 			s.Run("call OnVideoBoost", "tick 0.1", "call OnVideoBoost", "tick 0.1");
 			// no free boost left: no video, nothing paid
 			Assert.Equal("0", s.Get("FreeBoosts"));
 			Assert.Equal(2, s.Item("AdsViewed"));
 			Assert.StartsWith("Next in ", s.Get("NextFreeBoost"));
+			s.Run("tick 3600");
+			Assert.Equal("1", s.Get("FreeBoosts"));
+			Assert.Equal("0s", s.Get("BoostRemaining"));
 		}
 
 		[Fact]
 		public void TimeWarpPaysAnHourOfIncomeAtOnce()
 		{
 			var s = Session.Running("demo");
-			s.Run("call Factories.0.OnUpgrade", "call Factories.1.OnUpgrade", "tick 0.1");
+			s.Run("call Factories.0.OnUpgrade", "call Factories.0.OnUpgrade", "tick 0.1");
 			double money = s.Number("CurrentMoney");
 			s.Run("call OnTimeWarp", "tick 0.1");
-			Assert.InRange(s.Number("CurrentMoney") - money, 3600 * 5, 3600 * 5 + 5);
+			// 3600 cycles at the factory levels: 2 a cycle
+			Assert.InRange(s.Number("CurrentMoney") - money, 3600 * 2, 3600 * 2 + 2);
 		}
 
 		[Fact]
@@ -213,17 +218,6 @@ namespace Game.Tests
 			money = s.Number("CurrentMoney");
 			s.Run("tick 0.5");
 			Assert.InRange(s.Number("CurrentMoney") - money, 0, 1);
-		}
-
-		[Fact]
-		public void FreeBoostsComeBackOneAnHour()
-		{
-			var s = Session.Running("demo");
-			s.Run("call OnVideoBoost", "tick 0.1");
-			Assert.Equal("1", s.Get("FreeBoosts"));
-			s.Run("tick 3600");
-			Assert.Equal("2", s.Get("FreeBoosts"));
-			Assert.Equal("0s", s.Get("BoostRemaining"));
 		}
 	}
 }

@@ -99,7 +99,8 @@ namespace Game.Tests
 			Assert.Equal("False", s.Get("WaitForQuit"));
 			Assert.False(Application.QuitRequested);
 
-			s.Run("call Model.SaveData.Resources.set_Item Money 777", "key Escape", "tick 1", "key Escape");
+			s.Model.SaveData.Resources["Money"] = 777;
+			s.Run("key Escape", "tick 1", "key Escape");
 			Assert.True(Application.QuitRequested);
 			var s2 = Session.Running("game", s.DataDir);
 			Assert.Equal(777, s2.Number("Money"));

@@ -25,7 +25,7 @@ namespace Game.Tests
 		/// <summary>Collects the reward of the given destinations as the map does, unlocking what they gate.</summary>
 		static void Reach(Session s, params string[] destinations)
 		{
-			foreach (var d in destinations) s.Run("call Model.ApplyReward " + d);
+			foreach (var d in destinations) s.Model.ApplyReward(d);
 			s.Run("tick 0.1");
 		}
 
@@ -102,7 +102,8 @@ namespace Game.Tests
 		public void CloudSaveSavesOnTheDeviceAndShowsTheResult()
 		{
 			var s = Session.Running();
-			s.Run("call Model.SaveData.Resources.set_Item Money 1234", "call Options.CloudSave");
+			s.Model.SaveData.Resources["Money"] = 1234;
+			s.Run("call Options.CloudSave");
 			Assert.Equal("True", s.Get("IsLoading"));
 			s.Run("tick 0.1");
 			Assert.Equal("True", s.Get("CloudSaveResultDisplayed"));
@@ -141,7 +142,8 @@ namespace Game.Tests
 		public void HardResetStartsANewGame()
 		{
 			var s = Session.Running();
-			s.Run("call Model.SaveData.Resources.set_Item Money 5000", "call SelectedStructureContext.OnClicked", "tick 2");
+			s.Model.SaveData.Resources["Money"] = 5000;
+			s.Run("call SelectedStructureContext.OnClicked", "tick 2");
 			Assert.Equal("FTUE_UpgradeAcceleration", s.Get("TutorialContext.CurrentStep"));
 			s.Run("call OpenHardReset");
 			Assert.Equal("True", s.Get("BlockForPopup"));

@@ -139,7 +139,8 @@ namespace Game.Tests
 		/// <summary>Offers unlock once the third rocket goal is collected; its reward item is used as collecting does.</summary>
 		static void UnlockOffers(Session s)
 		{
-			s.Run("call Main.DataManager.ExecuteTransaction RocketMoney03", "tick 0.1");
+			s.Main.DataManager.ExecuteTransaction("RocketMoney03");
+			s.Run("tick 0.1");
 			Assert.Equal("True", s.Get("TutorialContext.OffersUnlocked"));
 		}
 

@@ -44,14 +44,23 @@ namespace Game.Tests
 
 		string StartName => Scene.Start is Melnovia.Demo.MelnoviaDemo ? "demo" : "game";
 
+		/// <summary>The start's component and the game's context and model: a test's own calls reach them, the player's don't.</summary>
+		public Melnovia.MelnoviaMain Main => (Melnovia.MelnoviaMain)Scene.Start;
+		public IdleRocket.IdleRocketGameContext Game => (IdleRocket.IdleRocketGameContext)Scene.Root;
+		public IdleRocket.IdleRocketGame Model => Game.Model;
+
 		/// <summary>An item's amount, as the game's data manager counts it.</summary>
-		public int Item(string id) => int.Parse(Run("call Main.DataManager.GetItemAmount " + id), CultureInfo.InvariantCulture);
+		public int Item(string id) => Main.DataManager.GetItemAmount(id);
 
 		/// <summary>A resource's amount in the save data.</summary>
-		public double Resource(string name) => double.Parse(Run("call Model.SaveData.Resources.get_Item " + name), CultureInfo.InvariantCulture);
+		public double Resource(string name) => Model.SaveData.Resources[name];
 
 		/// <summary>Sets a resource as a reward would, and lets a frame pass so the HUD sees it.</summary>
-		public void Give(string resource, double amount) => Run("call Model.SaveData.Resources.set_Item " + resource + " " + amount.ToString(CultureInfo.InvariantCulture), "tick 0.1");
+		public void Give(string resource, double amount)
+		{
+			Model.SaveData.Resources[resource] = amount;
+			Run("tick 0.1");
+		}
 
 		/// <summary>Starts and ticks through the loading states, as `tick 1` does in the player.</summary>
 		public static Session Running(string start = "game", string dataDir = null) => new Session(start, dataDir).TickToRunning();

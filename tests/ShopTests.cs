@@ -9,7 +9,11 @@ namespace Game.Tests
 	public class ShopTests
 	{
 		/// <summary>Promos unlock with the tutorial's PromoUnlockTransaction (a far destination); the tests skip the flights.</summary>
-		static void UnlockPromos(Session s) => s.Run("call TutorialContext.set_PromosUnlocked True", "tick 0.1");
+		static void UnlockPromos(Session s)
+		{
+			s.Game.TutorialContext.PromosUnlocked = true;
+			s.Run("tick 0.1");
+		}
 
 		// ---- Item shop ----
 
@@ -200,7 +204,7 @@ namespace Game.Tests
 			Assert.Equal(3, s.Item("InstantEvolve"));
 			Assert.Equal(999, s.Item("RLM"));
 			Assert.Equal("True", s.Get("PurchaseConfirmationDisplayed"));
-			Assert.Equal("0", s.Run("call Main.DataManager.GetRemainingPromoTime PromoBundleRLM"));
+			Assert.Equal(0, s.Main.DataManager.GetRemainingPromoTime("PromoBundleRLM"));
 			s.Run("call PurchaseConfirmation.ToggleDisplay");
 			Assert.Equal("False", s.Get("PurchaseConfirmationDisplayed"));
 

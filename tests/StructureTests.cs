@@ -102,7 +102,7 @@ namespace Game.Tests
 		public void UpgradeRaisesLevelAndStatsPaidInMoneyAndIsRefusedWithout()
 		{
 			var s = Session.Running();
-			Assert.Equal("8", s.Run("call SelectedStructureContext.Model.GetUpgradedAttribute Acceleration"));
+			Assert.Equal(8, s.Game.SelectedStructureContext.Model.GetUpgradedAttribute("Acceleration"));
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("1", s.Get(Engine + "Level"));
 
@@ -111,7 +111,7 @@ namespace Game.Tests
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get(Engine + "Level"));
 			Assert.Equal(470, s.Resource("Money"));
-			Assert.Equal("16", s.Run("call SelectedStructureContext.Model.GetUpgradedAttribute Acceleration"));
+			Assert.Equal(16, s.Game.SelectedStructureContext.Model.GetUpgradedAttribute("Acceleration"));
 
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");
 			Assert.Equal("2", s.Get(Engine + "Level"));
@@ -146,7 +146,7 @@ namespace Game.Tests
 			Assert.Equal("True", s.Get(Engine + "IsLocked"));
 			s.Run("call CloseAllPopups");
 
-			s.Run("call Main.DataManager.ExecuteTransaction InstantEvolve True False");
+			s.Main.DataManager.ExecuteTransaction("InstantEvolve", true, false);
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1", "call RocketHUD.TierUpgrade.OnClickIAP", "tick 0.1");
 			Assert.Equal("False", s.Get(Engine + "IsLocked"));
 			Assert.Equal("2", s.Get(Engine + "Tier"));
@@ -207,7 +207,8 @@ namespace Game.Tests
 			Assert.Equal(5470, s.Resource("Money"));
 
 			// 40 premium spent elsewhere leaves 9, less than the price of the whole tier.
-			s.Run("call Main.DataManager.ExecuteTransaction InstantEvolve True False", "call Main.DataManager.ExecuteTransaction InstantEvolve True False");
+			s.Main.DataManager.ExecuteTransaction("InstantEvolve", true, false);
+			s.Main.DataManager.ExecuteTransaction("InstantEvolve", true, false);
 			s.Run("call BuyModeContext.OnSelectMax", "tick 0.1");
 			Assert.True(s.Number(Engine + "IapPrice") > 9);
 			s.Run("call " + Engine + "OnIapUpgrade", "tick 0.1");

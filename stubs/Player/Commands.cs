@@ -1,4 +1,4 @@
-// The player's typed commands (tick, call, get, show, quit): they stand in for a finger on the
+// The player's typed commands (tick, call, get, show, key, quit): they stand in for a finger on the
 // screen, walking C# properties and list indexes from the start's root context.
 using System;
 using System.Collections;
@@ -66,6 +66,9 @@ namespace Player
 			object target = dot < 0 ? scene.Root : Resolve(path.Substring(0, dot));
 			string name = path.Substring(dot + 1);
 			if (target == null) throw new ArgumentException("null at " + path);
+			// A finger reaches a context's commands and the scene's views and controls, never a model, manager or save.
+			if (target is Slash.Unity.DataBind.Core.Data.Context ? name.StartsWith("set_") : !IsView(target))
+				throw new InvalidOperationException(name + " on " + target.GetType().Name + " is no command of a context or member of a view");
 			var method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
 				.Where(m => m.Name == name && m.GetParameters().Length >= args.Length
 					&& m.GetParameters().Skip(args.Length).All(p => p.HasDefaultValue || p.ParameterType.IsValueType || p.IsDefined(typeof(ParamArrayAttribute))))
@@ -83,6 +86,10 @@ namespace Player
 			var result = method.Invoke(target, values);
 			return method.ReturnType == typeof(void) ? "ok" : Format(result);
 		}
+
+		/// <summary>A view or UI control of the scene: one the scene names (or one of a list it names), or a Selectable.</summary>
+		bool IsView(object target) => target is UnityEngine.UI.Selectable
+			|| scene.Views.Values.Any(view => view == target || view is IEnumerable list && list.Cast<object>().Contains(target));
 
 		/// <summary>Walks a dotted path: a scene view's name first, else the root context.</summary>
 		public object Resolve(string path)

@@ -11,8 +11,7 @@ namespace Melnovia.Demo {
 	}
 
 	/// <summary>
-	/// Idle game model: money accrues once per CYCLE_TIME, scaled by the factory upgrade levels and
-	/// multiplied by the running money boosts.
+	/// Idle game model: money accrues once per CYCLE_TIME, scaled by the factory upgrade levels.
 	/// </summary>
 	public class DemoGame : GameInterface<DemoSave> {
 		//=== Constants
@@ -27,7 +26,6 @@ namespace Melnovia.Demo {
 
 		private float timeSinceLastMoney;       // Track elapsed time for fixed income update
 		public double MoneyPerCycle { get; private set; }   // Total money per cycle based on upgrade level
-		private BonusManagerBase bonusManager;  // Money boosts multiply the income while they last
 
 		public bool Initialized { get { return true; } }    // Simple game class is always initialized without waiting for network sync
 
@@ -51,18 +49,12 @@ namespace Melnovia.Demo {
 				SaveData.UpgradeLevel = new int[PRICE_BASE.Length];
 			}
 
-			int boostFactor = (int)Constants.Instance.GetRemoteLong("BoostFactor", false, true);
-			bonusManager = new BonusManagerBase(1, 1);
-			bonusManager.AddBoostEffect(0, new BoostEffectDefinition(0, 0, "MoneyBoostEffect", boostFactor));
-			bonusManager.AddBoostEffect(0, new BoostEffectDefinition(0, 0, "MoneyBoostEffect2", boostFactor));
-
 			// check demo Remote Config
 			Debug.Log("RemoteConfig TestParam: "+Constants.Instance.GetRemoteLong("TestParam", true, true));
 		}
 
 		public void Update(float elapsed) {
 			timeSinceLastMoney += elapsed;
-			bonusManager.UpdateTo(0);
 			// Large elapsed values pay several cycles in one call; with levels {2,1,0,0,0} each
 			// cycle pays 2*1+1*4 = 6.
 			while (timeSinceLastMoney > CYCLE_TIME) {
@@ -71,7 +63,6 @@ namespace Melnovia.Demo {
 				for (int i = 0; i < SaveData.UpgradeLevel.Length; i++) {
 					MoneyPerCycle += SaveData.UpgradeLevel[i] * INCOME_BASE[i];
 				}
-				MoneyPerCycle *= bonusManager.GetMultiplier(0);
 
 				// Pay Money as fixed income
 				SaveData.Money += MoneyPerCycle;
