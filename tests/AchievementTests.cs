@@ -41,6 +41,7 @@ namespace Game.Tests
 		public void ProgressMadeSignedOutIsKeptAndReportedOnSignIn()
 		{
 			var s = Session.Running();
+			s.Run("call Options.AuthProviders.0.OnSignIn", "call Options.AuthProviders.0.OnSignOut");
 			s.Give("Money", 5000);
 			Assert.Equal("1", s.Get(MaxMoney + "AchievementLevel"));
 			Assert.Empty(Social.Achievements);

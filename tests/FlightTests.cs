@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -74,7 +75,9 @@ namespace Game.Tests
 			var s = Session.Running();
 			s.Run("call RocketHUD.OpenSpeedUp");
 			Assert.Equal("True", s.Get("SpeedUpDisplayed"));
-			s.Run("call SpeedUp.AddMultipler", "call SpeedUp.AddTimeStep", "call SpeedUp.ReduceTimeStep");
+			// it opens at its lowest step, a 2x boost; without contract resource it is refused
+			Assert.Equal("1", s.Get("SpeedUp.Multiplier"));
+			s.Run("call SpeedUp.AddTimeStep", "call SpeedUp.ReduceTimeStep");
 			s.Run("call SpeedUp.ApplyBoost", "tick 0.1");
 			Assert.Equal("1", s.Get("SelectedStructureContext.Model.CurrentSpeedMultiplier"));
 
@@ -107,7 +110,7 @@ namespace Game.Tests
 		{
 			var s = Session.Running();
 			// The popup's ContextHolderUpdater prices the offer while it shows.
-			s.Run("call RocketHUD.OpenSpeedUp", "call SpeedUp.AddMultipler", "tick 0.1");
+			s.Run("call RocketHUD.OpenSpeedUp", "tick 0.1");
 			Assert.Equal("35", s.Get("SpeedUp.IapPrice"));
 			s.Run("call SpeedUp.OnIAPSpeedUp", "tick 0.1");
 			Assert.Equal("2", s.Get("SelectedStructureContext.Model.CurrentSpeedMultiplier"));
@@ -139,10 +142,16 @@ namespace Game.Tests
 		public void BackgroundObjectPaysFiveToTenSecondsOfIncome()
 		{
 			var s = Session.Running();
+			// the scene's view of the object, handed to its context; a tap puts the flying object back
+			var view = s.Game.SelectedStructureContext.BgObjectContext.AnimationSetter;
+			view.transform.localPosition = new Vector3(300, 0, 0);
 			s.Run("call SelectedStructureContext.BgObjectContext.OnClick");
+			Assert.Equal(Vector3.zero, view.transform.localPosition);
 			Assert.InRange(s.Resource("Money"), 5 * s.Number("Model.MaxMoneyPerSecond"), 10 * s.Number("Model.MaxMoneyPerSecond"));
 			Assert.Equal("True", s.Get("SelectedStructureContext.BgObjectContext.HasBeenClicked"));
-			s.Run("call AllSlots.1.OnSelectNewStructure", "call SelectedStructureContext.BgObjectContext.OnClick");
+			s.Run("call AllSlots.1.OnSelectNewStructure", "tick 0.1");
+			Assert.Same(view, s.Game.SelectedStructureContext.BgObjectContext.AnimationSetter);
+			s.Run("call SelectedStructureContext.BgObjectContext.OnClick");
 			Assert.InRange(s.Resource("Science"), 5 * s.Number("Model.MaxSciencePerSecond"), 10 * s.Number("Model.MaxSciencePerSecond"));
 		}
 	}

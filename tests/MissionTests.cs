@@ -67,10 +67,10 @@ namespace Game.Tests
 			Assert.Equal("4", s2.Get("CharacterMissionReport.Characters.Count"));
 			bool completed = s2.Get("CharacterMissionReport.CompletedChance") == "True";
 
-			// the report stays until its animation lifts the block
+			// the report stays until its reveal has shown and lifted the block
 			s2.Run("call CharacterMissionReport.Close");
 			Assert.Equal("True", s2.Get("CharacterMissionReportDisplayed"));
-			s2.Run("call CharacterMissionReport.RemoveBackBlock", "call CharacterMissionReport.Close", "tick 0.1");
+			s2.Run("tick 0.1", "call CharacterMissionReport.Close", "tick 0.1");
 			Assert.Equal("False", s2.Get("CharacterMissionReportDisplayed"));
 			Assert.Equal(completed ? reward : 0, s2.Number("CharacterOverview.MissionOverview.ContractResourceAmount"));
 			Assert.Equal("11", s2.Get("CharacterOverview.MissionOverview.CharacterCount"));

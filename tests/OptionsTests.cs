@@ -133,6 +133,7 @@ namespace Game.Tests
 			Assert.Equal("True", s.Get("Options.SignedIn"));
 
 			s.Run("call " + google + "ToggleSignInOut", "tick 0.1");
+			Assert.False(Social.localUser.authenticated);
 			Assert.Equal("False", s.Get(google + "SignedIn"));
 			Assert.Equal("null", s.Get(google + "Username"));
 			Assert.Equal("False", s.Get("Options.SignedIn"));

@@ -1,6 +1,4 @@
 using System.IO;
-using IdleRocket;
-using Melnovia;
 using Xunit;
 
 namespace Game.Tests
@@ -104,7 +102,8 @@ namespace Game.Tests
 			Assert.Equal("True", s.Get("ShowOfflineProgress"));
 			Assert.StartsWith("10min", s.Get("OfflineContext.ElapsedTime"));
 			double earned = s.Number("OfflineContext.Money");
-			Assert.True(earned > 0);
+			// paid at about the online rate: 630 a flight of 12 s, 52.5 a second
+			Assert.InRange(earned, 0.9 * 600 * 52.5, 1.1 * 600 * 52.5);
 			double before = s.Number("Model.SaveData.Resources.0.Value");
 
 			// No save while the report is open: not on the minute, not on pause.
@@ -167,25 +166,20 @@ namespace Game.Tests
 			s.Run("call Main.ShowInfoPopup VIDEO_FAILED");
 			s.TickToRunning();
 			Assert.Equal("False", s.Get("InfoPopup.ShowInfoPopup"));
-			try
-			{
-				s.Run("call Main.ShowPrivacyPolicy", "call Main.ShowInfoPopup VIDEO_FAILED");
-				Assert.Equal("True", s.Get("InfoPopup.ShowInfoPopup"));
-				Assert.Equal("Video failed", s.Get("InfoPopup.Header"));
-				Assert.Equal("The video could not be shown to the end, so there is no reward this time.", s.Get("InfoPopup.Text"));
-				Assert.Equal("True", s.Get("BlockForPopup"));
+			s.Run("call Main.ShowPrivacyPolicy", "call Main.ShowInfoPopup VIDEO_FAILED");
+			Assert.Equal("True", s.Get("InfoPopup.ShowInfoPopup"));
+			Assert.Equal("Video failed", s.Get("InfoPopup.Header"));
+			Assert.Equal("The video could not be shown to the end, so there is no reward this time.", s.Get("InfoPopup.Text"));
+			Assert.Equal("True", s.Get("BlockForPopup"));
 
-				s.Run("call Main.ShowInfoPopup HIDE_INFO");
-				Assert.Equal("False", s.Get("InfoPopup.ShowInfoPopup"));
-				Assert.Equal("False", s.Get("Options.ShowPrivacyPolicy"));
-				Assert.Equal("False", s.Get("BlockForPopup"));
-			}
-			finally
-			{
-				// The popup's text outlives its context (static), so a later start in this process
-				// would reopen it: clear it as the popup's own HIDE_INFO does.
-				((IdleRocketGameContext)s.Scene.Root)?.InfoPopup.ShowInfo(InfoTypes.HIDE_INFO);
-			}
+			s.Run("call Main.ShowInfoPopup HIDE_INFO");
+			Assert.Equal("False", s.Get("InfoPopup.ShowInfoPopup"));
+			Assert.Equal("False", s.Get("Options.ShowPrivacyPolicy"));
+			Assert.Equal("False", s.Get("BlockForPopup"));
+			// the hidden popup stays hidden in the new game's popup context
+			s.Run("call OpenHardReset", "call HardReset");
+			s.TickToRunning();
+			Assert.Equal("False", s.Get("InfoPopup.ShowInfoPopup"));
 		}
 	}
 }

@@ -102,9 +102,10 @@ namespace IdleRocket
                 return;
             }
 
-            // HIDE_INFO closes every popup instead of showing one; args are ignored for it.
+            // HIDE_INFO hides the info popup (and forgets it) and closes every other popup; args are ignored for it.
             if (infoType == InfoTypes.HIDE_INFO)
             {
+                (GameContext as IdleRocketGameContext).InfoPopup.ShowInfo(infoType);
                 (GameContext as IdleRocketGameContext).CloseAllPopups(false);
             }
             else

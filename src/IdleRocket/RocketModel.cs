@@ -39,6 +39,7 @@ namespace IdleRocket
         public RocketModel(IdleRocketGame game, int SlotIdx) : base(game, SlotIdx)
         {
             SetNewDestination(Slot.Destination);
+            updateStats();
             currentStateDefinitionIndex = 0;
             StatsUpdated = true;
             Update(0f, 1f, 1f, 1f);

@@ -44,7 +44,7 @@ namespace IdleRocket
 
 		#region DoubleProperty multiplier
 
-		private readonly DoubleProperty multiplierProperty = new DoubleProperty();
+		private readonly DoubleProperty multiplierProperty = new DoubleProperty(1);
 
 		public double Multiplier
 		{

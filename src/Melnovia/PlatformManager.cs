@@ -146,6 +146,7 @@ namespace Melnovia
             signedInAuthMethods.Remove(authMethod);
             if (signedInAuthMethods.Count == 0)
             {
+                Social.SignOut();
                 SocialId = null;
                 Username = null;
             }

@@ -87,6 +87,9 @@ namespace Player
 				if (bound is IdleRocketGameContext context)
 				{
 					prestige.SetActive(context.PrestigeContext.EffectRunning);
+					// The mission report's reveal: once the report has shown, it lifts the close block.
+					var report = context.CharacterMissionReport;
+					if (context.CharacterMissionReportDisplayed && report != null && !report.CanClosePopup) report.RemoveBackBlock();
 					foreach (var popup in popups)
 					{
 						popup.holder.Context = popup.context(context);
@@ -154,6 +157,12 @@ namespace Player
 				dropdown.onValueChanged.AddListener(i => languageSetter.ChangeLanguage());
 				languages.SetActive(true);
 				Scene.Views["LanguageDropdownSetter"] = languageSetter;
+
+				// The selected structure's background object: its view hands itself to the object's context.
+				var bgObject = Inactive("BGObject");
+				bgObject.AddComponent<ContextHolder>().Context = game;
+				bgObject.AddComponent<BGObjectAnimationSetter>().Data.Path = "SelectedStructureContext.BgObjectContext";
+				bgObject.SetActive(true);
 
 				// One hold-to-upgrade button a component row of the HUD; its texts fly from a pool.
 				var pool = Inactive("TextPool");

@@ -1,5 +1,6 @@
-// Stand-in for Unity's UnityEngine.Social: a local sign-in; reported achievement progress and
-// leaderboard scores are kept (Achievements, Scores) and logged, the screens are only logged;
+// Stand-in for Unity's UnityEngine.Social and the platform's sign-out: a local sign-in and out;
+// reported achievement progress and leaderboard scores are kept (Achievements, Scores) and
+// logged, the screens are only logged;
 // each run of the engine (EngineLoop.Reset) starts signed out with nothing reported, as a new app start.
 using System;
 using System.Collections.Generic;
@@ -43,6 +44,13 @@ namespace UnityEngine
 			Scores[board] = score;
 			Debug.Log("[Social] ReportScore " + board + " " + score);
 			callback(true);
+		}
+
+		/// <summary>Signs the local user out: the next Authenticate signs a local player in again.</summary>
+		public static void SignOut()
+		{
+			user = new LocalUser();
+			Debug.Log("[Social] Signed out");
 		}
 
 		internal static void Reset()
