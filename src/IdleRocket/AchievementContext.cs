@@ -418,14 +418,14 @@ namespace IdleRocket
 				}
 				else if (this.isTierAchievement && this.tierAchievement != null)
 				{
-					if (this.tierAchievement.AverageTiers.Length > this.AchievementLevel)
+					if (this.tierAchievement.AverageTiers.Length > this.AchievementLevel && (this.achievement as ComponentTierEffectDefinition).GetStructure() != null)
 					{
 						this.OldNextLevel = this.NextLevel;
 						this.OldResult = this.Result;
 
 						this.NextLevel = this.tierAchievement.AverageTiers[(int)this.AchievementLevel].ToString();
 						this.Result = "+" + ((this.tierAchievement.EffectValues[(int)this.AchievementLevel] - 1) * 100).ToString() + "% <size=+4>";
-						// Unlike the constructor, GetStructure is not checked for null here.
+						// As in the constructor, GetStructure is checked for null above.
 						foreach (KeyValuePair<string, StructureResource> structureResources in (this.achievement as ComponentTierEffectDefinition).GetStructure().StructureResources)
 						{
 							this.Result += "<sprite name=\"UI-StatIcon";
