@@ -224,16 +224,15 @@ namespace IdleRocket
      
 
             /// <summary>
-            /// Opens the first existing sign-in method, not this row's AuthMethod. Every row
-            /// therefore opens the same provider, and the call throws if the list is empty.
+            /// Opens this row's own sign-in method, given by AuthMethod.
             /// </summary>
             public void OpenSocialAchievements()
             {
-                MelnoviaMain.Instance.PlatformManager.OnAchievements(MelnoviaMain.Instance.PlatformManager.ExistingAuthMethods[0]);
+                MelnoviaMain.Instance.PlatformManager.OnAchievements(AuthMethod);
             }
             public void OpenSocialLeaderboards()
             {
-                MelnoviaMain.Instance.PlatformManager.OnLeaderboards(MelnoviaMain.Instance.PlatformManager.ExistingAuthMethods[0]);
+                MelnoviaMain.Instance.PlatformManager.OnLeaderboards(AuthMethod);
             }
         }
     }
