@@ -48,9 +48,13 @@ namespace IdleRocket
             }
 
             // Drops only the last segment, so ids that contain underscores keep them, e.g. "a_b_3"
-            // gives "a_b" and 3. A last segment that is not a number makes int.Parse throw.
+            // gives "a_b" and 3. A last segment that is not a number means a level 1 id with no suffix.
+            int level;
+            if (!int.TryParse(parts[parts.Length - 1], out level))
+            {
+                return new KeyValuePair<string, int>(longArtefactId, 1);
+            }
             string id = longArtefactId.Remove(longArtefactId.Length - (parts[parts.Length - 1].Length + 1)); //The + 1 is for the underscore character
-            int level = int.Parse(parts[parts.Length - 1]);
             return new KeyValuePair<string, int>(id, level);
         }
 
