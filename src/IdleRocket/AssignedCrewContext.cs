@@ -127,10 +127,12 @@ namespace IdleRocket
 			// The characters collection is read-only but polled each frame, so slot changes show
 			// up here without a callback.
 			CharacterManager.Character updatedCharacter = characters[crewIndex];
+			bool characterChanged = false;
 
 			if (currentCharacter != updatedCharacter)
 			{
 				currentCharacter = updatedCharacter;
+				characterChanged = true;
 
 				// The unassigned placeholder clears the display fields; the null CharacterName
 				// then turns on the availability check below.
@@ -149,12 +151,15 @@ namespace IdleRocket
 				}
 			}
 
-			// level starts at 0 and is only set for a real character, so stats are built on the
-			// first assignment and whenever the level changes, and slider maxima and crew
-			// influence are refreshed to match.
-			if (currentCharacter.Level != level && currentCharacter != game.Characters.UnassignedCharacter)
+			// level starts at 0, so stats are built whenever the slot's character changes (and
+			// cleared when it is emptied) and whenever the level changes, and slider maxima and
+			// crew influence are refreshed to match.
+			if (characterChanged || currentCharacter.Level != level && currentCharacter != game.Characters.UnassignedCharacter)
 			{
-				UpdateCharacterStats();
+				if (currentCharacter == game.Characters.UnassignedCharacter)
+					Skills.Clear();
+				else
+					UpdateCharacterStats();
 				for (int i = 0; i < parentContext.UpgradeableComponents.Count; i++)
 				{
 					parentContext.UpgradeableComponents[i].UpdateSliderMax();
