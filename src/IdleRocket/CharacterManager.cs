@@ -121,7 +121,7 @@ namespace IdleRocket
         /// This table is indexed by the CharacterRarity value, which starts at Common = 1. Index 0
         /// is never read for real rarities, and Max (5) is past the end of the table.
         /// </summary>
-        public static readonly double[] RarityPrestigeProbabilities = {4.0, 2.0, 1.0, .5};
+        public static readonly double[] RarityPrestigeProbabilities = {0.0, 4.0, 2.0, 1.0, .5};
 
         public string AssignedStructure
         {
