@@ -386,14 +386,15 @@ namespace IdleRocket {
       List<string> availableResources=new List<string>();
       for(int i=0;i<game.Structures.Count;i++) {
         for(int j=0;j<game.Structures[i].Components.Count;j++) {
-          availableResources.Add(Definitions.GetComponentDefinition(game.Structures[i].Components[j].ComponentId).ResourceName);
+          string resourceName=Definitions.GetComponentDefinition(game.Structures[i].Components[j].ComponentId).ResourceName;
+          if(!availableResources.Contains(resourceName)) { availableResources.Add(resourceName); }
         }
       }
       int attributeCount=GetMissionAttributeCount(missionSize);
       List<IdleRocketSave.CharacterMission.Requirement> requirements=new List<IdleRocketSave.CharacterMission.Requirement>();
       for(int i=0;i<attributeCount;i++) {
         // Drawn resources are removed so a mission never repeats an attribute. There must be at
-        // least as many component resources as the attribute count.
+        // least as many distinct component resources as the attribute count.
         int index=UnityEngine.Random.Range(0,availableResources.Count);
         requirements.Add(new IdleRocketSave.CharacterMission.Requirement(availableResources[index],25*((int)difficulty+missionLevel)));
         availableResources.RemoveAt(index);
