@@ -250,6 +250,7 @@ namespace IdleRocket
             {
                 ((CharacterMissionSelectionCharacterContext)SelectedCharacters[SelectedCharacters.Count - 1]).Selected = false;
                 SelectedCharacters.RemoveAt(SelectedCharacters.Count - 1);
+                selectedCharacter.Selected = true;
                 SelectedCharacters.Add(selectedCharacter);
             }
             else
