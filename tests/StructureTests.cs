@@ -132,6 +132,8 @@ namespace Game.Tests
 			Assert.Equal("True", s.Get(Engine + "IsLocked"));
 			Assert.Equal(500, s.Resource("Science"));
 			Assert.Equal("1", s.Get(Engine + "Tier"));
+			// tier 2 unlocks in its own 150 s, under the remote cap of an hour
+			Assert.Equal("2min30s", s.Get(Engine + "LockedTimerMax"));
 
 			// A locked component opens the tier upgrade popup instead of upgrading.
 			s.Run("call " + Engine + "OnUpgrade", "tick 0.1");

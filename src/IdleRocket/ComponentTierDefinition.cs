@@ -28,7 +28,7 @@ namespace IdleRocket
                     return remoteDouble;
                 if (originalUnlockDuration < 10.0)
                     return originalUnlockDuration;
-                return originalUnlockDuration < remoteDouble ? remoteDouble : originalUnlockDuration;
+                return originalUnlockDuration;
             }
             set
             {
