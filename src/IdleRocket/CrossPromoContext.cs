@@ -83,9 +83,10 @@ namespace IdleRocket
                 // ContainsTransactionDefinition check.
                 if (transactionDefinitionName == null) transactionDefinitionName = string.Empty;
 
-                // A null "ShowCrossPromo" value would throw in Equals; "All" shows the promo to
+                // A missing "ShowCrossPromo" value becomes empty and hides the promo; "All" shows the promo to
                 // everyone, and "WillChurn" shows it only when that remote flag is set.
                 string crossPromoPopupActive = Melnovia.Constants.Instance.GetRemoteString("ShowCrossPromo");
+                if (crossPromoPopupActive == null) crossPromoPopupActive = string.Empty;
 
                 CrossPromoAvailable = (crossPromoPopupActive.Equals("All") || (crossPromoPopupActive.Equals("WillChurn") && Melnovia.Constants.Instance.GetRemoteBool("WillChurn"))) &&
                                         Melnovia.MelnoviaMain.Instance.DataManager.ContainsTransactionDefinition(transactionDefinitionName) &&
