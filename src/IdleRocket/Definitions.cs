@@ -595,6 +595,8 @@ namespace IdleRocket
 			{
 				generateDestinationIds(destinationsList);
 			}
+			Destinations.TryGetValue("Rocket", out RocketDestinations);
+			Destinations.TryGetValue("SpaceStation", out SpaceStationDestinations);
 			
 			Debug.Log("Loading CharacterDefinitions");
 			TextAsset characterAsset = Resources.Load<TextAsset>(CHARACTERS_FILE);
