@@ -193,8 +193,8 @@ namespace IdleRocket
             // from the transaction named by their own id.
             var td = MelnoviaMain.Instance.DataManager.GetTransactionDefinition(IsMission ? missionTransactionName : destination.DestinationId);
             var tdResults = td.Results;
-            if (tdResults == null) tdResults = new List<TransactionDefinition.TransactionResult>();
-            if (td != null)
+            tdResults = tdResults == null ? new List<TransactionDefinition.TransactionResult>() : new List<TransactionDefinition.TransactionResult>(tdResults);
+            if (td != null && td.Result != null)
                 tdResults.Add(td.Result);
 
             // Only the first result decides the reward shown. An empty result list throws here, so
@@ -238,7 +238,7 @@ namespace IdleRocket
                 // next-destination list marks the end of content.
                 if (parentContext.Structure.Game.UsedReward(destination.DestinationId))
                 {
-                    string[] unlocked = parentContext.Structure.CurrentDestinationDefinition.NextDestinationIDs;
+                    string[] unlocked = destination.NextDestinationIDs;
                     string type = destination.IncomeType;
                     if (unlocked != null)
                     {
