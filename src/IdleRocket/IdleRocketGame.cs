@@ -741,6 +741,7 @@ namespace IdleRocket
 								}
 
 								EventOver = true;
+								EventRunning = false;
 
 								// The first three structures are the core ones. Any structure
 								// beyond them belongs to the event and is removed once the event
@@ -748,6 +749,11 @@ namespace IdleRocket
 								while (Structures.Count > 3)
 								{
 									removeStructure (SaveData.Slots [SaveData.Slots.Count - 1].StructureId);
+								}
+
+								while (SaveData.Slots.Count > 3)
+								{
+									SaveData.Slots.Remove (SaveData.Slots [SaveData.Slots.Count - 1]);
 								}
 							}
 						}
