@@ -214,7 +214,7 @@ namespace IdleRocket
                         {
                             Debug.Log("ResourcePackInventory " + resourcePack.TransactionId + " " + transaction.TransactionId);
                         }
-                        addItem = itemShop.ResourcePackInventory.Items.Where(x => x.Title == transaction.TransactionId).FirstOrDefault();
+                        addItem = itemShop.ResourcePackInventory.Items.Where(x => x.TransactionId == transaction.TransactionId).FirstOrDefault();
                         if (addItem!=null)
                         {
                             // A repeated purchase raises the count on the existing entry rather
@@ -273,7 +273,7 @@ namespace IdleRocket
                         }
                         else
                         {
-                            itemShop.InstantEvolveInventory.Items.Add(new ItemShopItemContext("InstantEvolve", ItemShopItemContext.ItemType.InstantEvolve, game, false, itemShop.BoostsInventory));
+                            itemShop.InstantEvolveInventory.Items.Add(new ItemShopItemContext("InstantEvolve", ItemShopItemContext.ItemType.InstantEvolve, game, false, itemShop.InstantEvolveInventory));
                             type = ItemShopItemContext.ItemType.InstantEvolve;
                         }
                         break;
