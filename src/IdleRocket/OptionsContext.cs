@@ -86,7 +86,7 @@ namespace IdleRocket {
             VersionString = Constants.Instance.GetString(Constants.Type.Version);
 
             // Without save data the language, privacy, auth and sound setup is skipped;
-            // oldLanguage then stays null and Update would throw on its first language check.
+            // oldLanguage then stays null until Update finds save data and builds the policy.
             if (parentContext != null && parentContext.Model != null && parentContext.Model.SaveData != null) {
                 initLanguage();
                 initPrivacy();
@@ -213,7 +213,7 @@ namespace IdleRocket {
             }
             // Rebuilds the policy only when the saved language differs from the one it was built
             // for.
-            if (!this.oldLanguage.Equals(this.parentContext.Model.SaveData.Language)) {
+            if (this.parentContext.Model.SaveData != null && !string.Equals(this.oldLanguage, this.parentContext.Model.SaveData.Language)) {
                 this.PrivacyPolicy = PrivacyHelper.BuildPrivacyString(PRIVACY_PARTS, 35);
                 this.oldLanguage = this.parentContext.Model.SaveData.Language;
             }
