@@ -60,6 +60,10 @@ namespace IdleRocket
 
 		public void Buy()
 		{
+			if (this.FromMultiplier >= MAX_MULTIPLIER)
+			{
+				return;
+			}
 			// Cost.Amount is compared directly with the balance here, so this cost is treated as a
 			// positive price.
 			if (Melnovia.MelnoviaMain.Instance.DataManager.GetItemAmount("Premium", 0, 0) >= Melnovia.MelnoviaMain.Instance.DataManager.GetTransactionDefinition(this.transactionId).Cost.Amount)
@@ -91,8 +95,8 @@ namespace IdleRocket
 			}
 			else
 			{
-				// At the cap ToMultiplier is 0 and transactionId keeps its previous value, so Buy
-				// would repeat the last tier.
+				// At the cap ToMultiplier is 0 and transactionId keeps its previous value; Buy
+				// does nothing at the cap.
 				this.ToMultiplier = 0;
 			}
 		}
