@@ -26,7 +26,7 @@ namespace IdleRocket
 			{
 				// Registering a part for the active state or "All" restarts the pulse so the new
 				// part joins it.
-				StateBecomesActive(state);
+				StateBecomesActive(state.Equals("All") ? activeState : state);
 			}
 			else
 			{
