@@ -73,7 +73,7 @@ namespace IdleRocket {
 			var aspectRatioContainer = img.rectTransform.rect.width / img.rectTransform.rect.height;
 			// Matches the container's aspect, then zooms so the texture shows at SCALES[i] times
 			// its size.
-			uv.width = aspectRatioContainer / aspectRatio/ shrink;
+			uv.width = aspectRatioContainer / aspectRatio * shrink;
 
 			img.uvRect = uv;
 
