@@ -78,7 +78,7 @@ namespace IdleRocket
 					float scaleMultiplier = townViewScaleObject == null ? 1 : townViewScaleObject.ScaleMultiplier;
 
 					if(t != transform && noScaling)
-						childs[i].sizeDelta = (im == null ? Vector2.one : new Vector2(im.preferredWidth, im.preferredHeight)) * BuildingsScaleFactor * scaleMultiplier * lastMultiplier;
+						childs[childs.Count - 1].sizeDelta = (im == null ? Vector2.one : new Vector2(im.preferredWidth, im.preferredHeight)) * BuildingsScaleFactor * scaleMultiplier * lastMultiplier;
 				}
 			}
 		}
