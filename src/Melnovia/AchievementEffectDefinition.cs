@@ -12,6 +12,7 @@ namespace Melnovia
         string[] socialAchievementIds;
         string socialLeaderboardId;
         int achievementValue = -1;
+        int evaluatedValue = -1;
 
         public AchievementEffectDefinition(string title, int effectIndex, int effectCategory, string[] socialAchievementIds = null, string socialLeaderboardId = null)
         {
@@ -69,8 +70,8 @@ namespace Melnovia
         public virtual bool UpdateTo(double absTimeInGame)
         {
             int newAchievementValue = GetCurrentAchievementValue();
-            if (achievementValue != newAchievementValue) {
-                
+            if (evaluatedValue != newAchievementValue) {
+                evaluatedValue = newAchievementValue;
                 if (newAchievementValue > achievementValue) {
                     submitAchievement(newAchievementValue);
                 }
