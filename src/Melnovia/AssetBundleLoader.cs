@@ -83,12 +83,10 @@ namespace Melnovia
 				}
 				else
 				{
-					AssetBundle oldBundle = null;
 					if (assetBundles.ContainsKey(bundleName))
 					{
-						oldBundle = assetBundles[bundleName];
-						// The previous bundle is unloaded before the new one is checked, so the
-						// fallback below reloads assets from that unloaded bundle.
+						// The previous bundle is unloaded before the new one is read, as a bundle
+						// with the same files can't be loaded while it is, so there is no fallback.
 						assetBundles[bundleName].Unload(true);
 						assetBundles.Remove(bundleName);
 						// Bumped on each replacement so callers can tell cached assets may be
@@ -102,13 +100,6 @@ namespace Melnovia
 					}
 					else
 					{ 
-						if (oldBundle != null)
-						{
-							// Fallback to use old loaded bundle
-							assetBundles[bundleName] = oldBundle;
-							oldBundle.LoadAllAssets();
-						}
-
 						Debug.LogError("WWW download error: No asset bundle loaded!" + path);
 					}
 				}
