@@ -604,6 +604,8 @@ namespace Melnovia
                     // failed transaction leaves no trace.
                     if (buyComplete)
                         changeItemAmount(transactionId, -amount, transactionTime);
+                    if (buy)
+                        changeItemAmount(transactionDefinition.Cost.Type, transactionDefinition.Cost.Amount * amount, transactionTime);
                     return null;
                 }
                 //if we request a cosumption, we have to execute result. if we want only to
@@ -631,6 +633,8 @@ namespace Melnovia
                         Debug.LogError("Applying ResultTag failed: " + transactionId);
                         if (buyComplete)
                             changeItemAmount(transactionId, -amount, transactionTime);
+                        if (buy)
+                            changeItemAmount(transactionDefinition.Cost.Type, transactionDefinition.Cost.Amount * amount, transactionTime);
                         if (consumeComplete)
                             changeItemAmount(transactionId, consumeAmount * amount, transactionTime);
 
@@ -668,6 +672,8 @@ namespace Melnovia
                             Debug.LogError("Item reward failed: " + transactionId);
                             if (buyComplete)
                                 changeItemAmount(transactionId, -amount, transactionTime);
+                            if (buy)
+                                changeItemAmount(transactionDefinition.Cost.Type, transactionDefinition.Cost.Amount * amount, transactionTime);
                             if (consumeComplete)
                                 changeItemAmount(transactionId, consumeAmount * amount, transactionTime);
                             return null;
