@@ -358,7 +358,7 @@ namespace Melnovia
 				if (endTimeOfPromo > 0.0)
 				{
 					// only if it has the correct property
-					if (MelnoviaMain.Instance.DataManager.GetTransactionDefinition(def.PromoName).Properties.ContainsKey(promoProperty))
+					if (string.IsNullOrEmpty(promoProperty) || MelnoviaMain.Instance.DataManager.GetTransactionDefinition(def.PromoName).Properties.ContainsKey(promoProperty))
 					{
 						Debug.Log("Start promo " + def.PromoName + " with duration " + endTimeOfPromo);
 						return startPromo(saveType, def.PromoName, (saveType.LastUpdateTime + endTimeOfPromo), promoProperty);
