@@ -77,7 +77,7 @@ namespace Melnovia
 				alpha = c.a;
 				Target.color = new Color(c.r, c.g, c.b, 0f);
 			}
-			else if (newValue != null && Target.color.a != alpha)
+			else if (newValue != null && c.a == 0f)
 				Target.color = new Color(c.r, c.g, c.b, alpha);
 		}
 	}
