@@ -24,7 +24,9 @@ namespace Melnovia
 
 			// The holder sits on this object, above the new instance, and takes the scene holder's
 			// context.
-			var ctxHolder = GetComponent<Slash.Unity.DataBind.Core.Presentation.ContextHolder>() ?? gameObject.AddComponent<Slash.Unity.DataBind.Core.Presentation.ContextHolder>();
+			var ctxHolder = GetComponent<Slash.Unity.DataBind.Core.Presentation.ContextHolder>();
+			if (ctxHolder == null)
+				ctxHolder = gameObject.AddComponent<Slash.Unity.DataBind.Core.Presentation.ContextHolder>();
 			ctxHolder.Context = SceneContextHolder.Context;
 
 			var rt = inst.transform as RectTransform;
