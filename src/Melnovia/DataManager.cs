@@ -80,10 +80,18 @@ namespace Melnovia
         {
             ReadyForSave = false;
 
-            localDataProvider = GetComponent<LocalDataProvider>() ?? gameObject.AddComponent<LocalDataProvider>();
-            remoteDataProvider = GetComponent<RemoteDataProvider>() ?? gameObject.AddComponent<RemoteDataProvider>();
-            platformManager = GetComponent<PlatformManager>() ?? gameObject.AddComponent<PlatformManager>();
-            promotionManager = GetComponent<PromotionManager>() ?? gameObject.AddComponent<PromotionManager>();
+            localDataProvider = GetComponent<LocalDataProvider>();
+            if (localDataProvider == null)
+                localDataProvider = gameObject.AddComponent<LocalDataProvider>();
+            remoteDataProvider = GetComponent<RemoteDataProvider>();
+            if (remoteDataProvider == null)
+                remoteDataProvider = gameObject.AddComponent<RemoteDataProvider>();
+            platformManager = GetComponent<PlatformManager>();
+            if (platformManager == null)
+                platformManager = gameObject.AddComponent<PlatformManager>();
+            promotionManager = GetComponent<PromotionManager>();
+            if (promotionManager == null)
+                promotionManager = gameObject.AddComponent<PromotionManager>();
 
             lastSyncTime = PlayerPrefs.HasKey(LAST_SYNC_KEY) ? double.Parse(PlayerPrefs.GetString(LAST_SYNC_KEY)) : 0;
             UseCloudSave = remoteDataProvider.UseCloudSave;

@@ -152,7 +152,9 @@ namespace Melnovia {
 
             public override void EnterState() {
                 parent.LoadGameFromStorage();
-                parent.tenjinSetup = parent.GetComponent<TenjinSetup>() ?? parent.gameObject.AddComponent<TenjinSetup>();
+                parent.tenjinSetup = parent.GetComponent<TenjinSetup>();
+                if (parent.tenjinSetup == null)
+                    parent.tenjinSetup = parent.gameObject.AddComponent<TenjinSetup>();
             }
 
             /// <summary>
@@ -356,8 +358,12 @@ namespace Melnovia {
         public void AfterDependenciesReady() {
             Constants.Instance.RefreshRemoteConfig();
             UnbiasedTime.Instance.Initialize();
-            PlatformManager = GetComponent<PlatformManager>() ?? gameObject.AddComponent<PlatformManager>();
-            DataManager = GetComponent<DataManager>() ?? gameObject.AddComponent<DataManager>();
+            PlatformManager = GetComponent<PlatformManager>();
+            if (PlatformManager == null)
+                PlatformManager = gameObject.AddComponent<PlatformManager>();
+            DataManager = GetComponent<DataManager>();
+            if (DataManager == null)
+                DataManager = gameObject.AddComponent<DataManager>();
         }
 
         public void Start() {

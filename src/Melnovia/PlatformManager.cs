@@ -38,7 +38,9 @@ namespace Melnovia
 
         public void Start()
         {
-            dataManager = GetComponent<DataManager>() ?? gameObject.AddComponent<DataManager>();
+            dataManager = GetComponent<DataManager>();
+            if (dataManager == null)
+                dataManager = gameObject.AddComponent<DataManager>();
             Billing.Store.Initialize();
             LoggedIn = true;
             Debug.Log("Logged in as guest");

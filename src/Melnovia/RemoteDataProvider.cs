@@ -65,8 +65,12 @@ namespace Melnovia
 
             // The needed components are created when absent, so this provider works on a bare
             // GameObject.
-            platformManager = GetComponent<PlatformManager>() ?? gameObject.AddComponent<PlatformManager>();
-            dataManager = GetComponent<DataManager>() ?? gameObject.AddComponent<DataManager>();
+            platformManager = GetComponent<PlatformManager>();
+            if (platformManager == null)
+                platformManager = gameObject.AddComponent<PlatformManager>();
+            dataManager = GetComponent<DataManager>();
+            if (dataManager == null)
+                dataManager = gameObject.AddComponent<DataManager>();
         }
 
         // Update is called once per frame
