@@ -77,49 +77,49 @@ namespace IdleRocket
                 }
                 // The structure's tier is the lowest of its first three components, e.g. tiers 5,
                 // 3 and 4 give 3. Components must hold at least three entries.
-                int num1 = Mathf.Min(this.structure.Components[0].Tier, this.structure.Components[1].Tier);
-                int num2 = Mathf.Min(num1, this.structure.Components[2].Tier);
-                int num3 = 0;
-                bool flag;
+                int lowestOfFirstTwo = Mathf.Min(this.structure.Components[0].Tier, this.structure.Components[1].Tier);
+                int structureTier = Mathf.Min(lowestOfFirstTwo, this.structure.Components[2].Tier);
+                int index = 0;
+                bool reached;
                 do
                 {
                     if (this.effect == BonusEffect.RocketAttribute)
                     {
                         // Raises the saved best tier as a side effect, so the best tier never
                         // drops when a component is downgraded or replaced.
-                        if (num2 > this.structure.Game.SaveData.MaxTierRocket)
-                            this.structure.Game.SaveData.MaxTierRocket = num2;
+                        if (structureTier > this.structure.Game.SaveData.MaxTierRocket)
+                            this.structure.Game.SaveData.MaxTierRocket = structureTier;
                         // minTiers must be ascending, since counting stops at the first entry not
                         // reached.
-                        flag = this.structure.Game.SaveData.MaxTierRocket >= this.minTiers[num3];
+                        reached = this.structure.Game.SaveData.MaxTierRocket >= this.minTiers[index];
                     }
                     else if (this.effect == BonusEffect.SpaceStationAttribute)
                     {
-                        if (num2 > this.structure.Game.SaveData.MaxTierSpaceStation)
-                            this.structure.Game.SaveData.MaxTierSpaceStation = num2;
-                        flag = this.structure.Game.SaveData.MaxTierSpaceStation >= this.minTiers[num3];
+                        if (structureTier > this.structure.Game.SaveData.MaxTierSpaceStation)
+                            this.structure.Game.SaveData.MaxTierSpaceStation = structureTier;
+                        reached = this.structure.Game.SaveData.MaxTierSpaceStation >= this.minTiers[index];
                     }
                     else if (this.effect == BonusEffect.SpaceBaseAttribute)
                     {
-                        if (num2 > this.structure.Game.SaveData.MaxTierSpaceBase)
-                            this.structure.Game.SaveData.MaxTierSpaceBase = num2;
-                        flag = this.structure.Game.SaveData.MaxTierSpaceBase >= this.minTiers[num3];
+                        if (structureTier > this.structure.Game.SaveData.MaxTierSpaceBase)
+                            this.structure.Game.SaveData.MaxTierSpaceBase = structureTier;
+                        reached = this.structure.Game.SaveData.MaxTierSpaceBase >= this.minTiers[index];
                     }
                     else
-                        flag = false;
-                    if (flag)
+                        reached = false;
+                    if (reached)
                     {
-                        ++num3;
+                        ++index;
                         // The loop condition ends the count at minTiers.Length, so this check
                         // never triggers.
-                        if (num3 > this.minTiers.Length)
+                        if (index > this.minTiers.Length)
                             break;
                     }
                     else
-                        flag = false;
+                        reached = false;
                 }
-                while (flag && num3 < this.minTiers.Length);
-                this.currentAchievementValue = num3;
+                while (reached && index < this.minTiers.Length);
+                this.currentAchievementValue = index;
             }
         }
     }

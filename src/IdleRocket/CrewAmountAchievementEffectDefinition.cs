@@ -36,8 +36,8 @@ namespace IdleRocket
             // characterAmounts must be non-empty, since the first entry is read before any length
             // check.
             int index = 0;
-            bool flag;
-            int num1 = 0;
+            bool reached;
+            int ownedCharacters = 0;
             List<string> stringList = new List<string>();
             stringList.Add("FTUECharacter");
             stringList.Add("Common");
@@ -46,17 +46,17 @@ namespace IdleRocket
             stringList.Add("Event");
             // Characters are counted as transaction definitions carrying any of these tags.
             TransactionDefinition[] transactionDefinitionsWithTags = MelnoviaMain.Instance.DataManager.GetTransactionDefinitionsWithTags(stringList);
-            for (int index1 = 0; index1 < transactionDefinitionsWithTags.Length; ++index1)
+            for (int i = 0; i < transactionDefinitionsWithTags.Length; ++i)
             {
                 // The test is ">= 0", so every tagged definition counts, whatever amount it
                 // returns.
-                if (MelnoviaMain.Instance.DataManager.GetItemAmount(transactionDefinitionsWithTags[index1].TransactionId, 0.0, 0.0) >= 0)
-                    num1 = num1 + 1;
+                if (MelnoviaMain.Instance.DataManager.GetItemAmount(transactionDefinitionsWithTags[i].TransactionId, 0.0, 0.0) >= 0)
+                    ++ownedCharacters;
             }
             do
             {
-                flag = this.characterAmounts[index] <= num1;
-                if (flag)
+                reached = this.characterAmounts[index] <= ownedCharacters;
+                if (reached)
                 {
                     ++index;
                     // A reward transaction runs only while its item amount is positive, which
@@ -67,9 +67,9 @@ namespace IdleRocket
                         break;
                 }
                 else
-                    flag = false;
+                    reached = false;
             }
-            while (flag && index < this.characterAmounts.Length);
+            while (reached && index < this.characterAmounts.Length);
             currentAchievementValue = index;
         }
     }

@@ -41,27 +41,27 @@ namespace IdleRocket
         public void UpdateAchievementValue()
         {
             int index = 0;
-            bool flag;
+            bool reached;
             do
             {
                 // Destinations must be listed in ascending tier for the count to be meaningful,
                 // because it stops at the first one not reached.
                 if (transactionIds[0].Contains("Rocket"))
-                    flag = Definitions.GetDestinationDefinition(transactionIds[index]).Tier <= Definitions.GetDestinationDefinition(game.SaveData.MaxRocketMoneyDestination).Tier;
+                    reached = Definitions.GetDestinationDefinition(transactionIds[index]).Tier <= Definitions.GetDestinationDefinition(game.SaveData.MaxRocketMoneyDestination).Tier;
                 else if (transactionIds[0].Contains("SpaceStation"))
-                    flag = Definitions.GetDestinationDefinition(transactionIds[index]).Tier <= Definitions.GetDestinationDefinition(game.SaveData.MaxSpaceStationScienceDestination).Tier;
+                    reached = Definitions.GetDestinationDefinition(transactionIds[index]).Tier <= Definitions.GetDestinationDefinition(game.SaveData.MaxSpaceStationScienceDestination).Tier;
                 else
-                    flag = transactionIds[0].Contains("SpaceBase") && Definitions.GetDestinationDefinition(transactionIds[index]).Tier <= Definitions.GetDestinationDefinition(game.SaveData.MaxSpaceBaseMoneyDestination).Tier;
-                if (flag)
+                    reached = transactionIds[0].Contains("SpaceBase") && Definitions.GetDestinationDefinition(transactionIds[index]).Tier <= Definitions.GetDestinationDefinition(game.SaveData.MaxSpaceBaseMoneyDestination).Tier;
+                if (reached)
                 {
                     ++index;
                     if (index > transactionIds.Length)
                         break;
                 }
                 else
-                    flag = false;
+                    reached = false;
             }
-            while (flag && index < this.transactionIds.Length);
+            while (reached && index < this.transactionIds.Length);
             currentAchievementValue = index;
         }
     }

@@ -33,20 +33,20 @@ namespace IdleRocket
         public void UpdateAchievementValue()
         {
             int index = 0;
-            bool flag;
+            bool reached;
             // With no characters the top level stays 0, so only thresholds of 0 or below count.
-            int num = 0;
-            for (int index1 = 0; index1 < this.game.Characters.AllCharacters.Length; ++index1)
+            int topLevel = 0;
+            for (int i = 0; i < this.game.Characters.AllCharacters.Length; ++i)
             {
-                if (this.game.Characters.AllCharacters[index1].Level > num)
-                    num = this.game.Characters.AllCharacters[index1].Level;
+                if (this.game.Characters.AllCharacters[i].Level > topLevel)
+                    topLevel = this.game.Characters.AllCharacters[i].Level;
             }
             do
             {
                 // maxLevels must be non-empty and ascending, since index 0 is read unchecked and
                 // counting stops at the first miss.
-                flag = this.maxLevels[index] <= num;
-                if (flag)
+                reached = this.maxLevels[index] <= topLevel;
+                if (reached)
                 {
                     ++index;
                     // A reward transaction runs only while its item amount is positive, so
@@ -57,9 +57,9 @@ namespace IdleRocket
                         break;
                 }
                 else
-                    flag = false;
+                    reached = false;
             }
-            while (flag && index < this.maxLevels.Length);
+            while (reached && index < this.maxLevels.Length);
             currentAchievementValue = index;
         }
     }

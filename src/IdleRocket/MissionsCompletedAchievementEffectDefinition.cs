@@ -41,22 +41,22 @@ namespace IdleRocket
         public void UpdateAchievementValue()
         {
             int index = 0;
-            bool flag;
+            bool reached;
             do
             {
                 // missionsCompleted must be non-empty, since index 0 is read before any length
                 // check. For example, thresholds 5, 20 and 50 with 25 missions give level 2.
-                flag = this.missionsCompleted[index] <= this.game.SaveData.MissionsCompleted;
-                if (flag)
+                reached = this.missionsCompleted[index] <= this.game.SaveData.MissionsCompleted;
+                if (reached)
                 {
                     ++index;
                     if (index > this.missionsCompleted.Length)
                         break;
                 }
                 else
-                    flag = false;
+                    reached = false;
             }
-            while (flag && index < this.missionsCompleted.Length);
+            while (reached && index < this.missionsCompleted.Length);
             currentAchievementValue = index;
         }
     }

@@ -45,25 +45,25 @@ namespace IdleRocket
         public void UpdateAchievementValue()
         {
             int index = 0;
-            bool flag;
+            bool reached;
             do
             {
                 if (this.isMoneyResource)
-                    flag = this.resourceAmounts[index] <= this.game.SaveData.MaxMoney;
+                    reached = this.resourceAmounts[index] <= this.game.SaveData.MaxMoney;
                 else if (this.isScienceResource)
-                    flag = this.resourceAmounts[index] <= this.game.SaveData.MaxScience;
+                    reached = this.resourceAmounts[index] <= this.game.SaveData.MaxScience;
                 else
-                    flag = false;
-                if (flag)
+                    reached = false;
+                if (reached)
                 {
                     ++index;
                     if (index > this.resourceAmounts.Length)
                         break;
                 }
                 else
-                    flag = false;
+                    reached = false;
             }
-            while (flag && index < this.resourceAmounts.Length);
+            while (reached && index < this.resourceAmounts.Length);
             currentAchievementValue = index;
         }
     }
