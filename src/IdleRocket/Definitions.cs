@@ -999,7 +999,7 @@ namespace IdleRocket
 
 						// Every tier above 0 has 50 levels, the same as MAX_LEVEL. The start value
 						// below multiplies by this, so changing it rescales every later tier.
-						tier.MaxLevel = 50;
+						tier.MaxLevel = MAX_LEVEL;
 						ComponentTierDefinition prevTier = item.Value.Tiers[i - 1];
 						double basePrice = 50;
 						// The purchase price is 50 * 10^multiplier in Money. Multiplier 1 gives

@@ -1044,7 +1044,7 @@ namespace IdleRocket
 			{
 				// Level price grows 6% per level: base 100 at level 10 costs
 				// Math.Round(100*1.06^10) = 179.
-				return new CurrencyDefinition (structure.GetResource1 (), Math.Round (cd.Tiers [component.Tier].BasePrice.Amount * Math.Pow (1.06, component.Level)));
+				return new CurrencyDefinition (structure.GetResource1 (), Math.Round (cd.Tiers [component.Tier].BasePrice.Amount * Math.Pow (Definitions.PRICE_FACTOR, component.Level)));
 			}
 			else
 			{
@@ -1080,7 +1080,7 @@ namespace IdleRocket
 			// from rounding the total once.
 			for (int i = 0; i < amount; i++)
 			{
-				price += Math.Round (cd.Tiers [component.Tier].BasePrice.Amount * Math.Pow (1.06, i + component.Level));
+				price += Math.Round (cd.Tiers [component.Tier].BasePrice.Amount * Math.Pow (Definitions.PRICE_FACTOR, i + component.Level));
 			}
 			return new CurrencyDefinition (structure.GetResource1 (), price);
 		}

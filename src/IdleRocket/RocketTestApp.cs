@@ -299,17 +299,17 @@ namespace IdleRocket
             // Starting equal to actual keeps each loop running until a tier with a different
             // definition is found.
             ComponentVisualsDefinition neu = actual;
-            while (globalTierTop < 101 && isTopComponent(type) && actual == neu)
+            while (globalTierTop < Definitions.MAX_TIER && isTopComponent(type) && actual == neu)
             {
                 globalTierTop++;
                 neu = Definitions.GetComponentVisualsDefinition(Definitions.GetComponentsForType(type)[0], globalTierTop);
             }
-            while (globalTierCenter < 101 && isCenterComponent(type) && actual == neu)
+            while (globalTierCenter < Definitions.MAX_TIER && isCenterComponent(type) && actual == neu)
             {
                 globalTierCenter++;
                 neu = Definitions.GetComponentVisualsDefinition(Definitions.GetComponentsForType(type)[0], globalTierCenter);
             }
-            while (globalTierLower < 101 && isLowerComponent(type) && actual == neu)
+            while (globalTierLower < Definitions.MAX_TIER && isLowerComponent(type) && actual == neu)
             {
                 globalTierLower++;
                 neu = Definitions.GetComponentVisualsDefinition(Definitions.GetComponentsForType(type)[0], globalTierLower);

@@ -336,7 +336,7 @@ namespace IdleRocket
         /// </summary>
         private void GetCostOrDisableUpgrade()
         {
-            if (EquippedComponent.Tier < 101 && EquippedComponent.Level <= 50)
+            if (EquippedComponent.Tier < Definitions.MAX_TIER && EquippedComponent.Level <= Definitions.MAX_LEVEL)
             {
                 GetUpgradeCost();
             }
@@ -709,7 +709,7 @@ namespace IdleRocket
         {
             var componentDefinition = Definitions.GetComponentDefinition(this.EquippedComponent.ComponentId);
             var compTierDef = componentDefinition.Tiers[this.EquippedComponent.Tier];
-            MaxLevel = 50;
+            MaxLevel = Definitions.MAX_LEVEL;
             if (EquippedComponent.Level >= MaxLevel && componentDefinition.Tiers.Count > EquippedComponent.Tier + 1)
             {
                 compTierDef = componentDefinition.Tiers[this.EquippedComponent.Tier+1];
