@@ -735,11 +735,11 @@ namespace Melnovia
 
         public Transaction ExecuteTransaction(string transactionId, bool buy = false, bool consume = true, int amount = 1)
         {
-            double lastSave = (CurrentData.Savedata as SerializedSaveType).LastUpdateTime;
+            double transactionTime = (CurrentData.Savedata as SerializedSaveType).LastUpdateTime;
 
             TransactionDefinition transactionDefinition = GetTransactionDefinition(transactionId);
 
-            return executeTransactionLocally(transactionDefinition, buy, consume, lastSave, amount);
+            return executeTransactionLocally(transactionDefinition, buy, consume, transactionTime, amount);
         }
 
         /**

@@ -219,11 +219,11 @@ namespace Melnovia
 			else
 			{
 				StringBuilder builder = new StringBuilder();
-				int Byte;
-				for (; num > 0; num = Byte)
+				int quotient;
+				for (; num > 0; num = quotient)
 				{
-					Byte = num / 26;
-					int rest = num - Byte * 26;
+					quotient = num / 26;
+					int rest = num - quotient * 26;
 					builder.Append((char)((int)'a' + rest));
 				}
 

@@ -145,11 +145,11 @@ namespace Melnovia
             {
                 // Inventory is passed separately instead of through DataModel.Items, so Types are
                 // not set here.
-                DataModel model2 = new DataModel();
-                model2.Savedata = model;
-                model2.LoggedTransactions = transactions;
-                model2.Base = identData;
-                callback(error, model2, inventory);
+                DataModel loadedModel = new DataModel();
+                loadedModel.Savedata = model;
+                loadedModel.LoggedTransactions = transactions;
+                loadedModel.Base = identData;
+                callback(error, loadedModel, inventory);
             }
         }
 

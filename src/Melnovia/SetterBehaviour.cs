@@ -354,8 +354,8 @@ namespace Melnovia
 				return;
 
 			var it = item;
-			var TMPro = it.GetComponent<TextMeshProUGUI>();
-			TMPro.text = textToShow;
+			var label = it.GetComponent<TextMeshProUGUI>();
+			label.text = textToShow;
 			it.transform.localScale = Vector3.one;
 			// The start offset is scaled by the DPI factor and the root canvas scale so it looks
 			// the same distance on every screen.

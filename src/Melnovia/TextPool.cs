@@ -61,9 +61,9 @@ namespace Melnovia
 			}
 			if (unusedInstances.Count > 0)
 			{
-				var i = unusedInstances[0];
+				var instance = unusedInstances[0];
 				unusedInstances.RemoveAt(0);
-				return i;
+				return instance;
 			}
 			// Returns null once all instances are handed out.
 			return null;
