@@ -80,8 +80,7 @@ namespace Melnovia
         public double GetMultiplier(int effectIndex, int effectCategory)
         {
             double mod = 1;
-            var mpfe = GetMultipliersForEffect(effectIndex);
-            var l = mpfe[effectCategory];
+            var l = GetMultipliersForEffect(effectIndex)[effectCategory];
             for (int i = 0; i < l.Count; ++i)
             {
                 mod += l[i].EffectAmount - 1;

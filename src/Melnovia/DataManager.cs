@@ -433,9 +433,7 @@ namespace Melnovia
                 // Example: timer 300, 1000 s since the last change leaves 100 s into the current
                 // cycle, so the next change is in 200 s.
                 double timeSinceLastChange = secondsSinceLastSave % currentTransaction.ChangeOverTime.Timer;
-                double secondsToSave = currentTransaction.ChangeOverTime.Timer - timeSinceLastChange;
-
-                return secondsToSave;
+                return currentTransaction.ChangeOverTime.Timer - timeSinceLastChange;
             }
             else
                 return -1;
@@ -552,7 +550,6 @@ namespace Melnovia
             if (currentTransaction.Properties.ContainsKey("AutoApply") && currentTransaction.Result != null)
             {
                 string rewardTransaction = currentTransaction.Result.Type;
-                TransactionDefinition rewardDefinition = GetTransactionDefinition(rewardTransaction);
                 changeItemAmount(rewardTransaction, item.Amount * currentTransaction.Result.Amount, transactionTime);
                 item.Amount = 0;
             }
@@ -568,8 +565,7 @@ namespace Melnovia
                     double secondsSinceLastSave = transactionTime - lastChangeTime;
                     double timeSinceLastChange = secondsSinceLastSave % currentTransaction.ChangeOverTime.Timer;
 
-                    double newLastChange = transactionTime - timeSinceLastChange;
-                    item.LastUpdate = newLastChange;
+                    item.LastUpdate = transactionTime - timeSinceLastChange;
                 }
                 else
                 {
@@ -858,8 +854,7 @@ namespace Melnovia
                 for (int i = 0; i < results.Length; i++)
                 {
                     string[] randomResultString = results[i].Split(':');
-                    TransactionDefinition.TransactionResult result = new TransactionDefinition.TransactionResult { Type = randomResultString[0], Amount = int.Parse(randomResultString[1]) };
-                    chosenResults[i] = result;
+                    chosenResults[i] = new TransactionDefinition.TransactionResult { Type = randomResultString[0], Amount = int.Parse(randomResultString[1]) };
                 }
                 randomRewardCallback.Invoke(chosenResults);
             }));

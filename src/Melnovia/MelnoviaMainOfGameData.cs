@@ -418,8 +418,7 @@ namespace Melnovia {
         }
 
         public void LoadGameFromStorage() {
-            var raw = DataManager.CurrentData.Savedata;
-            var parsed = raw as CoreData<GameData>;
+            var parsed = DataManager.CurrentData.Savedata as CoreData<GameData>;
             var gameData = parsed.Wrapper.Game;
             var currentVersion = Constants.Instance.GetFullVersion();
             // Saves without a version are treated as the current version; the save is then stamped
@@ -438,8 +437,7 @@ namespace Melnovia {
         /// </summary>
         public override void OnGameReplacedWithServerBackup(MetaData meta, SerializedSaveType gameFromServer) {
             var game = gameFromServer as CoreData<GameData>.GameWrapper;
-            var raw = DataManager.CurrentData.Savedata;
-            var parsed = raw as CoreData<GameData>;
+            var parsed = DataManager.CurrentData.Savedata as CoreData<GameData>;
             parsed.Wrapper = game;
             parsed.Meta = meta;
             Debug.LogWarning("Game replaced with server backup, reloading! " + LocaHelper.AsTimeString((float)game.LastUpdateTime) + ", " + LocaHelper.AsTimeString((float)UnbiasedTime.Instance.timeInSeconds));

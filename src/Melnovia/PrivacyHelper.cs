@@ -144,8 +144,7 @@ namespace Melnovia
             postInfo += "System: " + UnityEngine.SystemInfo.operatingSystem + "\n";
             postInfo += "Device: " + UnityEngine.SystemInfo.deviceModel + "\n";
 
-            string body = escapeURL(bodyText + postInfo);
-            return body;
+            return escapeURL(bodyText + postInfo);
         }
 
         public static void SendEmailToSupport(string subjectText, string bodyText, string email = null)

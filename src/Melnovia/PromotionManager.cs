@@ -112,8 +112,7 @@ namespace Melnovia
 					var promoStrings = string.IsNullOrEmpty(promoString) ? EMPTY_ARRAY : promoString.Split(',');
 					for(int i =0; i<promoStrings.Length; ++i)
 					{
-						PromoDefinition promoDef = createDefinitionFromString(promoStrings[i]);
-						userPromos.Add(promoDef);
+						userPromos.Add(createDefinitionFromString(promoStrings[i]));
 					}
 				}
 
@@ -289,8 +288,7 @@ namespace Melnovia
 
 		private string startPromo(SerializedSaveType saveType, string promoName, double endTime, string promoProperty)
 		{
-			var exists = MelnoviaMain.Instance.DataManager.ContainsTransactionDefinition(promoName);
-			if(!exists)
+			if(!MelnoviaMain.Instance.DataManager.ContainsTransactionDefinition(promoName))
 			{
 				return null;
 			}

@@ -294,8 +294,7 @@ namespace Melnovia
             // The hash covers the zipped string with the same salt used for verification on
             // receipt.
             var transferObject = new SaveTransferObject() { Wrapper = saveAsZippedString, Meta = { Hash = hash } };
-            string jsonString = JsonConvert.SerializeObject(transferObject);
-            return jsonString;
+            return JsonConvert.SerializeObject(transferObject);
         }
 
 

@@ -74,8 +74,7 @@ namespace Melnovia
                     SerializationHelper.SyncCopyTo(msi, gs);
                 }
                 byte[] resultBytes = mso.ToArray ();
-                string base64Result = Convert.ToBase64String(resultBytes);
-                zippedString = base64Result;
+                zippedString = Convert.ToBase64String(resultBytes);
             }
 
             return zippedString;
@@ -98,8 +97,7 @@ namespace Melnovia
                     yield return SerializationHelper.CopyTo(msi, gs);
                 }
                 byte[] resultBytes = mso.ToArray ();
-                string base64Result = Convert.ToBase64String(resultBytes);
-                zippedString = base64Result;
+                zippedString = Convert.ToBase64String(resultBytes);
             }
 
             onZipComplete (zippedString);
@@ -126,8 +124,7 @@ namespace Melnovia
                 {
                     SyncCopyTo (gz, mso);
                 }
-                string decompressedString = Encoding.UTF8.GetString(mso.ToArray());
-                return decompressedString;
+                return Encoding.UTF8.GetString(mso.ToArray());
             }
         }
 

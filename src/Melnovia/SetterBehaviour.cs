@@ -353,19 +353,18 @@ namespace Melnovia
 			if (item == null)
 				return;
 
-			var it = item;
-			var label = it.GetComponent<TextMeshProUGUI>();
+			var label = item.GetComponent<TextMeshProUGUI>();
 			label.text = textToShow;
-			it.transform.localScale = Vector3.one;
+			item.transform.localScale = Vector3.one;
 			// The start offset is scaled by the DPI factor and the root canvas scale so it looks
 			// the same distance on every screen.
-			it.transform.position = Input.mousePosition + START_OFFSET * DpCanvasScaler.CurrentScaleFactor * ((rootTransform != null) ? rootTransform.localScale.y : 1f);
+			item.transform.position = Input.mousePosition + START_OFFSET * DpCanvasScaler.CurrentScaleFactor * ((rootTransform != null) ? rootTransform.localScale.y : 1f);
 			var sequence = DOTween.Sequence();
 			// The text rises by yMove scaled pixels, then returns to the pool when the move ends.
-			sequence.Append(it.transform.DOLocalMoveY(it.transform.localPosition.y + yMove * DpCanvasScaler.CurrentScaleFactor, Duration).SetEase(Ease.InCubic));
+			sequence.Append(item.transform.DOLocalMoveY(item.transform.localPosition.y + yMove * DpCanvasScaler.CurrentScaleFactor, Duration).SetEase(Ease.InCubic));
 			sequence.AppendCallback(()=>
 			{
-				Pool.PushInstance(it);
+				Pool.PushInstance(item);
 			});
 		}
 

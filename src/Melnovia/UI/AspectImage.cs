@@ -31,8 +31,7 @@ namespace Melnovia.UI
 				{
 					// layoutScaleFactor starts at 0, so the preferred size is 0 until
 					// SetScaleFactor is called.
-					float result = sprite.rect.width * layoutScaleFactor;
-					return result;
+					return sprite.rect.width * layoutScaleFactor;
 				}
 				else
 					return width != 0 ? width : base.preferredWidth;
@@ -46,8 +45,7 @@ namespace Melnovia.UI
 			{
 				if (sprite != null)
 				{
-					float result = sprite.rect.height * layoutScaleFactor;
-					return result;
+					return sprite.rect.height * layoutScaleFactor;
 				}
 				else
 					return height != 0 ? height : base.preferredHeight;
