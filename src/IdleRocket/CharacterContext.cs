@@ -774,7 +774,7 @@ namespace IdleRocket
                     ResourceContext aggregatedAttribute = AllFlightAttributeList.ResourceContexts.FirstOrDefault(x=>x.Name.Equals(attName));
                     // A skill-buff artefact boost adds to the base value scaled by character
                     // level, e.g. 0.02 x level 3 x character level 10 = 0.6.
-                    double charLevel = (aggregatedAttribute != null ? aggregatedAttribute.Amount : 0) + (isSkillBuff ? artefactBoost * character.Level : 0);
+                    double baseAmount = (aggregatedAttribute != null ? aggregatedAttribute.Amount : 0) + (isSkillBuff ? artefactBoost * character.Level : 0);
 
 
                     string skillId = null;
@@ -793,7 +793,7 @@ namespace IdleRocket
                         }
                     }
 
-                    CharacterResourceContext context = new CharacterResourceContext (attName, charLevel, skillBoost * character.Level, skillId);
+                    CharacterResourceContext context = new CharacterResourceContext (attName, baseAmount, skillBoost * character.Level, skillId);
 
 					AttributeList.Add (context);
 				}

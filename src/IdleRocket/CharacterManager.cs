@@ -317,8 +317,8 @@ namespace IdleRocket
             {
               foreach (var boostedSkill in sd.SkillBoostEffect.Keys)
               {
-                SkillDefinition sd2 = Definitions.GetSkillDefinition(boostedSkill);
-                foreach (var attribute in sd2.FlightAttributeEffects)
+                SkillDefinition boostedSkillDef = Definitions.GetSkillDefinition(boostedSkill);
+                foreach (var attribute in boostedSkillDef.FlightAttributeEffects)
                 {
                   if (attributes.Contains(attribute.Key))
                   {

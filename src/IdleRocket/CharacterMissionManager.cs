@@ -164,8 +164,8 @@ namespace IdleRocket {
         game.SaveData.Resources["ContractResource"]+=res.ContractResource1;
         if(bonus) {
           // The bonus artefact comes from the stored long id and is added as one unit.
-          string ids=game.Artefacts.RegisterArtefact(mission.ArtefactReward).GetLongId();
-          game.Artefacts.AddArtefact(ids,1);
+          string longId=game.Artefacts.RegisterArtefact(mission.ArtefactReward).GetLongId();
+          game.Artefacts.AddArtefact(longId,1);
         }
       }
       CharacterMissionsById.Remove(mission.MissionId);
@@ -180,17 +180,17 @@ namespace IdleRocket {
     public static double GetCrewAttributeAmount(IdleRocketGame game,string attribute,IdleRocketSave.CharacterMission mission,CharacterManager.Character[] crew) {
       Dictionary<string,double> resourceAmounts=new Dictionary<string,double>();
       resourceAmounts.Add(attribute,0);
-      List<CharacterManager.Character> crew1=new List<CharacterManager.Character>();
-      List<CharacterManager.Character> crew2=new List<CharacterManager.Character>(crew);
+      List<CharacterManager.Character> countedCrew=new List<CharacterManager.Character>();
+      List<CharacterManager.Character> remainingCrew=new List<CharacterManager.Character>(crew);
       for(int i=0;i<crew.Length;i++) {
-        crew2.Remove(crew[i]);
-        // Each member is scored against the members already added (crew1), so the result can
+        remainingCrew.Remove(crew[i]);
+        // Each member is scored against the members already added (countedCrew), so the result can
         // depend on crew order.
-        ResourceListContext rewardAmounts=game.Characters.CompareFlightAttributes(crew[i],null,crew1,resourceAmounts.Keys.ToList());
+        ResourceListContext rewardAmounts=game.Characters.CompareFlightAttributes(crew[i],null,countedCrew,resourceAmounts.Keys.ToList());
         for(int j=0;j<rewardAmounts.ResourceContexts.Count;j++) {
           resourceAmounts[rewardAmounts.ResourceContexts[j].Name]+=rewardAmounts.ResourceContexts[j].Amount;
         }
-        crew1.Add(crew[i]);
+        countedCrew.Add(crew[i]);
       }
       return resourceAmounts[attribute];
     }
@@ -215,11 +215,11 @@ namespace IdleRocket {
       int points=GetPointsForCrew(crew);
 
 
-      List<CharacterManager.Character> crew1=new List<CharacterManager.Character>();
-      List<CharacterManager.Character> crew2=new List<CharacterManager.Character>(crew);
+      List<CharacterManager.Character> countedCrew=new List<CharacterManager.Character>();
+      List<CharacterManager.Character> remainingCrew=new List<CharacterManager.Character>(crew);
       for(int i=0;i<crew.Length;i++) {
-        crew2.Remove(crew[i]);
-        ResourceListContext rewardAmounts=game.Characters.CompareFlightAttributes(crew[i],null,crew1,resourceAmounts.Keys.ToList());
+        remainingCrew.Remove(crew[i]);
+        ResourceListContext rewardAmounts=game.Characters.CompareFlightAttributes(crew[i],null,countedCrew,resourceAmounts.Keys.ToList());
         for(int j=0;j<rewardAmounts.ResourceContexts.Count;j++) {
           resourceAmounts[rewardAmounts.ResourceContexts[j].Name]+=rewardAmounts.ResourceContexts[j].Amount;
         }
@@ -230,7 +230,7 @@ namespace IdleRocket {
             boostingSkillAmounts[crew[i].Skills[j]]++;
           }
         }
-        crew1.Add(crew[i]);
+        countedCrew.Add(crew[i]);
       }
       int unCompletedRequirements=0;
       for(int i=0;i<mission.RewardRequirements.Length;i++) {

@@ -38,14 +38,14 @@ namespace IdleRocket
             int index = 0;
             bool reached;
             int ownedCharacters = 0;
-            List<string> stringList = new List<string>();
-            stringList.Add("FTUECharacter");
-            stringList.Add("Common");
-            stringList.Add("Uncommon");
-            stringList.Add("Rare");
-            stringList.Add("Event");
+            List<string> characterTags = new List<string>();
+            characterTags.Add("FTUECharacter");
+            characterTags.Add("Common");
+            characterTags.Add("Uncommon");
+            characterTags.Add("Rare");
+            characterTags.Add("Event");
             // Characters are counted as transaction definitions carrying any of these tags.
-            TransactionDefinition[] transactionDefinitionsWithTags = MelnoviaMain.Instance.DataManager.GetTransactionDefinitionsWithTags(stringList);
+            TransactionDefinition[] transactionDefinitionsWithTags = MelnoviaMain.Instance.DataManager.GetTransactionDefinitionsWithTags(characterTags);
             for (int i = 0; i < transactionDefinitionsWithTags.Length; ++i)
             {
                 // The test is ">= 0", so every tagged definition counts, whatever amount it

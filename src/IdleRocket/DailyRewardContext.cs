@@ -412,9 +412,9 @@ namespace IdleRocket
 
             // Days is stored in reverse, so day N is at index Count - N. With amount 1 this gives
             // index 6, which is day 1.
-            int num = Days.Count - amount;
+            int selectedIndex = Days.Count - amount;
 
-            this.SelectedDay = this.Days[num];
+            this.SelectedDay = this.Days[selectedIndex];
 
             for (int i = this.Days.Count - 1; i >= 0; i--)
             {

@@ -491,12 +491,12 @@ namespace IdleRocket
 		/// </summary>
 		public static LinkedList<string> GetAnimationNames()
 		{
-			var m = new LinkedList<string>();
+			var names = new LinkedList<string>();
 			foreach (var item in Instance.AnimationDefinitions)
 			{
-				m.AddLast(item.Key);
+				names.AddLast(item.Key);
 			}
-			return m;
+			return names;
 		}
 
 		/// <summary>

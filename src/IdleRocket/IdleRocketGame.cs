@@ -535,21 +535,21 @@ namespace IdleRocket
 				BonusManager.UpdateTo (updateTime);
 				float timeToNextBoostEnd = BonusManager.TimeToNextBoostEnd (updateTime, remainingTime);
 
-				var lastTierUpgradeCompleted = NextTierUpgradeCompleted ();
+				var nextTierUpgradeCompleted = NextTierUpgradeCompleted ();
 				// NextTierUpgradeCompleted returns double.MaxValue when nothing is locked, so the
 				// guard against zero keeps the boost end in that case.
-				if (lastTierUpgradeCompleted > 0.0 && lastTierUpgradeCompleted < timeToNextBoostEnd)
-					timeToNextBoostEnd = (float)lastTierUpgradeCompleted;
+				if (nextTierUpgradeCompleted > 0.0 && nextTierUpgradeCompleted < timeToNextBoostEnd)
+					timeToNextBoostEnd = (float)nextTierUpgradeCompleted;
 				
 				checkMissionAvailability ();
 
-				float effect1 = (float)BonusManager.GetMultiplier ((int)BonusEffect.GlobalMoney);
-				float effect2 = (float)BonusManager.GetMultiplier ((int)BonusEffect.GlobalScience);
-				float effect3 = (float)BonusManager.GetMultiplier ((int)BonusEffect.EventCurrency);
+				float moneyBoost = (float)BonusManager.GetMultiplier ((int)BonusEffect.GlobalMoney);
+				float scienceBoost = (float)BonusManager.GetMultiplier ((int)BonusEffect.GlobalScience);
+				float eventCurrencyBoost = (float)BonusManager.GetMultiplier ((int)BonusEffect.EventCurrency);
 
 				for (int i = 0; i < Structures.Count; i++)
 				{
-					Structures[i].Update(timeToNextBoostEnd, effect1, effect2, effect3);
+					Structures[i].Update(timeToNextBoostEnd, moneyBoost, scienceBoost, eventCurrencyBoost);
 				}
 
 				remainingTime -= timeToNextBoostEnd;

@@ -1751,8 +1751,8 @@ namespace IdleRocket
 						// case the generic slot is used.
 						if ((EventInformation.CanCollect && preEvent) || activeEvent || postEvent)
 						{
-							StructureDefinition def2 = Definitions.GetStructureDefinition(Definitions.GetEvent(Model.SaveData.AnnouncedEvent).EventTypeId);
-							AllSlots.Add(new SlotContext(this, def2, idx, true, false));
+							StructureDefinition eventStructureDef = Definitions.GetStructureDefinition(Definitions.GetEvent(Model.SaveData.AnnouncedEvent).EventTypeId);
+							AllSlots.Add(new SlotContext(this, eventStructureDef, idx, true, false));
 						}
 						else
 						{
@@ -1771,9 +1771,9 @@ namespace IdleRocket
 		private void addGenericSlot(int slotId)
 		{
 			EventTypeDefinition directorDef = Definitions.GetEventType("GenericEvent");
-			StructureDefinition def2 = Definitions.GetStructureDefinition("GenericEvent");
+			StructureDefinition genericStructureDef = Definitions.GetStructureDefinition("GenericEvent");
 
-			AllSlots.Add(new SlotContext(this, def2, slotId, true, true));
+			AllSlots.Add(new SlotContext(this, genericStructureDef, slotId, true, true));
 
 		}
 

@@ -66,9 +66,9 @@ namespace IdleRocket
             }else if (resourceDefinition != null){
                 Title = resourceDefinition.Title;
             }else{
-                var personDefinition2 = Definitions.GetCharacterDefinition(transactionId);
+                var characterDefinition = Definitions.GetCharacterDefinition(transactionId);
                 Title = transactionId;
-                Icon = personDefinition2.Icon;
+                Icon = characterDefinition.Icon;
                 CharacterBackground = game.Characters.GetCharacterById(transactionId).GetBackground();
                 amount = 0;
             }

@@ -117,10 +117,10 @@ namespace IdleRocket
 			// sign flips assume costs are stored as negative amounts.
 			if (this.IsRLM)
 			{
-				double costAsStardust = this.stardustValue / (-1*transaction.Cost.Amount);
-				double self = this.cheapestRLMPackageValue / (-1f*this.cheapestRLMPackage);
+				double stardustPerCost = this.stardustValue / (-1*transaction.Cost.Amount);
+				double cheapestStardustPerCost = this.cheapestRLMPackageValue / (-1f*this.cheapestRLMPackage);
 
-				this.ValueMultiplier = Math.Round(costAsStardust / self);
+				this.ValueMultiplier = Math.Round(stardustPerCost / cheapestStardustPerCost);
 			}
 			else
 			{

@@ -67,37 +67,37 @@ namespace IdleRocket
 				case LeaderboardType.MinTierRocket:
 				case LeaderboardType.MinTierSpaceStation:
 				case LeaderboardType.MinTierSpaceBase:
-					int components = Int32.MaxValue;
+					int minTier = Int32.MaxValue;
 					for (int i = 0; i < structure.Components.Count; i++)
 					{
-						if (structure.Components[i].Tier < components)
+						if (structure.Components[i].Tier < minTier)
 						{
-							components = structure.Components[i].Tier;
+							minTier = structure.Components[i].Tier;
 						}
 					}
-					leaderboardValue = components;
+					leaderboardValue = minTier;
 					break;
 				case LeaderboardType.CharactersOwned:
-					int i2 = 0;
+					int ownedCharacters = 0;
 					for (int i = 0; i < game.Characters.AllCharacters.Length; i ++)
 					{
 						if (game.Characters.AllCharacters[i].Unlocked)
 						{
-							i2++;
+							ownedCharacters++;
 						}
 					}
-					leaderboardValue = i2;
+					leaderboardValue = ownedCharacters;
 					break;
 				case LeaderboardType.MaxCharacterLevel:
-					int i3 = 0;
+					int topLevel = 0;
 					for (int i = 0; i < game.Characters.AllCharacters.Length; i ++)
 					{
-						if (game.Characters.AllCharacters[i].Level > i3)
+						if (game.Characters.AllCharacters[i].Level > topLevel)
 						{
-							i3 = game.Characters.AllCharacters[i].Level;
+							topLevel = game.Characters.AllCharacters[i].Level;
 						}
 					}
-					leaderboardValue = i3;
+					leaderboardValue = topLevel;
 					break;
 				case LeaderboardType.MissionsCompleted:
 					leaderboardValue = game.SaveData.MissionsCompleted;
@@ -107,30 +107,30 @@ namespace IdleRocket
 				case LeaderboardType.RocketMoneyDestinationsUnlocked:
 				case LeaderboardType.SpaceStationMoneyDestinationsUnlocked:
 				case LeaderboardType.SpaceBaseMoneyDestinationsUnlocked:
-					int maxTier = 0;
+					int maxMoneyTier = 0;
 					for (int i = 0; i < structure.Slot.UnlockedDestinations.Count; i++)
 					{
 						DestinationDefinition destination = Definitions.GetDestinationDefinition(structure.Slot.UnlockedDestinations[i]);
-						if (maxTier < destination.Tier && destination.IncomeType.Equals("Money") && !destination.IsMission )
+						if (maxMoneyTier < destination.Tier && destination.IncomeType.Equals("Money") && !destination.IsMission )
 						{
-							maxTier = destination.Tier;
+							maxMoneyTier = destination.Tier;
 						}
 					}
-					leaderboardValue = maxTier;
+					leaderboardValue = maxMoneyTier;
 					break;
 				case LeaderboardType.RocketScienceDestinationsUnlocked:
 				case LeaderboardType.SpaceStationScienceDestinationsUnlocked:
 				case LeaderboardType.SpaceBaseScienceDestinationsUnlocked:
-					int maxTier2 = 0;
+					int maxScienceTier = 0;
 					for (int i = 0; i < structure.Slot.UnlockedDestinations.Count; i++)
 					{
 						DestinationDefinition destination = Definitions.GetDestinationDefinition(structure.Slot.UnlockedDestinations[i]);
-						if (maxTier2 < destination.Tier && destination.IncomeType.Equals("Science") && !destination.IsMission)
+						if (maxScienceTier < destination.Tier && destination.IncomeType.Equals("Science") && !destination.IsMission)
 						{
-							maxTier2 = destination.Tier;
+							maxScienceTier = destination.Tier;
 						}
 					}
-					leaderboardValue = maxTier2;
+					leaderboardValue = maxScienceTier;
 					break;
 				default:
 					break;
