@@ -62,7 +62,7 @@ namespace IdleRocket
 				// next goal and bonus are left empty.
 				if (resourceAchievement.ResourceAmounts.Length > this.AchievementLevel)
 				{
-					this.NextLevel = ((string)LocaHelper.AsExponentialString(resourceAchievement.ResourceAmounts[(int)this.AchievementLevel])).ToString();
+					this.NextLevel = LocaHelper.AsExponentialString(resourceAchievement.ResourceAmounts[(int)this.AchievementLevel]);
 					// EffectValues are multipliers. Example: 1.25 shows as +25%.
 					this.Result = "+<sprite name=\"UI-Resource" + resourceAchievement.Resource + "\">" + ((this.resourceAchievement.EffectValues[(int)this.AchievementLevel] - 1) * 100).ToString() + "%";
 				}
@@ -399,7 +399,7 @@ namespace IdleRocket
 						this.OldNextLevel = this.NextLevel;
 						this.OldResult = this.Result;
 
-						this.NextLevel = ((string)LocaHelper.AsExponentialString(this.resourceAchievement.ResourceAmounts[(int)this.AchievementLevel])).ToString();
+						this.NextLevel = LocaHelper.AsExponentialString(this.resourceAchievement.ResourceAmounts[(int)this.AchievementLevel]);
 						// This must stay in step with the constructor, which formats the same
 						// value in a different layout.
 						this.Result = "+" + ((this.resourceAchievement.EffectValues[(int)this.AchievementLevel] - 1) * 100).ToString() + "%<size=+4>" +

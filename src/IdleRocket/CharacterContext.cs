@@ -517,7 +517,7 @@ namespace IdleRocket
 			xpAvailable = Melnovia.MelnoviaMain.Instance.DataManager.GetItemAmount ("XP", 0, 0);
 
 			// The upgrade button is hidden from level 50 upward.
-			UpgradeButtonDisplayed = Level < 50;
+			UpgradeButtonDisplayed = Level < Definitions.MAX_CHARACTER_LEVEL;
 
 			structure = gameContext.Model.Characters.GetStructureOfCharacter (character.Id);
 

@@ -716,8 +716,7 @@ namespace IdleRocket
     {
       if (charactersById.ContainsKey(transactionId))
       {
-        var c = charactersById[transactionId];
-        UpdateCharacter(c);
+        UpdateCharacter(charactersById[transactionId]);
       }
     }
 

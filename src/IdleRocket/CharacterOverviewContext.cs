@@ -203,10 +203,9 @@ namespace IdleRocket
         public void ToggleCrew()
         {
             ShowCrew = true;
-            bool value = false;
-            ShowCollection = value;
-            MissionOverviewDisplayed = value;
-            ShowBoxOpening = value;
+            ShowCollection = false;
+            MissionOverviewDisplayed = false;
+            ShowBoxOpening = false;
         }
         public void UpdateCharacters()
         {
@@ -237,16 +236,15 @@ namespace IdleRocket
         {
             // Crew missions need at least 12 unlocked crew and ownership of slot index 2. The
             // popup below names this slot as the moon base.
-            CharacterMissionsUnlocked = gameContext.Model.Characters.UnlockedCount >= 12 && gameContext.AllSlots[2].IsOwned;
+            CharacterMissionsUnlocked = gameContext.Model.Characters.UnlockedCount >= CharacterMissionOverviewContext.MIN_CREW_MEMBER_COUNT && gameContext.AllSlots[2].IsOwned;
         }
 
         public void ToggleCollection()
         {
             ShowCollection = true;
-            bool value = false;
-            MissionOverviewDisplayed = value;
-            ShowCrew = value;
-            ShowBoxOpening = value;
+            MissionOverviewDisplayed = false;
+            ShowCrew = false;
+            ShowBoxOpening = false;
         }
 
         /// <summary>
@@ -263,15 +261,14 @@ namespace IdleRocket
                 {
                     // The popup arguments are the required count, the localized slot name and the
                     // current count, in that order, to match the text's placeholders.
-                    gameContext.ShowGenericPopup("CharacterMissionLocked", "CharacterMissionLockedText", new object[] { 12, LeanLocalization.GetTranslationText("SpaceBaseMoon", true), gameContext.Model.Characters.UnlockedCount });
+                    gameContext.ShowGenericPopup("CharacterMissionLocked", "CharacterMissionLockedText", new object[] { CharacterMissionOverviewContext.MIN_CREW_MEMBER_COUNT, LeanLocalization.GetTranslationText("SpaceBaseMoon", true), gameContext.Model.Characters.UnlockedCount });
                     return;
                 }
             }
-            bool value = false;
-            ShowCollection = value;
-            ShowCrew = value;
-            ShowBoxOpening = value;
-            gameContext.TownViewDisplayed = value;
+            ShowCollection = false;
+            ShowCrew = false;
+            ShowBoxOpening = false;
+            gameContext.TownViewDisplayed = false;
             gameContext.ShowCharacterOverview = true;
             MissionOverviewDisplayed = true;
             gameContext.UpdateBlockForPopup();

@@ -202,8 +202,7 @@ namespace IdleRocket
 		{
 			if (Instance.ComponentDefinitions.ContainsKey(componentId))
 			{
-				var def = Instance.ComponentDefinitions[componentId];
-				return def;
+				return Instance.ComponentDefinitions[componentId];
 			}
 			return null;
 		}
@@ -725,8 +724,7 @@ namespace IdleRocket
 				// lookup id.
 				item.Value.ComponentName = item.Key;
 
-				var components = ComponentsForType[type];
-				components.Add(item.Key);
+				ComponentsForType[type].Add(item.Key);
 
 				item.Value.Tiers = new List<ComponentTierDefinition>();
 				for (int i = 0; i < MAX_TIER; ++i)

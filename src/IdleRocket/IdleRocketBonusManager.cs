@@ -62,7 +62,7 @@ namespace IdleRocket {
         // Uses the last structure whose definition id matches. If none matches, the effect gets a
         // null model.
         for (int j = 0; j < game.Structures.Count; j++) {
-          StructureDefinition structureDefinition = (StructureDefinition)game.Structures[j].GetStructureDefinition();
+          StructureDefinition structureDefinition = game.Structures[j].GetStructureDefinition();
           if(structureDefinition.StructureId == componentTierAchievementDefinitions[i].StructureId) {
             structureModel = game.Structures[j] as StructureModel;
           }
@@ -185,7 +185,7 @@ namespace IdleRocket {
     private void addBoostEffect(int effectIndex,string transactionId) {
       int factor=(int)Constants.Instance.GetRemoteLong("BoostFactor",false,true);
       BoostEffectDefinition effectDefinition=new BoostEffectDefinition(effectIndex,0,transactionId,factor);
-      AddBoostEffect((int)(effectIndex),effectDefinition);
+      AddBoostEffect(effectIndex,effectDefinition);
     }
 
     private void addTransactionAchievement(string title,int effectIndex,string[] transactionIds,double[] effectValues,string[] socialAchievementIds=null,string socialLeaderboardId=null) {

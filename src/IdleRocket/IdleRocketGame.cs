@@ -217,8 +217,8 @@ namespace IdleRocket
 					//Limit the levels to 50
 					for (int j = 0; j < slot.Components.Count; j++)
 					{
-						if (slot.Components [j].Level > 50)
-							slot.Components[j].Level = 50;
+						if (slot.Components [j].Level > Definitions.MAX_LEVEL)
+							slot.Components[j].Level = Definitions.MAX_LEVEL;
 					}
 
 					Structure structure;
@@ -1380,8 +1380,7 @@ namespace IdleRocket
 		public IdleRocketSave.LaunchSlot GetSlotForStructure(string structureId)
 		{
 			// Throws if no slot has this structure id.
-			var slot = SaveData.Slots.First (e => e.StructureId.Equals (structureId));
-			return slot;
+			return SaveData.Slots.First (e => e.StructureId.Equals (structureId));
 		}
 
 		public void ApplyReward(string transactionId)
