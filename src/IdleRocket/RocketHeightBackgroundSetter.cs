@@ -81,8 +81,8 @@ namespace IdleRocket
 						Rect rect = background.uvRect;
 						// DefaultMove scrolls with time whatever the height; height-bound Move is
 						// handled in OnValueChanged.
-						rect.x += (float)(((float)definition.DefaultMove.x) * Time.deltaTime * MOVE_FACTOR);
-						rect.y += (float)(((float)definition.DefaultMove.y) * Time.deltaTime * MOVE_FACTOR);
+						rect.x += (float)(definition.DefaultMove.x * Time.deltaTime * MOVE_FACTOR);
+						rect.y += (float)(definition.DefaultMove.y * Time.deltaTime * MOVE_FACTOR);
 						background.uvRect = rect;
 					}
 				}
@@ -151,13 +151,13 @@ namespace IdleRocket
 				
 					Rect rect = background.uvRect;
 					// Scale.y 2 gives a height of 0.5, so the texture looks twice as large.
-					rect.height = 1f/((float)definition.Scale.y);
+					rect.height = 1f/definition.Scale.y;
 				
 					float widthFactor = (float)(background.texture.width)/(float)(background.texture.height);
 					float displayFactor = background.rectTransform.rect.width/background.rectTransform.rect.height;
 					// Corrects for the texture's and rect's aspect ratios so the texture is not
 					// stretched; e.g. texture 2:1 and rect 1:1 gives width 0.5 before Scale.
-					rect.width = (displayFactor/widthFactor)/((float)definition.Scale.x);
+					rect.width = (displayFactor/widthFactor)/definition.Scale.x;
 				
 					if (definition.Move.x != 0)
 					{

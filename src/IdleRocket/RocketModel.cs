@@ -221,9 +221,9 @@ namespace IdleRocket
             // Destinations with "Mission" in the name never update the highest money destination.
             if (!newDestination.Contains("Mission"))
             {
-                int uniqueID = Definitions.GetDestinationDefinition(Game.SaveData.MaxRocketMoneyDestination).Tier;
-                int newUniqueID = Definitions.GetDestinationDefinition(newDestination).Tier;
-                if (uniqueID < newUniqueID && Definitions.GetDestinationDefinition(newDestination).IncomeType.Equals("Money"))
+                int bestTier = Definitions.GetDestinationDefinition(Game.SaveData.MaxRocketMoneyDestination).Tier;
+                int newTier = Definitions.GetDestinationDefinition(newDestination).Tier;
+                if (bestTier < newTier && Definitions.GetDestinationDefinition(newDestination).IncomeType.Equals("Money"))
                 {
                     Game.SaveData.MaxRocketMoneyDestination = newDestination;
                 }
@@ -253,9 +253,9 @@ namespace IdleRocket
 
         public override double CalcFullCycleIncomeForDestination(DestinationDefinition destination)
         {
-            string overlayNull = null;
+            string emptyResource = null;
 
-            double range = CalculateRange(ref overlayNull, destination);
+            double range = CalculateRange(ref emptyResource, destination);
 
             if (destination.IncomeType.Equals("Money"))
             {

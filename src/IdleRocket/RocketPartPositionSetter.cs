@@ -111,8 +111,7 @@ namespace IdleRocket {
 
 		private RocketVisualComponentContext.ComponentPartContext getComponentContext(GameObject itemObject) {
 			var holder = itemObject.GetComponent<ContextHolder>();
-			var context = holder.Context as RocketVisualComponentContext.ComponentPartContext;
-			return context;
+			return holder.Context as RocketVisualComponentContext.ComponentPartContext;
 		}
 
 		protected override void OnAfterItemCreated(object itemContext, GameObject itemObject) {

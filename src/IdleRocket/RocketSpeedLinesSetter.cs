@@ -34,7 +34,6 @@ namespace IdleRocket {
 			var cnt = SPEED_BUCKETS.Length;
 			SpeedBGs = new RawImage[cnt];
 			for (int i = 0; i < cnt; i++) {
-				var index = i;
 				var bg = Instantiate(BackgroundPrefab, Target);
 				bg.SetActive(false);
 				var rawImage = bg.GetComponent<RawImage>();
@@ -47,7 +46,7 @@ namespace IdleRocket {
 				uv.y = yOff;
 				uv.x = yOff;
 				rawImage.uvRect = uv;
-				rawImage.color = new Color(1,1,1, getBucketAlpha(index));
+				rawImage.color = new Color(1,1,1, getBucketAlpha(i));
 				SpeedBGs[i] = rawImage;
 			}
 		}
@@ -57,21 +56,20 @@ namespace IdleRocket {
 		}
 
 		private void setupImageForSpeed(RawImage img, int index) {
-			var i = index;
-			var visible = currentSpeed > SPEED_BUCKETS[i] && (SPEED_BUCKETS.Length <= i + 2 || currentSpeed <= SPEED_BUCKETS[i+2]);
+			var visible = currentSpeed > SPEED_BUCKETS[index] && (SPEED_BUCKETS.Length <= index + 2 || currentSpeed <= SPEED_BUCKETS[index+2]);
 			var uv = img.uvRect;
 			var speedMod = (index % BG_COUNT + (IsForeground ? 1 : 0)) * SPEED_FACTOR * 0.25f;
 			// E.g. background layer 0: 1.2 * (0.3 + 0) = 0.36 texture units per second.
-			var speed = SPEEDS[i] * (SPEED_FACTOR + speedMod) * Time.deltaTime;
+			var speed = SPEEDS[index] * (SPEED_FACTOR + speedMod) * Time.deltaTime;
 			uv.y += speed;
 
-			var imgScale = SCALES[i];
+			var imgScale = SCALES[index];
 			var shrink = 1f / imgScale;
 
 			uv.height = 1 / imgScale;
 			var aspectRatio = (float)img.texture.width / img.texture.height;
 			var aspectRatioContainer = img.rectTransform.rect.width / img.rectTransform.rect.height;
-			// Matches the container's aspect, then zooms so the texture shows at SCALES[i] times
+			// Matches the container's aspect, then zooms so the texture shows at SCALES[index] times
 			// its size.
 			uv.width = aspectRatioContainer / aspectRatio * shrink;
 
@@ -83,25 +81,25 @@ namespace IdleRocket {
 
 				var boostActive = MelnoviaMain.Instance.DataManager.GetItemAmount("MoneyBoostEffect", 0) > 0 ||
 				                  MelnoviaMain.Instance.DataManager.GetItemAmount("ScienceBoostEffect", 0) > 0;
-				var boostPos = new Color(1, 1, 1, img.color.a);
-				var targetAlpha = getBucketAlpha(i);
+				var newColor = new Color(1, 1, 1, img.color.a);
+				var targetAlpha = getBucketAlpha(index);
 				
 				if (boostActive) {
-					boostPos = new Color(BOOST_COLOR.r, BOOST_COLOR.g, BOOST_COLOR.b, img.color.a);
+					newColor = new Color(BOOST_COLOR.r, BOOST_COLOR.g, BOOST_COLOR.b, img.color.a);
 					targetAlpha += 0.25f;
 				}
 
 				if (!wasActive) {
 					// only fade in starting from 0
-					boostPos.a = 0;
+					newColor.a = 0;
 				}
-				else if (boostPos.a < targetAlpha) {
+				else if (newColor.a < targetAlpha) {
 					// Fades in at 0.2 alpha per second, so reaching 0.15 takes about 0.75 s; a
 					// higher alpha left over after a boost stays as it is.
-					boostPos.a = Math.Min(boostPos.a + ALPHA_FADE * Time.deltaTime, targetAlpha);
+					newColor.a = Math.Min(newColor.a + ALPHA_FADE * Time.deltaTime, targetAlpha);
 				}
 
-				img.color = boostPos;
+				img.color = newColor;
 			} else if (img.gameObject.activeSelf) {
 				// Hidden once faded out; a negative speed hides it immediately.
 				if (img.color.a <= 0 || currentSpeed < 0) {

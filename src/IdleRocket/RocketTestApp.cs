@@ -384,7 +384,6 @@ namespace IdleRocket
             // For example, "Top: 0\nCenter: 3\nLower: 1".
             CurrentCombination = "Top: " + globalTierTop + "\nCenter: " + globalTierCenter + "\nLower: " + globalTierLower;
             List<IdleRocketSave.StructureComponent> comps = new List<IdleRocketSave.StructureComponent>();
-            var tmp = Definitions.GetComponentsForType(currentCommandName);
             comps.Add(new IdleRocketSave.StructureComponent(Definitions.GetComponentsForType(currentCommandName)[0]));
             // Each Tier is set right after its Add so that indexes 0, 1 and 2 line up with top,
             // center and lower.

@@ -176,8 +176,8 @@ namespace IdleRocket
                 return;
             }
             Text = Lean.LeanLocalization.GetTranslationText("SkillText");
-            var attr2 = skill.FlightAttributeEffects.Keys.ToList();
-            Text = string.Format(Text, Lean.LeanLocalization.GetTranslationText(attr2[0]), Lean.LeanLocalization.GetTranslationText(attr2[1]));
+            var attributeKeys = skill.FlightAttributeEffects.Keys.ToList();
+            Text = string.Format(Text, Lean.LeanLocalization.GetTranslationText(attributeKeys[0]), Lean.LeanLocalization.GetTranslationText(attributeKeys[1]));
         }
         
         public void OnClick()
@@ -200,11 +200,11 @@ namespace IdleRocket
             if (skill.SkillBoostEffect != null)
             {
                 SkillStats = "<color=#F5F57D>";
-                foreach (var boost1 in skill.SkillBoostEffect)
+                foreach (var boostEffect in skill.SkillBoostEffect)
                 {
-                    foreach (var pair in Definitions.GetSkillDefinition(boost1.Key).FlightAttributeEffects)
+                    foreach (var pair in Definitions.GetSkillDefinition(boostEffect.Key).FlightAttributeEffects)
                     {
-                        if (boost1.Value > 0)
+                        if (boostEffect.Value > 0)
                         {
                             SkillStats += "+" + boost + "%"+ "<sprite name=\"" + Definitions.GetResourceDefinition(pair.Key).Icon + "\"> ";
                         }

@@ -30,9 +30,9 @@ namespace IdleRocket
 
         public override double CalcFullCycleIncomeForDestination(DestinationDefinition destination)
         {
-            string overlayNull = null;
+            string emptyResource = null;
 
-            double range = CalculateRange(ref overlayNull, destination);
+            double range = CalculateRange(ref emptyResource, destination);
 
             if (destination.IncomeType.Equals("Money"))
             {
@@ -185,20 +185,20 @@ namespace IdleRocket
 
             if (!newDestination.Contains("Mission"))
             {
-                int uniqueID = 0;
-                int newUniqueID = Definitions.GetDestinationDefinition(newDestination).Tier;
+                int bestTier = 0;
+                int newTier = Definitions.GetDestinationDefinition(newDestination).Tier;
                 if (Definitions.GetDestinationDefinition(newDestination).DestinationType.Equals("SpaceBase"))
                 {
-                    uniqueID = Definitions.GetDestinationDefinition(Game.SaveData.MaxSpaceBaseMoneyDestination).Tier;
-                    if (uniqueID < newUniqueID && Definitions.GetDestinationDefinition(newDestination).IncomeType.Equals("Money"))
+                    bestTier = Definitions.GetDestinationDefinition(Game.SaveData.MaxSpaceBaseMoneyDestination).Tier;
+                    if (bestTier < newTier && Definitions.GetDestinationDefinition(newDestination).IncomeType.Equals("Money"))
                     {
                         Game.SaveData.MaxSpaceBaseMoneyDestination = newDestination;
                     }
                 }
                 else if (Definitions.GetDestinationDefinition(newDestination).DestinationType.Equals("SpaceStation"))
                 {
-                    uniqueID = Definitions.GetDestinationDefinition(Game.SaveData.MaxSpaceStationScienceDestination).Tier;
-                    if (uniqueID < newUniqueID && Definitions.GetDestinationDefinition(newDestination).IncomeType.Equals("Science"))
+                    bestTier = Definitions.GetDestinationDefinition(Game.SaveData.MaxSpaceStationScienceDestination).Tier;
+                    if (bestTier < newTier && Definitions.GetDestinationDefinition(newDestination).IncomeType.Equals("Science"))
                     {
                         Game.SaveData.MaxSpaceStationScienceDestination = newDestination;
                     }

@@ -251,19 +251,18 @@ namespace IdleRocket
 			double totalUpgrades = 0;
 			for (int i = 0; i < Components.Count; i++)
 			{
-				totalUpgrades += ((Components[i].Tier - 1) * 50) + Components[i].Level;
+				totalUpgrades += ((Components[i].Tier - 1) * Definitions.LEVEL_OFFSET_FOR_NEXT_TIER) + Components[i].Level;
 			}
 			// An empty component list gives 0/0, which is NaN.
 			double avgUpgrades = totalUpgrades / Components.Count;
-			double targetComponentUpgrades = avgUpgrades + 25;
-			return targetComponentUpgrades;
+			return avgUpgrades + Definitions.MISSION_LEVEL_OFFSET;
 		}
 
 		private double calcMissionHeightBasedOnCurrentUpgrades(double targetComponentUpgrades)
 		{
 			// This removes the +25 added in calcTargetComponentUpgrades, so the height scales with
 			// the current average upgrades.
-			double baseUpgradeSum = targetComponentUpgrades - 25;
+			double baseUpgradeSum = targetComponentUpgrades - Definitions.MISSION_LEVEL_OFFSET;
 
 			double avgBonus = 0;
 			for (int i = 0; i < Components.Count; i++)
@@ -299,8 +298,8 @@ namespace IdleRocket
 				if(isTutorialMission)
 				{
 					Slot.MissionDestination = "RocketMoney05";
-					Slot.MissionHeight = 900000d;
-					Slot.MissionIncome = 320;
+					Slot.MissionHeight = Definitions.TUTORIAL_MISSION_TARGET_DISTANCE;
+					Slot.MissionIncome = Definitions.TUTORIAL_MISSION_INCOME_FACTOR;
 				}
 				else
 				{
@@ -714,8 +713,7 @@ namespace IdleRocket
 
 		public static double GetSpeedUpCostByUnitValue(double speedMultiplier, double duration, double costPerUnit)
 		{
-			var units = GetSpeedUpUnits(speedMultiplier, duration, false);
-			return units / costPerUnit;
+			return GetSpeedUpUnits(speedMultiplier, duration, false) / costPerUnit;
 		}
 
 		public void InstantTierUpgrade(IdleRocketSave.StructureComponent component)
@@ -889,8 +887,7 @@ namespace IdleRocket
 
 		protected void updateStats()
 		{
-			var newTarget = CurrentDestinationDefinition.Distance;
-			CurrentTarget = newTarget;
+			CurrentTarget = CurrentDestinationDefinition.Distance;
 
 			for (int i = 0; i < Components.Count; i++)
 			{

@@ -152,17 +152,17 @@ namespace IdleRocket
                 // color interpolation
                 var colorDelta = startColorEndPoint - endColorStartPoint;
                 var colorPoint = (colorInterpolation - endColorStartPoint) / (colorDelta);
-                Color colorInterploation;
+                Color interpolatedColor;
                 if (colorPoint <= 0f) {
-                    colorInterploation = startColor;
+                    interpolatedColor = startColor;
                 } else if (colorPoint >= 1f) {
-                    colorInterploation = endColor;
+                    interpolatedColor = endColor;
                 } else {
-                    colorInterploation = Color.Lerp(startColor, endColor, colorPoint);
+                    interpolatedColor = Color.Lerp(startColor, endColor, colorPoint);
                 }
 
                 // apply interpolation to UI
-                SupernovaColor = new Color(colorInterploation.r, colorInterploation.g, colorInterploation.b, SupernovaAlpha);
+                SupernovaColor = new Color(interpolatedColor.r, interpolatedColor.g, interpolatedColor.b, SupernovaAlpha);
                 SupernovaInnerColor = new Color(1, 1, 1, SupernovaAlpha);
             }
         }
@@ -186,9 +186,9 @@ namespace IdleRocket
             // Base value = (tier + slot index) × 6 + 24, with the range from 80% floored to 120%
             // ceiled. Example: tier 1, slot 0 gives 30, so the range is 24..36. Random.Range on
             // ints excludes the upper bound, so 36 is never rolled.
-            int mean = (int)Math.Floor(0.8 * ((parentContext.Model.CurrentDestinationDefinition.Tier + parentContext.Model.SlotIdx) * 6 + 24));
-            int spread = (int)Math.Ceiling(1.2 * ((parentContext.Model.CurrentDestinationDefinition.Tier + parentContext.Model.SlotIdx) * 6 + 24));
-            int amount = UnityEngine.Random.Range(mean, spread);
+            int minAmount = (int)Math.Floor(0.8 * ((parentContext.Model.CurrentDestinationDefinition.Tier + parentContext.Model.SlotIdx) * 6 + 24));
+            int maxAmount = (int)Math.Ceiling(1.2 * ((parentContext.Model.CurrentDestinationDefinition.Tier + parentContext.Model.SlotIdx) * 6 + 24));
+            int amount = UnityEngine.Random.Range(minAmount, maxAmount);
             // send amount to feedback field
             Feedback = new ItemShopItemFeedbackContext(true, Definitions.GetResourceDefinition("ContractResource").Icon, amount.ToString(), ItemFeedbackTarget.StartButton, true, amount);
             Feedback = null;

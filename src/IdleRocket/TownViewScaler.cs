@@ -72,12 +72,11 @@ namespace IdleRocket
 					townViewScaleObjects.Add(townViewScaleObject);
 					imageSize.Add(im == null ? Vector2.one : new Vector2(im.preferredWidth, im.preferredHeight));
 
-					// Despite their names these flags are true when scaling or moving is allowed.
-					bool noScaling = townViewScaleObject == null || !townViewScaleObject.NoScaling;
-					bool noMoving = townViewScaleObject == null || !townViewScaleObject.NoMoving;
+					bool canScale = townViewScaleObject == null || !townViewScaleObject.NoScaling;
+					bool canMove = townViewScaleObject == null || !townViewScaleObject.NoMoving;
 					float scaleMultiplier = townViewScaleObject == null ? 1 : townViewScaleObject.ScaleMultiplier;
 
-					if(t != transform && noScaling)
+					if(t != transform && canScale)
 						childs[childs.Count - 1].sizeDelta = (im == null ? Vector2.one : new Vector2(im.preferredWidth, im.preferredHeight)) * BuildingsScaleFactor * scaleMultiplier * lastMultiplier;
 				}
 			}
@@ -120,19 +119,19 @@ namespace IdleRocket
 
 					TownViewScaleObject townViewScaleObject = townViewScaleObjects[i];
 
-					bool noScaling = townViewScaleObject == null || !townViewScaleObject.NoScaling;
-					bool noMoving = townViewScaleObject == null || !townViewScaleObject.NoMoving;
+					bool canScale = townViewScaleObject == null || !townViewScaleObject.NoScaling;
+					bool canMove = townViewScaleObject == null || !townViewScaleObject.NoMoving;
 					float scaleMultiplier = townViewScaleObject == null ? 1 : townViewScaleObject.ScaleMultiplier;
 
-					if(!noScaling && !noMoving)
+					if(!canScale && !canMove)
 						continue;
 
 					// Undoes the previous multiplier before the new one is applied.
 					Vector3 positionScaled = t.localPosition / lastMultiplier;
-					if(noMoving)
+					if(canMove)
 						t.localPosition = positionScaled * multiplier;
 					
-					if(noScaling)
+					if(canScale)
 						t.sizeDelta = (images[i] == null ? Vector2.one : new Vector2(images[i].preferredWidth, images[i].preferredHeight)) * BuildingsScaleFactor * scaleMultiplier * multiplier;
 				}
 

@@ -426,10 +426,10 @@ namespace IdleRocket
 			}
 			VideoAvailable = videoAvailable;
 
-			// The name says active, but the value is true when the remote type equals
+			// True when the remote type equals
 			// NoDailyReward. The promo and the wheel switch work only in that case.
-			bool dailyRewardActive = Melnovia.Constants.Instance.GetRemoteString(Melnovia.Constants.Type.DailyRewardClaimType.ToString(), false, true).Equals(DailyRewardDayContext.DailyRewardType.NoDailyReward.ToString());
-			if (!dailyRewardActive)
+			bool noDailyReward = Melnovia.Constants.Instance.GetRemoteString(Melnovia.Constants.Type.DailyRewardClaimType.ToString(), false, true).Equals(DailyRewardDayContext.DailyRewardType.NoDailyReward.ToString());
+			if (!noDailyReward)
 			{
 				ShowWheelPromo = false;
 			}
