@@ -325,7 +325,7 @@ namespace Melnovia.Demo {
 			// debug timewarp
 			var seconds = 3600f;// = haha, one hour (about 2 days if you repeat 50 times)
 			// One hour in one call; the loop in DemoGame.Update pays 3600 cycles at once.
-			model.Update(1 * seconds); // Use Elapsed Time of one update cycle * some extra seconds ;)
+			model.Update(DemoGame.CYCLE_TIME * seconds); // Use Elapsed Time of one update cycle * some extra seconds ;)
 		}
 
 
