@@ -192,8 +192,7 @@ namespace IdleRocket
             // Missions read their reward from the mission transaction and ordinary destinations
             // from the transaction named by their own id.
             var td = MelnoviaMain.Instance.DataManager.GetTransactionDefinition(IsMission ? missionTransactionName : destination.DestinationId);
-            var tdResults = td.Results;
-            tdResults = tdResults == null ? new List<TransactionDefinition.TransactionResult>() : new List<TransactionDefinition.TransactionResult>(tdResults);
+            var tdResults = td.Results == null ? new List<TransactionDefinition.TransactionResult>() : new List<TransactionDefinition.TransactionResult>(td.Results);
             if (td != null && td.Result != null)
                 tdResults.Add(td.Result);
 
