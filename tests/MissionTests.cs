@@ -65,6 +65,7 @@ namespace Game.Tests
 			Assert.Equal("True", s2.Get("CharacterMissionReportDisplayed"));
 			Assert.Equal(reward, s2.Number("CharacterMissionReport.ContractResource1"));
 			Assert.Equal("4", s2.Get("CharacterMissionReport.Characters.Count"));
+			Assert.Equal("False", s2.Get("CharacterMissionReport.Characters.0.NewCharacter"));
 			bool completed = s2.Get("CharacterMissionReport.CompletedChance") == "True";
 
 			// the report stays until its reveal has shown and lifted the block

@@ -23,7 +23,7 @@ namespace IdleRocket {
                 this.Rarity = character.RarityLocaString;
             }
 
-            this.NewCharacter = true;
+            this.NewCharacter = !character.Unlocked;
         }
 
         public bool Upgraded {

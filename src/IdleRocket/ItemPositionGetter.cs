@@ -29,13 +29,7 @@ namespace IdleRocket
         {
             if (newValue)
             {
-                // Any tooltip other than the skill tooltip is swapped for the "ItemTooltip" found
-                // in the scene, which also loads the screen size. With the skill tooltip the
-                // screen size is never loaded and stays 0.
-                if (Tooltip == null || Tooltip.name != "SkillToolTip")
-                {
-                    FillTooltipInfo();
-                }
+                FillTooltipInfo();
                 RectTransform tooltipRect = Tooltip.GetComponent<RectTransform>();
                 targetWidth = DpCanvasScaler.CurrentScaleFactor * tooltipRect.rect.width;
                 targetHeight = DpCanvasScaler.CurrentScaleFactor * tooltipRect.rect.height;
@@ -71,7 +65,12 @@ namespace IdleRocket
 
         void FillTooltipInfo()
         {
-            Tooltip = GameObject.Find("ItemTooltip").transform;
+            // Any tooltip other than the skill tooltip is swapped for the "ItemTooltip" found in
+            // the scene. The screen size is loaded for both.
+            if (Tooltip == null || Tooltip.name != "SkillToolTip")
+            {
+                Tooltip = GameObject.Find("ItemTooltip").transform;
+            }
 
             // The root canvas size times the scale factor gives the screen size in the same units
             // as transform.position.

@@ -267,9 +267,7 @@ namespace IdleRocket
                         addItem = itemShop.InstantEvolveInventory.Items.Where(x => x.TransactionId == "InstantEvolve").FirstOrDefault();
                         if (addItem != null)
                         {
-                            // This adds the dialog's Amount, which was read when the dialog
-                            // opened, rather than adding 1.
-                            addItem.Amount = addItem.Amount + Amount;
+                            addItem.Amount++;
                         }
                         else
                         {
